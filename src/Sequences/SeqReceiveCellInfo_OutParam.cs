@@ -1,0 +1,10 @@
+namespace WeldingCommon.Sequences
+{
+    /// <summary>
+    /// seq의 출력 parameter를 정의하는 class
+    /// </summary>
+    public class SeqReceiveCellInfo_OutParam : OutParam
+    {
+
+    }
+}

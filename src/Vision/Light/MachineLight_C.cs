@@ -1,0 +1,50 @@
+using Aurora.Api;
+using VisionLight;
+
+namespace WeldingCommon.Vision.Light
+{
+    /// <summary>
+    /// Socket light placeholder. Activation goes to the base class, but the level and on/off calls
+    /// only log and report success without driving any hardware.
+    /// </summary>
+    public class MachineLight_C : LightBase_Socket
+    {
+        private Logger _logger = new Logger(typeof(MachineLight_C).Name);
+
+        public MachineLight_C(string deviceId) : base(deviceId)
+        {
+
+        }
+
+        protected override int DoActivate(IDeviceConfig config)
+        {
+            return base.DoActivate(config);
+        }
+
+        protected override int DoDeactivate()
+        {
+            return base.DoDeactivate();
+        }
+
+        /// <summary>
+        /// Level and channel are ignored, and the call always reports success.
+        /// </summary>
+        protected override eLightResult SetLevelImpl(int level, int channel)
+        {
+            _logger.FuncI("", "SetLevelImpl");
+            return eLightResult.SUCCESS;
+        }
+
+        protected override eLightResult SetOffImpl(int channel)
+        {
+            _logger.FuncI("", "SetOffImpl");
+            return eLightResult.SUCCESS;
+        }
+
+        protected override eLightResult SetOnImpl(int channel)
+        {
+            _logger.FuncI("", "SetOnImpl");
+            return eLightResult.SUCCESS;
+        }
+    }
+}
