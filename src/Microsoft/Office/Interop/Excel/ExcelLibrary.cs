@@ -1,6 +1,43 @@
 namespace Microsoft.Office.Interop.Excel
 {
     /// <summary>
+    /// `new Application()` creates the class named by CoClass; only the members used by this program are declared.
+    /// </summary>
+    [global::System.Runtime.InteropServices.ComImport]
+    [global::System.Runtime.InteropServices.Guid("000208D5-0000-0000-C000-000000000046")]
+    [global::System.Runtime.InteropServices.CoClass(typeof(ApplicationClass))]
+    [global::System.Runtime.InteropServices.TypeIdentifier]
+    public interface Application
+    {
+        [global::System.Runtime.InteropServices.DispId(572)]
+        Workbooks Workbooks
+        {
+            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [global::System.Runtime.InteropServices.DispId(572)]
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.Interface)]
+            get;
+        }
+
+        [global::System.Runtime.InteropServices.DispId(307)]
+        object ActiveSheet
+        {
+            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [global::System.Runtime.InteropServices.DispId(307)]
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.IDispatch)]
+            get;
+        }
+
+        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+        [global::System.Runtime.InteropServices.DispId(302)]
+        void Quit();
+    }
+    [global::System.Runtime.InteropServices.ComImport]
+    [global::System.Runtime.InteropServices.Guid("000208DA-0000-0000-C000-000000000046")]
+    [global::System.Runtime.InteropServices.TypeIdentifier]
+    public interface Workbook : _Workbook
+    {
+    }
+    /// <summary>
     /// Embedded COM interop type; the Guid and DispId values must match the Excel type library, or
     /// late-bound calls fail at run time.
     /// </summary>
