@@ -493,9 +493,7 @@ namespace WeldingCommon.Utils
                     {
                         columnHeaders += $"{dc.ColumnName},";
                     }
-                    // The result of TrimEnd is not stored, so the header line written keeps its
-                    // trailing comma, e.g. "A,B,".
-                    columnHeaders.TrimEnd(',');
+                    columnHeaders = columnHeaders.TrimEnd(',');
                     sw.WriteLine(columnHeaders);
                 }
 
@@ -575,7 +573,7 @@ namespace WeldingCommon.Utils
                     string[] line = lines[linenum].Split(',');
                     DataRow dr = tb.NewRow();
                     // 모든 프로퍼티를 돌면서 CSV로부터 읽어온 값을 할당
-                    for (int i = 0; i < header.Length - 1; i++)
+                    for (int i = 0; i < header.Length; i++)
                     {
                         // Empty fields are skipped and stay DBNull, since an empty string cannot
                         // be converted to double or DateTime.

@@ -237,7 +237,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                 // Treat as line when the three points have no circle or p1 lies within the line
                 // tolerance of the p0–p2 chord.
                 if (geometry.GetCenterOfCircle(p0, p1, p2, ref center) == false ||
-                    geometry.SegmentDistance(new Vector2(p0.x, p0.y), new Vector2(p1.x, p1.y), new Vector2(p2.x, p2.y)) < iSingleLineTolerance)
+                    geometry.SegmentDistance(new Vector2(p0.x, p0.y), new Vector2(p2.x, p2.y), new Vector2(p1.x, p1.y)) < iSingleLineTolerance)
                 {
                     // Only two or three points remain: emits one line to i+2, then the loop below
                     // still adds a line for the same span.
@@ -250,12 +250,12 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                     }
 
                     int cx = i + 3;
-                    // Extends the line past each point that stays within line tolerance of p0–p1;
-                    // stops at the first that bends away.
+                    // Extends the line to each further point while p1 stays within line tolerance
+                    // of the chord from p0 to it; stops at the first that bends away.
                     for (; cx <= end; cx++)
                     {
                         p2 = master[cx];
-                        double lineDist = geometry.SegmentDistance(new Vector2(p0.x, p0.y), new Vector2(p1.x, p1.y), new Vector2(p2.x, p2.y));
+                        double lineDist = geometry.SegmentDistance(new Vector2(p0.x, p0.y), new Vector2(p2.x, p2.y), new Vector2(p1.x, p1.y));
                         if (geometry.GetCenterOfCircle(p0, p1, p2, ref center) == false || lineDist < iSingleLineTolerance)
                             continue;
                         else break;
@@ -359,7 +359,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
 
                 // p2 is now the first point past the arc (or master[end] when all fit); if it lies
                 // straight after p0 and p1 a line is made instead.
-                if (geometry.GetCenterOfCircle(p0, p1, p2, ref center) == false || geometry.SegmentDistance(new Vector2(p0.x, p0.y), new Vector2(p1.x, p1.y), new Vector2(p2.x, p2.y)) < iSingleLineTolerance)
+                if (geometry.GetCenterOfCircle(p0, p1, p2, ref center) == false || geometry.SegmentDistance(new Vector2(p0.x, p0.y), new Vector2(p2.x, p2.y), new Vector2(p1.x, p1.y)) < iSingleLineTolerance)
                 {
                     if (end < i + 3)
                     {
@@ -373,7 +373,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                     for (; cx <= end; cx++)
                     {
                         p2 = master[cx];
-                        double lineDist = geometry.SegmentDistance(new Vector2(p0.x, p0.y), new Vector2(p1.x, p1.y), new Vector2(p2.x, p2.y));
+                        double lineDist = geometry.SegmentDistance(new Vector2(p0.x, p0.y), new Vector2(p2.x, p2.y), new Vector2(p1.x, p1.y));
                         if (geometry.GetCenterOfCircle(p0, p1, p2, ref center) == false || lineDist < iSingleLineTolerance)
                             continue;
                         else break;
@@ -451,7 +451,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
 
                 TPoint center = new TPoint();
                 if (geometry.GetCenterOfCircle(p0, p1, p2, ref center) == false ||
-                    geometry.SegmentDistance(new Vector2(p0.x, p0.y), new Vector2(p1.x, p1.y), new Vector2(p2.x, p2.y)) < iSingleLineTolerance)
+                    geometry.SegmentDistance(new Vector2(p0.x, p0.y), new Vector2(p2.x, p2.y), new Vector2(p1.x, p1.y)) < iSingleLineTolerance)
                 {
                     if (end < i + 3)
                     {
@@ -470,7 +470,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                     {
 
                         p2 = master[cx];
-                        distLastTriangle = geometry.SegmentDistance(new Vector2(p0.x, p0.y), new Vector2(p1.x, p1.y), new Vector2(p2.x, p2.y));
+                        distLastTriangle = geometry.SegmentDistance(new Vector2(p0.x, p0.y), new Vector2(p2.x, p2.y), new Vector2(p1.x, p1.y));
                         if (geometry.GetCenterOfCircle(p0, p1, p2, ref center) == false || distLastTriangle < iSingleLineTolerance)
                             continue;
                         else break;
