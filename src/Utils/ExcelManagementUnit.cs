@@ -378,8 +378,14 @@ namespace WeldingCommon.Utils
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format("fail to save excel file.\n{0}", ex.Message));
+                ShowError(string.Format("fail to save excel file.\n{0}", ex.Message));
             }
+        }
+
+        // Kept apart so that the callers also run where WPF is missing (Mono compiles a whole method at its first call).
+        private static void ShowError(string message)
+        {
+            MessageBox.Show(message);
         }
 
         public static DataTable ImportFromCsv(string path, bool isFirstRowHeader = true)
@@ -406,6 +412,7 @@ namespace WeldingCommon.Utils
                 {
                     dt.Columns.Add();
                 }
+                objsreader.Close();
                 objsreader = new StreamReader(path);
             }
 
@@ -450,6 +457,7 @@ namespace WeldingCommon.Utils
                 {
                     dt.Columns.Add();
                 }
+                objsreader.Close();
                 objsreader = new StreamReader(path);
             }
 
@@ -473,7 +481,7 @@ namespace WeldingCommon.Utils
 
                 dt.Rows.Add(dr);
             }
-            // The reader is never closed here, so the file stays open until it is finalized.
+            objsreader.Close();
             return dt;
         }
 
@@ -526,7 +534,7 @@ namespace WeldingCommon.Utils
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format("fail to save csv file.\n{0}", ex.Message));
+                ShowError(string.Format("fail to save csv file.\n{0}", ex.Message));
             }
         }
 
@@ -556,9 +564,7 @@ namespace WeldingCommon.Utils
                     string headerString = "";
                     for (int i = 0; i < table.Columns.Count; i++)
                     {
-                        // Header separators are a space plus tab, so every header name but the
-                        // last keeps a trailing space; ImportDataFromCsv trims it.
-                        headerString += table.Columns[i].ColumnName + (i != (table.Columns.Count - 1) ? " \t" : "");
+                        headerString += table.Columns[i].ColumnName + (i != (table.Columns.Count - 1) ? "\t" : "");
                     }
                     //컬럼 이름을 먼저 써준다.
                     sw.WriteLine(headerString);
@@ -579,7 +585,7 @@ namespace WeldingCommon.Utils
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format("fail to save csv file Add.\n{0}", ex.Message));
+                ShowError(string.Format("fail to save csv file Add.\n{0}", ex.Message));
             }
         }
 
@@ -615,7 +621,7 @@ namespace WeldingCommon.Utils
             }
             catch (Exception ex)
             {
-                MessageBox.Show(string.Format("fail to save csv file.\n{0}", ex.Message));
+                ShowError(string.Format("fail to save csv file.\n{0}", ex.Message));
             }
         }
     }
