@@ -12,7 +12,6 @@ using System.Windows.Input;
 using VisionCommon;
 using WeldingCommon.CustomControl;
 using WeldingCommon.Settings;
-using WeldingCommon.Types;
 using WeldingCommon.Utils;
 using WeldingCommon.Vision;
 using WeldingCommon.Vision.Factory;

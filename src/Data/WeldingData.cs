@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using VisionCommon;
-using WeldingCommon.Arch;
 using WeldingCommon.Devices.Laser;
 using WeldingCommon.Settings;
 

@@ -1,5 +1,4 @@
 using Aurora.Api;
-using LiveChartsCore;
 using Newtonsoft.Json;
 using PropertyTools.DataAnnotations;
 using System;

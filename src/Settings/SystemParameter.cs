@@ -1,10 +1,8 @@
-using Aurora.Mechanism;
 using CoreUnit.Common.LogUnit;
 using CoreUnit.Common.UtilUnit;
 using PropertyTools.DataAnnotations;
 using System;
 using System.Drawing;
-using WeldingCommon.MotionPanel;
 
 namespace WeldingCommon.Settings
 {

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
-using Aurora.Api.Extension;
-using Aurora.Framework.Data;
 
 namespace WeldingCommon.Data.Services.History
 {
