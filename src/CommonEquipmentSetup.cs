@@ -400,6 +400,11 @@ namespace WeldingCommon
                 new SettingRmsDataList(),
                 null);
 
+            register.Invoke(
+                "UploadDatas",
+                new SettingUploadDataList(),
+                null);
+
             VisionFactory.RegisterSetting(AuroraEnv, register);
         }
 

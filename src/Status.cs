@@ -16,18 +16,17 @@ namespace WeldingCommon
 
         public static bool BOOT_COMPLETED = false;
 
-        private static WeldingData ProcessingWeldingData = new WeldingData();
+        private static WeldingData ProcessingWeldingData;
 
         /// <summary>
-        /// Only stores the environment; status events use the application's own environment
-        /// instead.
+        /// Stores the environment that the status events and the welding data use.
         /// </summary>
         public static void Init(IAuroraEnvironment env)
         {
             AuroraEnv = env;
         }
 
-        public static WeldingData GetProcessingWeldingData() { return ProcessingWeldingData; }
+        public static WeldingData GetProcessingWeldingData() { return ProcessingWeldingData ??= new WeldingData(); }
 
         #region Equipment Status
         public static eEqpStatus EquipmentStatus { get; private set; }
@@ -39,9 +38,9 @@ namespace WeldingCommon
                 return;
 
             EquipmentStatus = status;
-            // Unlike the working-position setter, this call has no null checks, so it needs a
-            // running application with an environment.
-            Application.Current.AuroraEnv().EventPublisher.Publish(new EventMessage("Status", CommonEventIds.EVENT_EQUIPMENT_STATUS_CHANGE, status));
+            // Unlike the working-position setter, this call has no null checks, so it needs an
+            // environment.
+            AuroraEnv.EventPublisher.Publish(new EventMessage("Status", CommonEventIds.EVENT_EQUIPMENT_STATUS_CHANGE, status));
         }
         #endregion
         #region WorkingPosition
@@ -53,7 +52,7 @@ namespace WeldingCommon
             WorkingPos = workingPos;
 
             // The payload is null; listeners call GetWorkingPosition for the new value.
-            Application.Current.AuroraEnv()?.EventPublisher?.Publish(new EventMessage("", EquipEvent.WORKING_POS_UPDATED, null));
+            AuroraEnv?.EventPublisher?.Publish(new EventMessage("", EquipEvent.WORKING_POS_UPDATED, null));
         }
 
         public static eWorkingPosition GetWorkingPosition()

@@ -119,7 +119,7 @@ namespace WeldingCommon.Data
 
 		public WeldingData()
 		{
-			var aurora = Application.Current.AuroraEnv();
+			var aurora = Status.AuroraEnv;
 			SettingUploadDataList settings = aurora.SettingEntry["UploadDatas"] as SettingUploadDataList;
 
 			foreach (var item in settings.PlcUploadList)

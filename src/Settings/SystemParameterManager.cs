@@ -55,7 +55,7 @@ namespace WeldingCommon.Settings
             // With no active vision recipe, the user is warned and no recipe is touched or saved.
             if (tmpFovInfos == null || tmpFovInfos.Count == 0)
             {
-                MessageBox.Show("현재 Active된 Recipe의 Vision Recipe를 확인 해 주세요");
+                ShowWarning("현재 Active된 Recipe의 Vision Recipe를 확인 해 주세요");
                 return;
             }
 
@@ -70,6 +70,12 @@ namespace WeldingCommon.Settings
             }
             // The save runs once, after every FOV recipe has been updated.
             VisionCommon.RecipeFileManager.SaveVisionRecipe();
+        }
+
+        // Kept apart so that the update also runs where WPF is missing (Mono compiles a whole method at its first call).
+        private static void ShowWarning(string message)
+        {
+            MessageBox.Show(message);
         }
     }
 }
