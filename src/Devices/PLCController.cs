@@ -16,7 +16,6 @@ namespace WeldingCommon.Devices
     using AuroraMXComponent;
     using AuroraPLC;
     using AuroraPLC.Utils;
-    using AuroraUIComponent;
     using WeldingCommon.Data;
     using WeldingCommon.Alarm;
     using WeldingCommon.Utils;
@@ -404,7 +403,7 @@ namespace WeldingCommon.Devices
 
                 if (item.IsDoubleWord)
                 {
-                    var result = this.ReadDWord(item.Address);
+                    var result = this.ReadDWord((eCommonWordInput)item.Address);
 
                     if (result.Item1 != 0)
                     {
@@ -418,7 +417,7 @@ namespace WeldingCommon.Devices
                     {
                         // ThrowAddress 0 means no separate target. The PC word at offset 0,
                         // PC_ERROR_CODE, can therefore never be chosen as a throw target.
-                        if(this.WriteDWord(item.ThrowAddress == 0 ? item.Address : item.ThrowAddress, item.Value)!= 0)
+                        if(this.WriteDWord((eCommonWordOutput)(item.ThrowAddress == 0 ? item.Address : item.ThrowAddress), (int)item.Value)!= 0)
                         {
                             Log.E("RMS ThrowValue Write Fail (DWord): "+ item.DataName, nameof(UpdateReportDatas));
                             return (int)ePLCErrCode.PLC_WORD_WRITE_REQUEST_FAIL;
@@ -429,7 +428,7 @@ namespace WeldingCommon.Devices
                 {
                     // Items that are not double-word take the 16-bit path. The short is widened
                     // into item.Value.
-                    var result = this.ReadWord(item.Address);
+                    var result = this.ReadWord((eCommonWordInput)item.Address);
 
                     if (result.Item1 != 0)
                     {
@@ -441,7 +440,7 @@ namespace WeldingCommon.Devices
 
                     if (item.IsThrow)
                     {
-                        if (this.WriteWord(item.ThrowAddress == 0 ? item.Address : item.ThrowAddress, item.Value) != 0)
+                        if (this.WriteWord((eCommonWordOutput)(item.ThrowAddress == 0 ? item.Address : item.ThrowAddress), (short)item.Value) != 0)
                         {
                             Log.E("RMS ThrowValue Write Fail (Word): " + item.DataName, nameof(UpdateReportDatas));
                             return (int)ePLCErrCode.PLC_WORD_WRITE_REQUEST_FAIL;
@@ -469,7 +468,7 @@ namespace WeldingCommon.Devices
 
                 if (item.IsDoubleWord)
                 {
-                    if (this.WriteDWord(item.Address, item.getValue()) != 0)
+                    if (this.WriteDWord((eCommonWordOutput)item.Address, item.getValue()) != 0)
                     {
                         Log.E("Upload PLC Report Data Write Fail", nameof(UploadReportDatas));
                         return -1000;
@@ -479,7 +478,7 @@ namespace WeldingCommon.Devices
                 {
                     // The cast to short drops the high 16 bits, so a single-word item whose value
                     // is above 32767 or below -32768 wraps.
-                    if (this.WriteWord(item.Address, (short)item.getValue()) != 0)
+                    if (this.WriteWord((eCommonWordOutput)item.Address, (short)item.getValue()) != 0)
                     {
                         Log.E("Upload PLC Report Data Write Fail", nameof(UploadReportDatas));
                         return -1000;
