@@ -252,7 +252,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
         {
             MergePolygonSample(dMergeDist);
 
-            patheditor.GeneratePathWDegree(merged_polygon, ObjectN, end_point_index);
+            patheditor.GeneratePathWDegree(merged_polygon, ObjectN, end_point_index > 0 ? end_point_index : merged_polygon.Count - 1);
 
             paths = patheditor.GetAutoPathItem();
         }
@@ -1500,9 +1500,11 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
             // value.
             if (m_OriginArc == null) return;
 
-            // Reverses the point order in place for CW base arcs, so the point order follows the
-            // arc direction.
-            if (m_OriginArc.Direction == Arc.eDirection.CW) polygon.Reverse();
+            // Reverses the point order in place when the polygon turns against the base arc, so the
+            // point order follows the arc direction. Pixel rows grow downward, so a positive signed
+            // area in pixels is a clockwise turn in drawing axes (FindEdge's contour turns so).
+            end_point_index = 0;
+            if ((m_OriginArc.Direction == Arc.eDirection.CW) != (Cv2.ContourArea(polygon.Select(p => new Point(p.x, p.y)), true) > 0)) polygon.Reverse();
 
             double tmpPxlX, tmpPxlY;
 
@@ -1543,9 +1545,9 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
                 }
                 double m_dist2 = dist_list2.Min();
                 int m_index2 = dist_list2.IndexOf(m_dist2);
-                // Records the length before the overlap is appended. GeneratePathWDegree receives
-                // this index.
-                this.end_point_index = polygon.Count;
+                // Records where the loop closes, as an index into the merged polygon that
+                // GeneratePathWDegree receives.
+                patheditor.MergePoints(polygon, out List<TPoint> loop, dMergeDist); this.end_point_index = loop.Count - 1;
                 var subpolygon2 = polygon.GetRange(0, m_index2 + 1);                
                 polygon.AddRange(subpolygon2);
             }
@@ -2271,7 +2273,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
             Point top_point = new Point(0, 0);
             // Re-detects the centre from three edge hits. If the result is more than 1.5 × margin
             // away from the given centre, the next pass scans along other rows and columns. Passes
-            // 0, 1, 3 and 4 set new scan lines; any other pass index returns false.
+            // 0 to 3 set new scan lines; a failed pass 4 returns false.
             for (int i = 0; i <= 5; i++)
             {
                 while (left_point_x > image_width / 2)
@@ -2349,7 +2351,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
                         top_point_x = image_width / 3;
                         top_point_y = 10;
                     }
-                    else if (i == 3)
+                    else if (i == 2)
                     {
                         left_point_x = image_width - 10;
                         left_point_y = 2 * image_height / 5;
@@ -2358,7 +2360,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
                         top_point_x = 2 * image_width / 5;
                         top_point_y = 10;
                     }
-                    else if (i == 4)
+                    else if (i == 3)
                     {
                         left_point_x = image_width - 10;
                         left_point_y = 3 * image_height / 5;
