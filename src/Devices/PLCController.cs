@@ -158,11 +158,11 @@ namespace WeldingCommon.Devices
                 return;
             }
 
-            // IsChangedBoolMonitoring is keyed by name. It publishes on any change, rising or
-            // falling, so releasing the request also raises a start event.
+            // IsChangedBoolMonitoring is keyed by name and reports any change: the rise of the
+            // request asks for the start, its release for the stop.
             if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStart", block))
             {
-                EventPublisher.Publish(new EventMessage("PLC", "EventAutoRunStartRequest"));
+                EventPublisher.Publish(new EventMessage("PLC", block ? "EventAutoRunStartRequest" : "EventAutoRunStopRequest"));
             }
 
             if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStop", go))
@@ -211,8 +211,8 @@ namespace WeldingCommon.Devices
                     updateLiveWait = true;
                 }
 
-                // Livetimer starts as DateTime.MinValue, so before the first toggle this alarm
-                // fires on every tick. The alarm is raised each tick while the condition holds.
+                // DoActivate starts Livetimer at the activation time, so the first 10 s give the PLC
+                // time to toggle. The alarm is raised each tick while the condition holds.
                 if (DateTime.Now.Subtract(Livetimer).TotalMilliseconds > 10 * 1000)
                 {
                     AlarmManager.Alarm(210002, true, true);
@@ -231,6 +231,7 @@ namespace WeldingCommon.Devices
             // The value is in microseconds: 100000 µs gives a 100 ms tick. The timer starts before
             // base activation, so ticks can come before the link is up.
             this._monitorPlcInterfaceMap.UpdateRateUS = 100000;
+            this.Livetimer = DateTime.Now;
             this._monitorPlcInterfaceMap.Start();
             
             // The maps are reloaded after base activation whether it succeeds or fails.

@@ -13,7 +13,7 @@ namespace WeldingCommon.Devices.Laser
 		public AuroraIO.IODevice _IOLaser;  //Control 쪽에서 바로 접근해서 IO 구동
 		public AuroraIO.IOUnit _iOUnit;  //Control 쪽에서 바로 접근해서 IO 구동
 
-		public LaserIOControl(PAIX_PrismaticScanner io)
+		public LaserIOControl(PAIX_PrismaticScanner io, string deviceId) : base(deviceId, io.IsSimul)
 		{
 			_IOLaser = io;
 			_ioBoard = io;
