@@ -83,9 +83,9 @@ namespace WeldingCommon.Tests
         [Fact]
         public void AlarmManager_RaisesOnceLevelsFromTableAndClears()
         {
-            var (env, _) = NewHost(NewDir());
-            env.Alarms.AddDescription(AlarmCode.ALARM_DEVICE_PLC_DISCONNECT, AlarmLevel.Fatal, "PLC disconnected");
-            env.Alarms.AddDescription(200002, AlarmLevel.Minor, "Variables");
+            string dir = NewDir();
+            File.WriteAllLines(Path.Combine(dir, "AlarmDescriptions.csv"), new[] { $"{AlarmCode.ALARM_DEVICE_PLC_DISCONNECT},Fatal,PLC disconnected", "200002,Minor,Variables" });
+            var (env, _) = NewHost(dir);
             AlarmManager.Init(env);
 
             Assert.True(AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_PLC_DISCONNECT));

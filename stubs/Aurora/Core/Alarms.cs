@@ -49,6 +49,17 @@ namespace Aurora.Api.Manager
                 _descriptions[code] = new AlarmDescription { Code = code, Level = level, Name = name, Description = description ?? name };
         }
 
+        /// <summary>Reads the description table: one "code,level,name[,description]" line per alarm (level Minor, Major or Fatal).</summary>
+        public void LoadDescriptions(string csvPath)
+        {
+            foreach (string line in System.IO.File.ReadAllLines(csvPath))
+            {
+                string[] f = line.Split(new[] { ',' }, 4);
+                if (f.Length >= 3 && int.TryParse(f[0].Trim(), out int code) && System.Enum.TryParse(f[1].Trim(), true, out AlarmLevel level))
+                    AddDescription(code, level, f[2].Trim(), f.Length > 3 ? f[3].Trim() : null);
+            }
+        }
+
         public AlarmDescription GetAlarmDescription(int code)
         {
             lock (_descriptions)

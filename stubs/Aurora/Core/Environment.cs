@@ -18,13 +18,16 @@ namespace Aurora
 
     public partial class AuroraEnvironment : IAuroraEnvironment
     {
-        /// <summary>Settings are kept as one file per id under settingFolder.</summary>
+        /// <summary>Settings are kept as one file per id under settingFolder; AlarmDescriptions.csv there, if present, is the alarm table.</summary>
         public AuroraEnvironment(string settingFolder)
         {
             SettingFolder = settingFolder;
             Bus = new EventBus();
             Devices = new DeviceManager(this);
             Alarms = new AlarmService(Bus);
+            string alarmTable = System.IO.Path.Combine(settingFolder, "AlarmDescriptions.csv");
+            if (System.IO.File.Exists(alarmTable))
+                Alarms.LoadDescriptions(alarmTable);
             Settings = new SettingEntry(settingFolder, Bus);
             Sequences = new SequenceEntry(this);
             Services = new ServiceRegistry();
