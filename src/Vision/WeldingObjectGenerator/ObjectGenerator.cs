@@ -1500,10 +1500,12 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
             // value.
             if (m_OriginArc == null) return;
 
+            // Set below only for sweeps over 360; otherwise CalculateAutoPathAngle splits the whole path.
+            end_point_index = 0;
+
             // Reverses the point order in place when the polygon turns against the base arc, so the
             // point order follows the arc direction. Pixel rows grow downward, so a positive signed
             // area in pixels is a clockwise turn in drawing axes (FindEdge's contour turns so).
-            end_point_index = 0;
             if ((m_OriginArc.Direction == Arc.eDirection.CW) != (Cv2.ContourArea(polygon.Select(p => new Point(p.x, p.y)), true) > 0)) polygon.Reverse();
 
             double tmpPxlX, tmpPxlY;
