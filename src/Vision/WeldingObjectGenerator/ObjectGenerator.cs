@@ -1549,7 +1549,8 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
                 int m_index2 = dist_list2.IndexOf(m_dist2);
                 // Records where the loop closes, as an index into the merged polygon that
                 // GeneratePathWDegree receives.
-                patheditor.MergePoints(polygon, out List<TPoint> loop, dMergeDist); this.end_point_index = loop.Count - 1;
+                patheditor.MergePoints(polygon, out List<TPoint> loop, dMergeDist);
+                this.end_point_index = loop.Count - 1;
                 var subpolygon2 = polygon.GetRange(0, m_index2 + 1);                
                 polygon.AddRange(subpolygon2);
             }
