@@ -1500,10 +1500,12 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
             // value.
             if (m_OriginArc == null) return;
 
+            // Set below only for sweeps over 360; otherwise CalculateAutoPathAngle splits the whole path.
+            end_point_index = 0;
+
             // Reverses the point order in place when the polygon turns against the base arc, so the
             // point order follows the arc direction. Pixel rows grow downward, so a positive signed
             // area in pixels is a clockwise turn in drawing axes (FindEdge's contour turns so).
-            end_point_index = 0;
             if ((m_OriginArc.Direction == Arc.eDirection.CW) != (Cv2.ContourArea(polygon.Select(p => new Point(p.x, p.y)), true) > 0)) polygon.Reverse();
 
             double tmpPxlX, tmpPxlY;
@@ -1547,7 +1549,8 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
                 int m_index2 = dist_list2.IndexOf(m_dist2);
                 // Records where the loop closes, as an index into the merged polygon that
                 // GeneratePathWDegree receives.
-                patheditor.MergePoints(polygon, out List<TPoint> loop, dMergeDist); this.end_point_index = loop.Count - 1;
+                patheditor.MergePoints(polygon, out List<TPoint> loop, dMergeDist);
+                this.end_point_index = loop.Count - 1;
                 var subpolygon2 = polygon.GetRange(0, m_index2 + 1);                
                 polygon.AddRange(subpolygon2);
             }
