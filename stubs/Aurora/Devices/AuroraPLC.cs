@@ -106,12 +106,39 @@ namespace AuroraPLC
             }
         }
 
-        /// <summary>Excel maps need the Excel stand-in, which this assembly cannot reach: the maps stay empty.</summary>
+        /// <summary>
+        /// Excel maps are read through the module's own ExcelManagementUnit.ImportFromExcel (first sheet, no header
+        /// row taken), found at run time since the module's assembly builds on this one; the rows are the CSV's.
+        /// </summary>
         public void ParsePLCBitWordAddressFromExcel(string bitInputPath, string bitOutputPath, string wordInputPath, string wordOutputPath, ref ePLCErrCode errCode)
         {
-            BitInputs.Clear(); BitOutputs.Clear(); WordInputs.Clear(); WordOutputs.Clear();
-            errCode = File.Exists(bitInputPath) ? ePLCErrCode.PLC_ERR_MMAP_FILE_INVALID_FORMAT : ePLCErrCode.PLC_ERR_MMAP_FILE_NOT_FOUND;
-            Console.WriteLine($"PLC {DeviceId}: Excel memory maps are not readable by the stand-in ({bitInputPath})");
+            var import = AppDomain.CurrentDomain.GetAssemblies()
+                .Select(a => a.GetType("WeldingCommon.Utils.ExcelManagementUnit", false)).FirstOrDefault(t => t != null)
+                ?.GetMethod("ImportFromExcel", new[] { typeof(string), typeof(bool) });
+            errCode = ePLCErrCode.PLC_ERR_NONE;
+            var files = new[] { (bitInputPath, BitInputs), (bitOutputPath, BitOutputs), (wordInputPath, WordInputs), (wordOutputPath, WordOutputs) };
+            foreach (var (path, list) in files)
+            {
+                list.Clear();
+                ePLCErrCode result;
+                if (string.IsNullOrEmpty(path) || !File.Exists(path) || import == null)
+                    result = ePLCErrCode.PLC_ERR_MMAP_FILE_NOT_FOUND;
+                else
+                {
+                    try
+                    {
+                        var table = (System.Data.DataTable)import.Invoke(null, new object[] { path, false });
+                        result = PLCMMapItem.ReadRows(table.Rows.Cast<System.Data.DataRow>().Select(r => r.ItemArray.Select(c => Convert.ToString(c, CultureInfo.InvariantCulture)).ToArray()), list);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine($"PLC {DeviceId}: {path}: {(e.InnerException ?? e).Message}");
+                        result = ePLCErrCode.PLC_ERR_MMAP_FILE_INVALID_FORMAT;
+                    }
+                }
+                if (errCode == ePLCErrCode.PLC_ERR_NONE)
+                    errCode = result;
+            }
         }
 
         private int Resolve(List<PLCMMapItem> map, int offset, out int address)
@@ -294,12 +321,17 @@ namespace AuroraPLC.Utils
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path))
                 return ePLCErrCode.PLC_ERR_MMAP_FILE_NOT_FOUND;
-            string[] lines = File.ReadAllLines(path);
-            for (int n = 0; n < lines.Length; n++)
+            return ReadRows(File.ReadAllLines(path).Select(line => line.Split(',')), list);
+        }
+
+        public static ePLCErrCode ReadRows(IEnumerable<string[]> rows, List<PLCMMapItem> list)
+        {
+            int n = -1;
+            foreach (string[] cells in rows)
             {
-                if (lines[n].Trim().Length == 0)
+                n++;
+                if (string.Join("", cells).Trim().Length == 0)
                     continue;
-                string[] cells = lines[n].Split(',');
                 if (cells.Length < 3)
                     return ePLCErrCode.PLC_ERR_MMAP_FILE_INVALID_FORMAT;
                 if (!TryParseNumber(cells[1], out int offset))
