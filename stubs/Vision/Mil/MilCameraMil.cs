@@ -1,0 +1,254 @@
+// Stand-in for the Matrox MIL digitizer and buffer calls the machine's camera makes (Matrox.MatroxImagingLibrary.MIL,
+// part): a simulated system and digitizer. A digitizer's frame size comes from its DCF file (lines "SIZE_X n",
+// "SIZE_Y n", "SIZE_BAND n") or is 1280x1024x1; it keeps the controls and features it is set, and while a
+// process runs, each software trigger fills the next buffer of the process with a new frame and calls the hook.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace Matrox.MatroxImagingLibrary
+{
+    public delegate MIL_INT MIL_DIG_HOOK_FUNCTION_PTR(MIL_INT HookType, MIL_ID EventId, IntPtr UserDataPtr);
+
+    public static partial class MIL
+    {
+        public const long M_ENABLE = -9997;
+        public const long M_DISABLE = -9999;
+        public const long M_ON = 1;
+        public const long M_OFF = 0;
+        public const long M_START = 0x00000002;
+        public const long M_STOP = 0x00000004;
+        public const long M_SYNCHRONOUS = 0x00000001;
+        public const long M_MODIFIED_BUFFER = 0x40000000;
+        public const long M_BUFFER_ID = 0x00000001;
+        public const long M_BUFFER_INDEX = 0x00000002;
+        public const long M_FEATURE_VALUE_AS_STRING = 16449536;
+
+        // Raw control ids the machine's camera uses (see its source): software trigger fire, presence, exposure.
+        private const long SW_TRIGGER_GEV = 4209;
+        private const long SW_TRIGGER_GENTL = 132173;
+        private const long CAMERA_PRESENT = 5315;
+        private const long EXPOSURE_TIME = 6652;
+        private const long EXPOSURE_MIN = (1L << 40) + EXPOSURE_TIME;
+        private const long EXPOSURE_MAX = (1L << 41) + EXPOSURE_TIME;
+
+        private class SimDigitizer
+        {
+            public int Width = 1280, Height = 1024, Bands = 1;
+            public readonly Dictionary<long, double> Controls = new Dictionary<long, double>
+            {
+                { EXPOSURE_TIME, 10000 }, { EXPOSURE_MIN, 20 }, { EXPOSURE_MAX, 1000000 }, { 6607, 30 },
+            };
+            public MIL_ID[] ProcessBuffers;
+            public MIL_DIG_HOOK_FUNCTION_PTR Hook;
+            public IntPtr HookUserData;
+            public int NextIndex, LastIndex = -1, FrameCount;
+        }
+
+        private static readonly Dictionary<long, SimDigitizer> Digitizers = new Dictionary<long, SimDigitizer>();
+        private static readonly HashSet<long> Systems = new HashSet<long>();
+
+        /// <summary>Number of buffers and digitizers allocated and not yet freed.</summary>
+        public static int AllocatedBufferCount { get { lock (Buffers) return Buffers.Count; } }
+        public static int AllocatedDigitizerCount { get { lock (Digitizers) return Digitizers.Count; } }
+
+        public static MIL_ID MsysAlloc(string systemDescriptor, long systemNum, long initFlag, ref MIL_ID systemId)
+        {
+            systemId = NewId();
+            lock (Systems) Systems.Add(systemId);
+            return systemId;
+        }
+
+        public static bool IsSystemAllocated(MIL_ID systemId) { lock (Systems) return Systems.Contains(systemId); }
+
+        public static MIL_INT M_GC_CAMERA_ID(string cameraName) => NewId();
+
+        private static SimDigitizer Dig(MIL_ID digId)
+        {
+            lock (Digitizers) return Digitizers.TryGetValue(digId, out var d) ? d : throw new ArgumentException($"MIL digitizer {digId} not allocated");
+        }
+
+        public static MIL_ID MdigAlloc(MIL_ID systemId, MIL_INT deviceNum, string dataFormat, long initFlag, ref MIL_ID digitizerId)
+        {
+            if (!IsSystemAllocated(systemId)) throw new ArgumentException($"MIL system {systemId} not allocated");
+            var dig = new SimDigitizer();
+            if (File.Exists(dataFormat))
+            {
+                foreach (string[] kv in File.ReadAllLines(dataFormat).Select(l => l.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)).Where(kv => kv.Length == 2))
+                {
+                    if (kv[0] == "SIZE_X") dig.Width = int.Parse(kv[1]);
+                    else if (kv[0] == "SIZE_Y") dig.Height = int.Parse(kv[1]);
+                    else if (kv[0] == "SIZE_BAND") dig.Bands = int.Parse(kv[1]);
+                }
+            }
+            digitizerId = NewId();
+            lock (Digitizers) Digitizers[digitizerId] = dig;
+            return digitizerId;
+        }
+
+        public static void MdigFree(MIL_ID digitizerId) { lock (Digitizers) Digitizers.Remove(digitizerId); }
+
+        public static void MdigHalt(MIL_ID digitizerId) => Dig(digitizerId);
+
+        public static void MdigControl(MIL_ID digitizerId, long controlType, MIL_INT controlValue)
+        {
+            SimDigitizer dig = Dig(digitizerId);
+            if (controlType == SW_TRIGGER_GEV || controlType == SW_TRIGGER_GENTL)
+                Grab(digitizerId, dig);
+            else
+                lock (dig) dig.Controls[controlType] = (long)controlValue;
+        }
+
+        public static void MdigControlFeature(MIL_ID digitizerId, long controlType, string featureName, long featureType, string value)
+        {
+            SimDigitizer dig = Dig(digitizerId);
+            if (featureName == "ExposureTime")
+                lock (dig) dig.Controls[EXPOSURE_TIME] = double.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        public static void MdigInquire(MIL_ID digitizerId, long inquireType, ref MIL_INT value)
+        {
+            SimDigitizer dig;
+            lock (Digitizers) Digitizers.TryGetValue(digitizerId, out dig);
+            if (inquireType == CAMERA_PRESENT) { value = dig == null ? 0 : 1; return; }
+            if (dig == null) throw new ArgumentException($"MIL digitizer {digitizerId} not allocated");
+            switch (inquireType)
+            {
+                case M_SIZE_X: value = dig.Width; break;
+                case M_SIZE_Y: value = dig.Height; break;
+                case M_SIZE_BAND: value = dig.Bands; break;
+                case M_SIZE_BIT: value = 8; break;
+                default: lock (dig) value = dig.Controls.TryGetValue(inquireType, out double v) ? (long)v : 0; break;
+            }
+        }
+
+        public static void MdigInquire(MIL_ID digitizerId, long inquireType, ref double value)
+        {
+            SimDigitizer dig = Dig(digitizerId);
+            lock (dig) value = dig.Controls.TryGetValue(inquireType, out double v) ? v : 0;
+        }
+
+        /// <summary>M_START keeps the buffers and hook; M_STOP ends the process started with the same hook.</summary>
+        public static void MdigProcess(MIL_ID digitizerId, MIL_ID[] destImageArrayPtr, MIL_INT imageCount, long operation, long operationFlag, MIL_DIG_HOOK_FUNCTION_PTR hookHandlerPtr, IntPtr userDataPtr)
+        {
+            SimDigitizer dig = Dig(digitizerId);
+            lock (dig)
+            {
+                if (operation == M_START)
+                {
+                    dig.ProcessBuffers = destImageArrayPtr.Take((int)imageCount).ToArray();
+                    dig.Hook = hookHandlerPtr;
+                    dig.HookUserData = userDataPtr;
+                    dig.NextIndex = 0;
+                }
+                else if (operation == M_STOP && dig.Hook == hookHandlerPtr)
+                {
+                    dig.ProcessBuffers = null;
+                    dig.Hook = null;
+                }
+            }
+        }
+
+        /// <summary>The hook's event id is the digitizer; it answers the buffer (or index) the last frame filled.</summary>
+        public static void MdigGetHookInfo(MIL_ID eventId, long infoType, ref MIL_ID userVar)
+        {
+            SimDigitizer dig = Dig(eventId);
+            lock (dig)
+            {
+                if (infoType == M_MODIFIED_BUFFER + M_BUFFER_ID) userVar = dig.ProcessBuffers[dig.LastIndex];
+                else if (infoType == M_MODIFIED_BUFFER + M_BUFFER_INDEX) userVar = dig.LastIndex;
+            }
+        }
+
+        /// <summary>Fills the next process buffer with a frame (a ramp shifted by the frame count) and calls the hook.</summary>
+        private static void Grab(MIL_ID digitizerId, SimDigitizer dig)
+        {
+            MIL_DIG_HOOK_FUNCTION_PTR hook;
+            IntPtr userData;
+            lock (dig)
+            {
+                if (dig.Hook == null || dig.ProcessBuffers == null || dig.ProcessBuffers.Length == 0) return;
+                dig.LastIndex = dig.NextIndex;
+                dig.NextIndex = (dig.NextIndex + 1) % dig.ProcessBuffers.Length;
+                dig.FrameCount++;
+                SimBuffer buffer = GetBuffer(dig.ProcessBuffers[dig.LastIndex]);
+                for (int band = 0; band < buffer.Bands; band++)
+                    for (int y = 0; y < Math.Min(buffer.Height, dig.Height); y++)
+                        for (int x = 0; x < Math.Min(buffer.Width, dig.Width); x++)
+                            buffer.Set(band, x, y, (byte)(x + y + dig.FrameCount));
+                hook = dig.Hook;
+                userData = dig.HookUserData;
+            }
+            hook(M_MODIFIED_BUFFER, digitizerId, userData);
+        }
+
+        public static MIL_ID MbufAlloc2d(MIL_ID systemId, MIL_INT sizeX, MIL_INT sizeY, MIL_INT type, long attribute, ref MIL_ID bufferId)
+            => MbufAllocColor(systemId, 1, sizeX, sizeY, type, attribute, ref bufferId);
+
+        public static MIL_ID MbufAllocColor(MIL_ID systemId, MIL_INT sizeBand, MIL_INT sizeX, MIL_INT sizeY, MIL_INT type, long attribute, ref MIL_ID bufferId)
+        {
+            var b = new SimBuffer { Width = (int)sizeX, Height = (int)sizeY, Bands = (int)sizeBand };
+            b.Data = new byte[b.Width * b.Height * b.Bands];
+            bufferId = NewId();
+            lock (Buffers) Buffers[bufferId] = b;
+            return bufferId;
+        }
+
+        public static MIL_ID MbufChild2d(MIL_ID parentBufId, MIL_INT offX, MIL_INT offY, MIL_INT sizeX, MIL_INT sizeY, ref MIL_ID bufferId)
+        {
+            SimBuffer parent = GetBuffer(parentBufId);
+            var b = new SimBuffer { Width = (int)sizeX, Height = (int)sizeY, Bands = parent.Bands, Parent = parent, OffsetX = (int)offX, OffsetY = (int)offY };
+            bufferId = NewId();
+            lock (Buffers)
+            {
+                Buffers[bufferId] = b;
+                parent.Children.Add(bufferId);
+            }
+            return bufferId;
+        }
+
+        public static void MbufClear(MIL_ID bufferId, double color)
+        {
+            SimBuffer b = GetBuffer(bufferId);
+            for (int band = 0; band < b.Bands; band++)
+                for (int y = 0; y < b.Height; y++)
+                    for (int x = 0; x < b.Width; x++)
+                        b.Set(band, x, y, (byte)color);
+        }
+
+        /// <summary>Copies the overlapping part of the source into the destination.</summary>
+        public static void MbufCopy(MIL_ID srcBufId, MIL_ID destBufId)
+        {
+            SimBuffer src = GetBuffer(srcBufId), dst = GetBuffer(destBufId);
+            for (int band = 0; band < Math.Min(src.Bands, dst.Bands); band++)
+                for (int y = 0; y < Math.Min(src.Height, dst.Height); y++)
+                    for (int x = 0; x < Math.Min(src.Width, dst.Width); x++)
+                        dst.Set(band, x, y, src.Get(band, x, y));
+        }
+
+        /// <summary>Reads one band of a buffer, row by row.</summary>
+        public static void MbufGet(MIL_ID bufferId, byte[] userArray)
+        {
+            SimBuffer b = GetBuffer(bufferId);
+            for (int y = 0; y < b.Height; y++)
+                for (int x = 0; x < b.Width; x++)
+                    userArray[y * b.Width + x] = b.Get(0, x, y);
+        }
+    }
+}
+
+namespace Matrox.MatroxImagingLibrary
+{
+    public static partial class MIL
+    {
+        /// <summary>Writes one band of a buffer, row by row.</summary>
+        public static void MbufPut(MIL_ID bufferId, byte[] userArray)
+        {
+            SimBuffer b = GetBuffer(bufferId);
+            for (int y = 0; y < b.Height; y++)
+                for (int x = 0; x < b.Width; x++)
+                    b.Set(0, x, y, userArray[y * b.Width + x]);
+        }
+    }
+}
