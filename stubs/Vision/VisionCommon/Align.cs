@@ -1,17 +1,9 @@
-// Stand-in for the vision framework's align data (VisionCommon.AlignInfo, DoublePoint, Angle).
+// Stand-in for the vision framework's align data (VisionCommon.AlignInfo, Angle).
 using System;
 
 namespace VisionCommon
 {
     public enum eAlignType { T, T_ICP, XY, XYT }
-
-    public class DoublePoint
-    {
-        public DoublePoint() { }
-        public DoublePoint(double x, double y) { X = x; Y = y; }
-        public double X { get; set; }
-        public double Y { get; set; }
-    }
 
     public class Angle
     {

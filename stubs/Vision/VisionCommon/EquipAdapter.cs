@@ -99,9 +99,12 @@ namespace VisionCommon
         public void SetPosition(ePositionType positionType, Position position) => _positions[positionType] = position;
     }
 
+    /// <summary>A motion per recipe item; the recipe is loaded before a manager is built over it.</summary>
     public class MotionManager<T>
     {
         private readonly Dictionary<T, IMotion> _motions = new Dictionary<T, IMotion>();
+
+        public MotionManager() { VisionRecipeManager.EnsureLoaded(); }
 
         public void SetMotion(T key, IMotion motion) => _motions[key] = motion;
 
@@ -113,6 +116,8 @@ namespace VisionCommon
     public class PositionManager<T>
     {
         private readonly Dictionary<T, IPositionAdapter> _adapters = new Dictionary<T, IPositionAdapter>();
+
+        public PositionManager() { VisionRecipeManager.EnsureLoaded(); }
 
         public void SetAdapter(T key, IPositionAdapter adapter) => _adapters[key] = adapter;
 

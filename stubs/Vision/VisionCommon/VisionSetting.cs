@@ -32,7 +32,7 @@ namespace VisionCommon
         public string ClassName { get; set; }
     }
 
-    public class VisionSetting
+    public class VisionSetting : ISettingItem
     {
         public eRecipeModelType RecipeModelType { get; set; } = eRecipeModelType.Recipe;
         public bool UseRecipeAutoUpdate { get; set; }
