@@ -40,7 +40,7 @@ namespace WeldingCommon.Data
 		{
 			//계산에 필요한 Param	子 이미지 사이즈, 전체 필드 사이즈, 이미지 pixel, lenzMag
 			// 0. 이미지 사이즈
-			CamConfig camConfig = aurora.DeviceManager.GetDeviceConfig(eCamId.WeldingCam.ToString()) as CamConfig;
+			CamConfig camConfig = aurora.DeviceManager.GetDeviceConfig(eCamId.Cam0.ToString()) as CamConfig;
 
 			Aurora.Api.DataType.ImageSize imagesize = camConfig.ImageSize;
 			// Child image size in pixels is the camera image scaled by the configured ratio, e.g.
@@ -143,7 +143,7 @@ namespace WeldingCommon.Data
 
 			#endregion
 
-			VisionEnv.AuroraEnv.DeviceManager.SaveDeviceConfig(eCamId.WeldingCam.ToString());
+			VisionEnv.AuroraEnv.DeviceManager.SaveDeviceConfig(eCamId.Cam0.ToString());
 		}
 
 		public int GetimageSizeWidthChild()

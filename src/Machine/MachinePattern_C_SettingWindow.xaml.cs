@@ -1,4 +1,5 @@
 using VisionCommon;
+using WeldingCommon.Vision.Pattern;
 using System.Windows;
 using System.Windows.Controls;
 

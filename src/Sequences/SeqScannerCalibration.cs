@@ -416,7 +416,7 @@ public class SeqScannerCalibration
     private void TranslateImageToField(double imgPosX, double imgPosY, out double realPosX, out double realPosY)
     {
         //Vision Config
-        CamConfig camConfig = VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig(eCamId.Cam_1.ToString()) as CamConfig;
+        CamConfig camConfig = VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig(eCamId.Cam0.ToString()) as CamConfig;
         int widthPixelcount = _FieldScanParams.GetimageSizeWidthChild();
         int heightPixelcount = _FieldScanParams.GetimageSizeHeightChild();
 

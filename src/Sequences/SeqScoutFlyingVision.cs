@@ -137,7 +137,7 @@ namespace WeldingCommon.Sequences
             _FovRecipe = VisionRecipeManager.GetFovRecipe(_InitParam.ScoutSeqParams.FovInfo);
             _CameraAgent = CameraAgentManager.GetCameraAgent(_InitParam.ScoutSeqParams.FovInfo);
             _CameraDisplay = CameraDisplayManager.GetDisplay(_InitParam.ScoutSeqParams.FovInfo, _InitParam.ScoutSeqParams.DisplayType);
-            _CamConfig = VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig(eCamId.eLaser.ToString()) as CamConfig;
+            _CamConfig = VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig(eCamId.Cam0.ToString()) as CamConfig;
             _ChildBufRowCols = _CamConfig.ChildImage.ChildBufRowCols;
 
             _ScoutNoList = GenerateSortedScoutNoList(_ChildBufRowCols);

@@ -154,7 +154,7 @@ namespace WeldingCommon.Sequences
             _FovRecipe           = VisionRecipeManager  .GetFovRecipe   (_InitParam.ScoutSeqParams.FovInfo);
             _CameraAgent         = CameraAgentManager   .GetCameraAgent (_InitParam.ScoutSeqParams.FovInfo);
             _CameraDisplay       = CameraDisplayManager .GetDisplay     (_InitParam.ScoutSeqParams.FovInfo, _InitParam.ScoutSeqParams.DisplayType);
-            _CamConfig           =      VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig(eCamId.CAMERA.ToString()) as CamConfig;
+            _CamConfig           =      VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig(eCamId.Cam0.ToString()) as CamConfig;
 
             // A new parent buffer is allocated on every run. RestoreDeviceStatus either frees it
             // or hands it over to the welding data, depending on the run mode.

@@ -990,7 +990,7 @@ namespace WeldingCommon.Views
 
         private void FindMilEdgeContour(double milThreshold, double milFillGapDist)
         {
-            CamConfig deviceConfig = VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig(eCamId.Cam1.ToString()) as CamConfig;
+            CamConfig deviceConfig = VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig(eCamId.Cam0.ToString()) as CamConfig;
             var system_id = MilEnvironment.Instance.GetSystem(deviceConfig.CamConnConfig.BoardType, deviceConfig.CamConnConfig.BoardSlotPos);
 
             MIL.MbufRestore(_ImagePath, system_id, ref MILImage);

@@ -97,7 +97,7 @@ namespace WeldingCommon.Views
 
             // Only child-image saves from the scanner head camera open the field window.
             VisionEnv.AuroraEnv.EventObservable.AsObservable(VisionEventId.SAVE_CHILD_IMAGE_SETTING)
-                .Where(x => x.From == eCamId.SCANNER_HEAD.ToString())
+                .Where(x => x.From == eCamId.Cam0.ToString())
                 .Subscribe((msg) => ShowSelectFieldWindow(msg));
 
             _Aurora.EventObservable.AsObservable("EventEquipmentStatusChange")

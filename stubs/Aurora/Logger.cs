@@ -20,5 +20,6 @@ namespace Aurora.Api
         public void V(string msg, string func = null) => Write("V", msg, func);
         public void FuncE(string msg = "", [CallerMemberName] string func = null) => Write("E", msg, func);
         public void FuncI(string msg = "", [CallerMemberName] string func = null) => Write("I", msg, func);
+        public void FuncV(string msg = "", [CallerMemberName] string func = null) => Write("V", msg, func);
     }
 }

@@ -140,7 +140,7 @@ namespace WeldingCommon.Views.Manual
             _MonitorTimer.Interval = TimeSpan.FromMilliseconds(100);
 
             _imageManager = new ImageManager();
-            _camConfig = VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig("CAM1") as CamConfig;
+            _camConfig = VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig("Cam0") as CamConfig;
             FileSystemItems = new ObservableCollection<FileSystemItem>(); 
 
             // FileSystemItem publishes this event when an image file is selected; this handler

@@ -262,6 +262,7 @@ namespace WeldingCommon.Vision.Factory
             // Equipment adapters are set on the shared EquipAdapter instance before the device
             // factories register.
             RegisterEquipAdapters();
+            RegisterEquipSeqAdapters();
 
             LightFactory.Register(registry);
             CameraFactory.Register(registry);
@@ -284,7 +285,7 @@ namespace WeldingCommon.Vision.Factory
         }
 
         /// <summary>
-        /// Nothing shown calls this, so MachineSeqManager is not set here.
+        /// Called from RegisterDevices, after the other equipment adapters.
         /// </summary>
         private static void RegisterEquipSeqAdapters()
         {

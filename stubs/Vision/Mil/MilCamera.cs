@@ -4,6 +4,7 @@
 // buffer as the camera config says; the display keeps the image it is given.
 using System;
 using Aurora.Api;
+using Aurora.Api.Manager;
 using Matrox.MatroxImagingLibrary;
 using VisionCommon;
 

@@ -2,6 +2,7 @@
 // board and the image buffers a camera config asks for, and copies, crops, clears and frees buffers.
 using System.Collections.Generic;
 using System.Drawing;
+using Aurora.Api.DataType;
 using Matrox.MatroxImagingLibrary;
 using VisionCommon;
 
@@ -36,12 +37,12 @@ namespace MilCommon
             lock (_systems) return _systems.TryGetValue((boardType, slot), out MIL_ID system) ? system : MIL.M_NULL;
         }
 
-        private MIL_ID System(CamConfig camConfig) => GetSystem(camConfig.CamConnConfig.BoardType, camConfig.CamConnConfig.BoardSlotPos);
+        private MIL_ID SystemOf(CamConfig camConfig) => GetSystem(camConfig.CamConnConfig.BoardType, camConfig.CamConnConfig.BoardSlotPos);
 
         private int Alloc(CamConfig camConfig, int width, int height, ref MIL_ID image)
         {
             if (image != MIL.M_NULL) FreeImage(image);
-            MIL.MbufAllocColor(System(camConfig), camConfig.ImageSize.Channel < 1 ? 1 : camConfig.ImageSize.Channel, width, height, 8, IMAGE_ATTRIBUTE, ref image);
+            MIL.MbufAllocColor(SystemOf(camConfig), camConfig.ImageSize.Channel < 1 ? 1 : camConfig.ImageSize.Channel, width, height, 8, IMAGE_ATTRIBUTE, ref image);
             return image == MIL.M_NULL ? -1000000 : 0;
         }
 

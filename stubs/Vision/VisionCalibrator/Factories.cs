@@ -2,6 +2,7 @@
 // (VisionCalibrator.CalibratorFactory, CoordConverterFactory; VisionDirector.MotionDirectorFactory;
 // VisionCommon.ForceOkHandlerFactory): each keeps what it registers for the FOVs and sub-systems of the recipe.
 using System.Collections.Generic;
+using Aurora.Api.Devices;
 using VisionCommon;
 
 namespace VisionCalibrator

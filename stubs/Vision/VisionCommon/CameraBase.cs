@@ -5,6 +5,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using Aurora.Api;
+using Aurora.Api.DataType;
 using Matrox.MatroxImagingLibrary;
 
 namespace VisionCommon

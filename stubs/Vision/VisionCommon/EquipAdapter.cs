@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using Aurora.Api;
+using Aurora.Api.Devices;
 
 namespace VisionCommon
 {
@@ -36,29 +37,6 @@ namespace VisionCommon
         int RegisterAlarm();
         int SetAlarm(eVisionAlarmCode visionAlarmCode);
         int SetAlarm(int alarmCode);
-    }
-
-    public interface IVisionSetup
-    {
-        void SaveBestPos(double pos);
-    }
-
-    public enum ePositionType { Ready, Grab, Align }
-
-    public class Position
-    {
-        public double X { get; set; }
-        public double Y { get; set; }
-        public double Z { get; set; }
-        public double T { get; set; }
-    }
-
-    public interface IMotion
-    {
-        int RelMove(Position delta);
-        int AbsMove(Position position);
-        int MovePosition(ePositionType positionType);
-        Position GetPosition();
     }
 
     /// <summary>Keeps the last position it was moved to.</summary>

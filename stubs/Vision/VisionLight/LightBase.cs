@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using Aurora.Api;
+using Aurora.Api.Manager;
 using VisionCommon;
 
 namespace VisionLight
