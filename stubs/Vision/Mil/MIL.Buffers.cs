@@ -17,7 +17,7 @@ namespace Matrox.MatroxImagingLibrary
         // format copies the bands one plane after another.
         public const long M_PACKED_BGR24 = 135168;
 
-        private class SimBuffer
+        private partial class SimBuffer
         {
             public int Width, Height, Bands;
             public byte[] Data;

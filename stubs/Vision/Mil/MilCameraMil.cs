@@ -9,10 +9,21 @@ using System.Linq;
 
 namespace Matrox.MatroxImagingLibrary
 {
+    public struct MIL_INT
+    {
+        private readonly long _value;
+        public MIL_INT(long value) { _value = value; }
+        public static implicit operator MIL_INT(long value) => new MIL_INT(value);
+        public static implicit operator long(MIL_INT v) => v._value;
+        public static explicit operator int(MIL_INT v) => (int)v._value;
+        public override string ToString() => _value.ToString();
+    }
+
     public delegate MIL_INT MIL_DIG_HOOK_FUNCTION_PTR(MIL_INT HookType, MIL_ID EventId, IntPtr UserDataPtr);
 
     public static partial class MIL
     {
+        public const long M_SIZE_BIT = 1007;
         public const long M_ENABLE = -9997;
         public const long M_DISABLE = -9999;
         public const long M_ON = 1;
@@ -49,24 +60,57 @@ namespace Matrox.MatroxImagingLibrary
         private static readonly Dictionary<long, SimDigitizer> Digitizers = new Dictionary<long, SimDigitizer>();
         private static readonly HashSet<long> Systems = new HashSet<long>();
 
-        /// <summary>Number of buffers and digitizers allocated and not yet freed.</summary>
-        public static int AllocatedBufferCount { get { lock (Buffers) return Buffers.Count; } }
+        /// <summary>Number of digitizers allocated and not yet freed.</summary>
         public static int AllocatedDigitizerCount { get { lock (Digitizers) return Digitizers.Count; } }
 
         public static MIL_ID MsysAlloc(string systemDescriptor, long systemNum, long initFlag, ref MIL_ID systemId)
         {
             systemId = NewId();
-            lock (Systems) Systems.Add(systemId);
+            lock (Systems) Systems.Add(systemId.Value);
             return systemId;
         }
 
-        public static bool IsSystemAllocated(MIL_ID systemId) { lock (Systems) return Systems.Contains(systemId); }
+        public static bool IsSystemAllocated(MIL_ID systemId) { lock (Systems) return Systems.Contains(systemId.Value); }
 
         public static MIL_INT M_GC_CAMERA_ID(string cameraName) => NewId();
 
+        /// <summary>A child buffer is a window (offset, size) on its parent's pixels.</summary>
+        private partial class SimBuffer
+        {
+            public SimBuffer Parent;
+            public int OffsetX, OffsetY;
+            public readonly List<long> Children = new List<long>();
+
+            public byte GetPixel(int band, int x, int y)
+                => Parent != null ? Parent.GetPixel(band, x + OffsetX, y + OffsetY) : Data[(band * Height + y) * Width + x];
+
+            public void SetPixel(int band, int x, int y, byte v)
+            {
+                if (Parent != null) Parent.SetPixel(band, x + OffsetX, y + OffsetY, v);
+                else Data[(band * Height + y) * Width + x] = v;
+            }
+        }
+
+        private static long _NextDigId = 1L << 32;
+
+        private static long NewId() { lock (_Buffers) return _NextDigId++; }
+
+        /// <summary>Number of buffers allocated and not yet freed.</summary>
+        public static int AllocatedBufferCount { get { lock (_Buffers) return _Buffers.Count; } }
+
+        /// <summary>Frees a buffer with its children (a child also leaves its parent's list).</summary>
+        public static void MbufFreeWithChildren(MIL_ID bufferId)
+        {
+            SimBuffer b;
+            lock (_Buffers) if (!_Buffers.TryGetValue(bufferId.Value, out b)) return;
+            foreach (long child in b.Children.ToArray()) MbufFreeWithChildren(child);
+            lock (_Buffers) b.Parent?.Children.Remove(bufferId.Value);
+            MbufFree(bufferId);
+        }
+
         private static SimDigitizer Dig(MIL_ID digId)
         {
-            lock (Digitizers) return Digitizers.TryGetValue(digId, out var d) ? d : throw new ArgumentException($"MIL digitizer {digId} not allocated");
+            lock (Digitizers) return Digitizers.TryGetValue(digId.Value, out var d) ? d : throw new ArgumentException($"MIL digitizer {digId} not allocated");
         }
 
         public static MIL_ID MdigAlloc(MIL_ID systemId, MIL_INT deviceNum, string dataFormat, long initFlag, ref MIL_ID digitizerId)
@@ -83,11 +127,11 @@ namespace Matrox.MatroxImagingLibrary
                 }
             }
             digitizerId = NewId();
-            lock (Digitizers) Digitizers[digitizerId] = dig;
+            lock (Digitizers) Digitizers[digitizerId.Value] = dig;
             return digitizerId;
         }
 
-        public static void MdigFree(MIL_ID digitizerId) { lock (Digitizers) Digitizers.Remove(digitizerId); }
+        public static void MdigFree(MIL_ID digitizerId) { lock (Digitizers) Digitizers.Remove(digitizerId.Value); }
 
         public static void MdigHalt(MIL_ID digitizerId) => Dig(digitizerId);
 
@@ -110,7 +154,7 @@ namespace Matrox.MatroxImagingLibrary
         public static void MdigInquire(MIL_ID digitizerId, long inquireType, ref MIL_INT value)
         {
             SimDigitizer dig;
-            lock (Digitizers) Digitizers.TryGetValue(digitizerId, out dig);
+            lock (Digitizers) Digitizers.TryGetValue(digitizerId.Value, out dig);
             if (inquireType == CAMERA_PRESENT) { value = dig == null ? 0 : 1; return; }
             if (dig == null) throw new ArgumentException($"MIL digitizer {digitizerId} not allocated");
             switch (inquireType)
@@ -157,7 +201,7 @@ namespace Matrox.MatroxImagingLibrary
             lock (dig)
             {
                 if (infoType == M_MODIFIED_BUFFER + M_BUFFER_ID) userVar = dig.ProcessBuffers[dig.LastIndex];
-                else if (infoType == M_MODIFIED_BUFFER + M_BUFFER_INDEX) userVar = dig.LastIndex;
+                else if (infoType == M_MODIFIED_BUFFER + M_BUFFER_INDEX) userVar = new MIL_ID(dig.LastIndex);
             }
         }
 
@@ -172,11 +216,11 @@ namespace Matrox.MatroxImagingLibrary
                 dig.LastIndex = dig.NextIndex;
                 dig.NextIndex = (dig.NextIndex + 1) % dig.ProcessBuffers.Length;
                 dig.FrameCount++;
-                SimBuffer buffer = GetBuffer(dig.ProcessBuffers[dig.LastIndex]);
+                SimBuffer buffer = Get(dig.ProcessBuffers[dig.LastIndex]);
                 for (int band = 0; band < buffer.Bands; band++)
                     for (int y = 0; y < Math.Min(buffer.Height, dig.Height); y++)
                         for (int x = 0; x < Math.Min(buffer.Width, dig.Width); x++)
-                            buffer.Set(band, x, y, (byte)(x + y + dig.FrameCount));
+                            buffer.SetPixel(band, x, y, (byte)(x + y + dig.FrameCount));
                 hook = dig.Hook;
                 userData = dig.HookUserData;
             }
@@ -186,54 +230,45 @@ namespace Matrox.MatroxImagingLibrary
         public static MIL_ID MbufAlloc2d(MIL_ID systemId, MIL_INT sizeX, MIL_INT sizeY, MIL_INT type, long attribute, ref MIL_ID bufferId)
             => MbufAllocColor(systemId, 1, sizeX, sizeY, type, attribute, ref bufferId);
 
-        public static MIL_ID MbufAllocColor(MIL_ID systemId, MIL_INT sizeBand, MIL_INT sizeX, MIL_INT sizeY, MIL_INT type, long attribute, ref MIL_ID bufferId)
-        {
-            var b = new SimBuffer { Width = (int)sizeX, Height = (int)sizeY, Bands = (int)sizeBand };
-            b.Data = new byte[b.Width * b.Height * b.Bands];
-            bufferId = NewId();
-            lock (Buffers) Buffers[bufferId] = b;
-            return bufferId;
-        }
-
         public static MIL_ID MbufChild2d(MIL_ID parentBufId, MIL_INT offX, MIL_INT offY, MIL_INT sizeX, MIL_INT sizeY, ref MIL_ID bufferId)
         {
-            SimBuffer parent = GetBuffer(parentBufId);
+            SimBuffer parent = Get(parentBufId);
             var b = new SimBuffer { Width = (int)sizeX, Height = (int)sizeY, Bands = parent.Bands, Parent = parent, OffsetX = (int)offX, OffsetY = (int)offY };
             bufferId = NewId();
-            lock (Buffers)
+            lock (_Buffers)
             {
-                Buffers[bufferId] = b;
-                parent.Children.Add(bufferId);
+                _Buffers[bufferId.Value] = b;
+                parent.Children.Add(bufferId.Value);
             }
             return bufferId;
         }
 
         public static void MbufClear(MIL_ID bufferId, double color)
         {
-            SimBuffer b = GetBuffer(bufferId);
+            SimBuffer b = Get(bufferId);
             for (int band = 0; band < b.Bands; band++)
                 for (int y = 0; y < b.Height; y++)
                     for (int x = 0; x < b.Width; x++)
-                        b.Set(band, x, y, (byte)color);
+                        b.SetPixel(band, x, y, (byte)color);
         }
 
         /// <summary>Copies the overlapping part of the source into the destination.</summary>
         public static void MbufCopy(MIL_ID srcBufId, MIL_ID destBufId)
         {
-            SimBuffer src = GetBuffer(srcBufId), dst = GetBuffer(destBufId);
+            SimBuffer src = Get(srcBufId), dst = Get(destBufId);
             for (int band = 0; band < Math.Min(src.Bands, dst.Bands); band++)
                 for (int y = 0; y < Math.Min(src.Height, dst.Height); y++)
                     for (int x = 0; x < Math.Min(src.Width, dst.Width); x++)
-                        dst.Set(band, x, y, src.Get(band, x, y));
+                        dst.SetPixel(band, x, y, src.GetPixel(band, x, y));
         }
 
         /// <summary>Reads one band of a buffer, row by row.</summary>
         public static void MbufGet(MIL_ID bufferId, byte[] userArray)
         {
-            SimBuffer b = GetBuffer(bufferId);
+            SimBuffer b = Get(bufferId);
             for (int y = 0; y < b.Height; y++)
                 for (int x = 0; x < b.Width; x++)
-                    userArray[y * b.Width + x] = b.Get(0, x, y);
+                    userArray[y * b.Width + x] = b.GetPixel(0, x, y);
         }
     }
 }
@@ -245,10 +280,10 @@ namespace Matrox.MatroxImagingLibrary
         /// <summary>Writes one band of a buffer, row by row.</summary>
         public static void MbufPut(MIL_ID bufferId, byte[] userArray)
         {
-            SimBuffer b = GetBuffer(bufferId);
+            SimBuffer b = Get(bufferId);
             for (int y = 0; y < b.Height; y++)
                 for (int x = 0; x < b.Width; x++)
-                    b.Set(0, x, y, userArray[y * b.Width + x]);
+                    b.SetPixel(0, x, y, userArray[y * b.Width + x]);
         }
     }
 }

@@ -118,7 +118,7 @@ namespace MilCommon
 
         public static void FreeImage(object image)
         {
-            if (image is MIL_ID id && id != MIL.M_NULL) MIL.MbufFree(id);
+            if (image is MIL_ID id && id != MIL.M_NULL) MIL.MbufFreeWithChildren(id);
         }
 
         public static void FreeProcImages(int count, object[] procImages)
