@@ -133,11 +133,15 @@ namespace VisionCommon
         public SeqAdapter GetAdapter(SubSysInfo subSysInfo) => _adapters.TryGetValue(subSysInfo, out var a) ? a : null;
     }
 
+    /// <summary>
+    /// The machine's pattern manager. Its GetWindow(PatternAgentBase, PatternInfo, object, FovInfo) returns a WPF
+    /// Window, so it is not an interface member here: under Mono a virtual method with a WPF type in its signature
+    /// stops the whole class from loading. PatternAgentBase finds it by name.
+    /// </summary>
     public interface IMachinePattern
     {
         List<ePatternType> GetMachinePatternTypes();
         IPatternFinder GetPattern(PatternInfo patternInfo);
-        System.Windows.Window GetWindow(PatternAgentBase patternAgent, PatternInfo patternInfo, object cameraDisplay, FovInfo fovInfo);
     }
 
     public class EquipAdapter

@@ -110,7 +110,8 @@ namespace VisionCommon
         {
             Type type = TypeFinder.Find(patternInfo.PatternClass + "_SettingWindow", typeof(System.Windows.Window));
             if (type != null) return (System.Windows.Window)Activator.CreateInstance(type, this, patternInfo, cameraDisplay, fovInfo);
-            return EquipAdapter.Instance.MachinePatternManager?.GetWindow(this, patternInfo, cameraDisplay, fovInfo);
+            object manager = EquipAdapter.Instance.MachinePatternManager;
+            return manager?.GetType().GetMethod("GetWindow")?.Invoke(manager, new object[] { this, patternInfo, cameraDisplay, fovInfo }) as System.Windows.Window;
         }
     }
 }
