@@ -40,7 +40,7 @@ namespace WeldingCommon.Tests
         private static CamConfig WeldingCam(AuroraEnvironment env)
         {
             var cam = new CamConfig { ImageSize = new Aurora.Api.DataType.ImageSize(2000, 1000), ImageSizeRatioX = 0.5, ImageSizeRatioY = 0.5 };
-            env.Devices.Register(eCamId.WeldingCam.ToString(), null, cam);
+            env.Devices.Register(eCamId.Cam0.ToString(), null, cam);
             VisionEnv.AuroraEnv = env;
             return cam;
         }
@@ -105,7 +105,7 @@ namespace WeldingCommon.Tests
             // The result is kept: the setting and the camera config are saved.
             var reloaded = NewHost(dir);
             Assert.Equal(25f, ((SystemParameter)reloaded.SettingEntry[CommonSettingIds.SystemParameter]).ScoutFieldCal.Height);
-            Assert.True(File.Exists(Path.Combine(dir, "devices", "WeldingCam.json")));
+            Assert.True(File.Exists(Path.Combine(dir, "devices", "Cam0.json")));
         }
 
         [Fact]
