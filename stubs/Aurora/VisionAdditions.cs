@@ -1,6 +1,7 @@
 // Stand-in for the host framework's members the vision module reads (Aurora.Api.EquipmentInfo's simulation and
 // sequence modes, Aurora.Api.DataType.ImageSize's channel and bit depth, the motion and setup interfaces of
-// Aurora.Api.Devices, the main menu of Aurora.View that IViewManager keeps), added to the host core's partial types.
+// Aurora.Api.Devices, the main menu of Aurora.View that IViewManager keeps, the environment's ingredients),
+// added to the host core's partial types.
 using System.Collections.Generic;
 using System.Linq;
 
