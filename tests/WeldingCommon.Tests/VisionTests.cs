@@ -17,6 +17,10 @@ using Xunit;
 
 namespace WeldingCommon.Tests
 {
+    /// <summary>The vision framework's state is static (VisionEnv, recipes, adapters), so these run apart from the others.</summary>
+    [CollectionDefinition("Vision", DisableParallelization = true)]
+    public class VisionCollection { }
+
     /// <summary>The vision module as the setup's hooks call VisionFactory, on a vision setting and recipe each test writes.</summary>
     [Collection("Vision")]
     public class VisionTests
