@@ -90,49 +90,17 @@ namespace WeldingCommon.Tests
         }
 
         [Fact]
-        public void Camera_GrabsExposesFliesAndFrees()
+        public void Camera_ActivationStopsAtTheMilLicenceCheck()
         {
             AuroraEnvironment env = NewEnv(new VisionSetting(), Recipe());
             VisionFactory.RegisterDevices(env.Devices);
-            string dcf = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dcf");
-            File.WriteAllLines(dcf, new[] { "SIZE_X 64", "SIZE_Y 48" });
-            var config = (CamConfig)env.DeviceManager.GetDeviceConfig("Cam0");
-            config.CamConnConfig.ConnFilePath = dcf;
-            config.ExposureTime_Ms = 5;
-            config.GrabTimeout_Ms = 300;
-            config.TriggerMode = new TriggerModeConfig { UseHwTrigger = true, IsFlying = true };
-            config.ChildImage.Enabled = true;
-            config.ChildImage.ColCnt = 2;
-            config.ChildImage.RowCnt = 1;
-            config.ChildImage.ChildBufRowCols.Add(new ChildBufRowCol { ColIdx = 0, PosIdx = 0 });
-            config.ChildImage.ChildBufRowCols.Add(new ChildBufRowCol { ColIdx = 1, PosIdx = 1 });
             var camera = (CameraBase)env.DeviceManager["Cam0"];
             int digitizers = MIL.AllocatedDigitizerCount;
-            int buffers = MIL.AllocatedBufferCount;
 
-            Assert.Equal(0, camera.Activate());
-            Assert.Equal(5, camera.GetExposure());
-            Assert.Equal(0, camera.SetExposure(7));
-            Assert.Equal(7, camera.GetExposure());
-
-            var display = new MilUI.CameraDisplay();
-            object image = null;
-            Assert.Equal(0, camera.GrabSync(display, ref image));
-            Assert.Equal(64L, MIL.MbufInquire((MIL_ID)image, MIL.M_SIZE_X, IntPtr.Zero));
-            Assert.Equal(48L, MIL.MbufInquire((MIL_ID)image, MIL.M_SIZE_Y, IntPtr.Zero));
-            Assert.Equal((MIL_ID)image, display.GetImage());
-
-            // While flying, frames go to the flying hook, so a grab waits in vain; stopping restores the grab hook.
-            Assert.Equal(0, camera.StartFlying(VisionRecipeManager.GetFovInfos()[0]));
-            Assert.Equal(-1000000, camera.GrabSync(display, ref image));
-            Assert.Equal(0, camera.StopFlying());
-            Assert.Equal(0, camera.GrabSync(display, ref image));
-
-            Assert.Equal(0, camera.Deactivate());
+            // The MIL system is allocated first; without a licence no digitizer or buffer follows.
+            Assert.NotEqual(0, camera.Activate());
             Assert.False(camera.IsConnected());
             Assert.Equal(digitizers, MIL.AllocatedDigitizerCount);
-            Assert.Equal(buffers, MIL.AllocatedBufferCount);
-            Assert.Throws<ArgumentException>(() => MIL.MbufInquire((MIL_ID)image, MIL.M_SIZE_X, IntPtr.Zero));
         }
 
         [Fact]

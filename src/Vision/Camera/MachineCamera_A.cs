@@ -849,13 +849,12 @@ namespace WeldingCommon.Vision.Camera
                 //Get Current Mil Buffer Index
                 PrintHookLog(HookId);
 
-                // The buffer the digitizer just filled is copied into _OriginalImage, which stays the
-                // buffer allocated in AllocImages (so FreeImages frees each buffer once).
-                MIL_ID modifiedImage = MIL.M_NULL;
-                MIL.MdigGetHookInfo(HookId, MIL.M_MODIFIED_BUFFER + MIL.M_BUFFER_ID, ref modifiedImage);
-                MilEnvironment.CopyImage(modifiedImage, _OriginalImage);
+                // The hook overwrites _OriginalImage with the buffer the digitizer just filled, so
+                // after this call it refers to one of MilProcImages and not the buffer allocated
+                // in AllocImages.
+                MIL.MdigGetHookInfo(HookId, MIL.M_MODIFIED_BUFFER + MIL.M_BUFFER_ID, ref _OriginalImage);
                 // Setting the flag last means a waiting GetGrabImage only sees completion once
-                // _OriginalImage already holds the new frame.
+                // _OriginalImage already points at the new frame.
                 SetHookCompleted(true);
             }
             catch (Exception ex)
@@ -992,12 +991,10 @@ namespace WeldingCommon.Vision.Camera
             var cropRoi = GetCropRoi();
             if (IsLiveOn())
             {
-                MilEnvironment.FreeImage(_CroppedLiveImage);
                 _CroppedLiveImage = MilEnvironment.CropImage(_FilteredLiveImage, cropRoi);
             }
             else
             {
-                MilEnvironment.FreeImage(_CroppedImage);
                 _CroppedImage = MilEnvironment.CropImage(_FilteredImage, cropRoi);
             }
         }

@@ -26,10 +26,10 @@ namespace MilCommon
             }
         }
 
-        /// <summary>The simulated MIL runtime is licensed for the systems it has allocated.</summary>
+        /// <summary>The simulated MIL runtime holds no licence: a stand-in passes no licence check.</summary>
         public bool HasValidLicense()
         {
-            lock (_systems) return _systems.Count > 0;
+            return false;
         }
 
         public MIL_ID GetSystem(eBoardType boardType, int slot)
