@@ -259,7 +259,7 @@ namespace WeldingCommon.Sequences
 
             if (!_Scanner.IsActivated)
             {
-                Alarm.AlarmManager.Alarm((int)eDeviceAlarm.ScannerInit);
+                Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_SCANNER_DEACTIVATED);
                 return SequenceAction.Ok();
             }
 
@@ -269,7 +269,7 @@ namespace WeldingCommon.Sequences
             // The raw code is logged for diagnosis.
             if (error != 0)
             {
-                Alarm.AlarmManager.Alarm((int)eDeviceAlarm.ScannerLastError);
+                Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_SCANNER_ERROR);
                 Log.E($"Scanner Error Code : {error}");
             }
 
@@ -288,13 +288,13 @@ namespace WeldingCommon.Sequences
             // skipped.
             if (!_Laser.IsActivated)
             {
-                Alarm.AlarmManager.Alarm((int)eDeviceAlarm.LaserInit);
+                Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_LASER_DEACTIVATED);
                 return SequenceAction.Ok();
             }
 
             if (!_Laser.GetConnected())
             {
-                Alarm.AlarmManager.Alarm((int)eDeviceAlarm.LaserConnetFail);
+                Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_IO_LASER_DISCONNECT);
             }
 
             // The IO checks run even when the connection check above has failed. They add to
@@ -309,24 +309,24 @@ namespace WeldingCommon.Sequences
                             (int)(AjinIO.IOModuleInfo.eADIAddress
                                       .ADI7))) // Resource : ON -> Off : No Resource, On : IDLE 고정으로 On
                     {
-                        Alarm.AlarmManager.Alarm((int)eDeviceAlarm.LaserConnetFail);
+                        Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_IO_LASER_DISCONNECT);
                     }
 
                     if (_IO._iOUnit.ReadDiBit((int)(AjinIO.IOModuleInfo.eADIAddress.ADI2))) // ARM Emitting
                     {
-                        Alarm.AlarmManager.Alarm((int)eDeviceAlarm.LaserARM_EM);
+                        Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_IO_LASER_EMO);
                     }
 
                     if (_IO._iOUnit.ReadDiBit((int)(AjinIO.IOModuleInfo.eADIAddress.ADI5))) // Diode Emitting
                     {
-                        Alarm.AlarmManager.Alarm((int)eDeviceAlarm.LaserDiode_EM);
+                        Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_IO_LASER_WARNING);
                     }
 
                     // Both safety inputs must be on. Either one off raises LaserSafetyFault.
                     if (!_IO._iOUnit.ReadDiBit((int)(AjinIO.IOModuleInfo.eADIAddress.ADI28)) ||
                         !_IO._iOUnit.ReadDiBit((int)(AjinIO.IOModuleInfo.eADIAddress.ADI29))) // Safety Fault
                     {
-                        Alarm.AlarmManager.Alarm((int)eDeviceAlarm.LaserSafetyFault);
+                        Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_IO_LASER_ERROR);
                     }
                 }
             }
@@ -344,7 +344,7 @@ namespace WeldingCommon.Sequences
 
             if (!_LBAD.IsActivated)
             {
-                Alarm.AlarmManager.Alarm((int)eDeviceAlarm.LbadInit);
+                Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_LBAD_DEACTIVATED);
                 return SequenceAction.Ok();
             }
 
@@ -354,7 +354,7 @@ namespace WeldingCommon.Sequences
             {
                 if (!_LBAD.GetConnected())
                 {
-                    Alarm.AlarmManager.Alarm((int)eDeviceAlarm.LbadConnetFail);
+                    Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_LBAD_DISCONNECT);
                 }
 
                 if (_SequenceSetting.LbadActivatedWithIO)
@@ -365,7 +365,7 @@ namespace WeldingCommon.Sequences
                         if (!_IO._iOUnit.ReadDiBit(
                                 (int)(AjinIO.IOModuleInfo.eADIAddress.ADI8))) // Lamp Check : ON -> 0 : Init, 1 : 정상
                         {
-                            Alarm.AlarmManager.Alarm((int)eDeviceAlarm.LbadLampFail);
+                            Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_IO_LBAD_ERROR);
                         }
                     }
                 }
@@ -384,13 +384,13 @@ namespace WeldingCommon.Sequences
 
             if (!_OCT.IsActivated)
             {
-                Alarm.AlarmManager.Alarm((int)eDeviceAlarm.OctInit);
+                Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_OCT_DEACTIVATED);
                 return SequenceAction.Ok();
             }
 
             if (!_OCT.GetConnected())
             {
-                Alarm.AlarmManager.Alarm((int)eDeviceAlarm.OctConnetFail);
+                Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_OCT_DISCONNECT);
             }
 
             if (_SequenceSetting.OctActivatedWithIO)
@@ -400,7 +400,7 @@ namespace WeldingCommon.Sequences
                     // ADI27 off raises OctReadyFail.
                     if (!_IO._iOUnit.ReadDiBit((int)(AjinIO.IOModuleInfo.eADIAddress.ADI27)))
                     {
-                        Alarm.AlarmManager.Alarm((int)eDeviceAlarm.OctReadyFail);
+                        Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_IO_OCT_ERROR);
                     }
                 }
             }
@@ -418,20 +418,20 @@ namespace WeldingCommon.Sequences
 
             if (!_Chiller.IsActivated)
             {
-                Alarm.AlarmManager.Alarm((int)eDeviceAlarm.ChillerInit);
+                Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_CHILLER_DEACTIVATED);
                 return SequenceAction.Ok();
             }
 
             if (!_Chiller.GetConnected())
             {
-                Alarm.AlarmManager.Alarm((int)eDeviceAlarm.ChillerConnetFail);
+                Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_CHILLER_DISCONNECT);
             }
 
             // The alarm is raised when the running flag is true, so a true flag counts as the
             // fault condition.
             if (_Chiller.GetChillerRunningFlag())
             {
-                Alarm.AlarmManager.Alarm((int)eDeviceAlarm.ChillerRunningFail);
+                Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_CHILLER_ERROR);
             }
 
             if (_SequenceSetting.ChillerActivatedWithIO)
@@ -458,12 +458,12 @@ namespace WeldingCommon.Sequences
                     // input on raises its alarm.
                     if (_IO._iOUnit.ReadDiBit((int)(AjinIO.IOModuleInfo.eADIAddress.ADI30)))
                     {
-                        Alarm.AlarmManager.Alarm((int)eDeviceAlarm.LeakSensorAlarm1);
+                        Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_IO_LEAK_SENSOR_DETECT_SCANNER);
                     }
 
                     if (_IO._iOUnit.ReadDiBit((int)(AjinIO.IOModuleInfo.eADIAddress.ADI31)))
                     {
-                        Alarm.AlarmManager.Alarm((int)eDeviceAlarm.LeakSensorAlarm2);
+                        Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_IO_LEAK_SENSOR_DETECT_CHILLER);
                     }
                 }
             }
@@ -484,13 +484,13 @@ namespace WeldingCommon.Sequences
             }
             if (_IO == null)
             {
-                Alarm.AlarmManager.Alarm((int)eDeviceAlarm.IOCardNotFound);
+                Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_IO_IS_NULL);
                 return false;
             }
 
             if (!_IO.IsActivated)
             {
-                Alarm.AlarmManager.Alarm((int)eDeviceAlarm.IOCardInit);
+                Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_IO_DEACTIVATED);
                 return false;
             }
 

@@ -12,6 +12,12 @@ public abstract class CommonSequenceManager
     public static SeqMarkGrid _SeqMarkGrid;
     public static SeqScannerCalibration _SeqScannerCalibration;
     public static SeqUploadWeldingList _SeqUploadWeldingList;
+    public static SeqTeachingRun _SeqTeachingRun;
+    public static SeqScoutNormal _SeqScoutNormal;
+    public static SeqScoutFlyingVision _SeqScoutFlyingVision;
+    public static SeqReceiveCellInfo _SeqReceiveCellInfo;
+    public static SeqReportCellResult _SeqReportCellResult;
+    public static Main.SeqCheckWeldingComplete _SeqCheckWeldingComplete;
 
     /// <summary>
     /// Creates each sequence object only on first call; later calls reuse it and register a fresh
@@ -36,6 +42,46 @@ public abstract class CommonSequenceManager
             _SeqUploadWeldingList = new SeqUploadWeldingList();
         }
         register.Invoke(nameof(SeqUploadWeldingList), _SeqUploadWeldingList.Builder(), null);
+
+        // The teaching run embeds the upload builder, so it is registered after the upload. The
+        // screens and AlarmManager look all of these up by the class name.
+        if (_SeqTeachingRun == null)
+        {
+            _SeqTeachingRun = new SeqTeachingRun();
+        }
+        register.Invoke(nameof(SeqTeachingRun), _SeqTeachingRun.Builder(), null);
+
+        if (_SeqScoutNormal == null)
+        {
+            _SeqScoutNormal = new SeqScoutNormal();
+        }
+        register.Invoke(nameof(SeqScoutNormal), _SeqScoutNormal.Builder(), null);
+
+        if (_SeqScoutFlyingVision == null)
+        {
+            _SeqScoutFlyingVision = new SeqScoutFlyingVision();
+        }
+        register.Invoke(nameof(SeqScoutFlyingVision), _SeqScoutFlyingVision.Builder(), null);
+
+        if (_SeqReceiveCellInfo == null)
+        {
+            _SeqReceiveCellInfo = new SeqReceiveCellInfo();
+        }
+        register.Invoke(nameof(SeqReceiveCellInfo), _SeqReceiveCellInfo.Builder(), null);
+
+        if (_SeqReportCellResult == null)
+        {
+            _SeqReportCellResult = new SeqReportCellResult();
+        }
+        register.Invoke(nameof(SeqReportCellResult), _SeqReportCellResult.Builder(), null);
+
+        if (_SeqCheckWeldingComplete == null)
+        {
+            _SeqCheckWeldingComplete = new Main.SeqCheckWeldingComplete();
+        }
+        register.Invoke(CommonSequenceIds.SeqCheckWeldingComplete, _SeqCheckWeldingComplete.Builder(), null);
+
+        register.Invoke(CommonSequenceIds.AlarmMonitor, AlarmMonitoring.Builder(), null);
     }
 
     /// <summary>

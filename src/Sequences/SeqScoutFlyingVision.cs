@@ -10,7 +10,6 @@ using Matrox.MatroxImagingLibrary;
 using VisionCommon;
 using WeldingCommon.Alarm;
 using WeldingCommon.Sequences;
-using static WeldingCommon.Sequences.SeqWeldOnePass;
 
 namespace WeldingCommon.Sequences
 {

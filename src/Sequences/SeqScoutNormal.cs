@@ -10,8 +10,7 @@ using System.Linq;
 using System.Threading;
 using VisionCommon;
 using WeldingCommon.Alarm;
-using WeldingCommon.GUI;
-using WeldingCommon.Sequences.Utils;
+using GUI;
 using WeldingCommon.Settings;
 using WeldingCommon.Utils;
 
@@ -158,7 +157,7 @@ namespace WeldingCommon.Sequences
 
             // A new parent buffer is allocated on every run. RestoreDeviceStatus either frees it
             // or hands it over to the welding data, depending on the run mode.
-            MilCommon.MilEnvironment.Instance.AllocParentImage(_CamConfig, out scannerFieldImage_obj);
+            MilCommon.MilEnvironment.Instance.AllocParentImage(_CamConfig, ref scannerFieldImage_obj);
             _ScannerFieldImage = (MIL_ID)scannerFieldImage_obj;
 
             MainPage mainPage = CommonHelper.GetMainPage();
@@ -305,7 +304,7 @@ namespace WeldingCommon.Sequences
 
                 // 그랩해오기
                 object grabImaageFromCam = null;
-                _CameraAgent.GrabSync(_CameraDisplay, out grabImaageFromCam);
+                _CameraAgent.GrabSync(_CameraDisplay, ref grabImaageFromCam);
                 gsw.Stop();
                 Log.I($"Complete Grab No.{scoutNo + 1} Field Scan Image. Grab Completed : {gsw.ElapsedMilliseconds} msec");
 
@@ -347,7 +346,7 @@ namespace WeldingCommon.Sequences
                 _SystemParameter.ScannerFieldImageFile = scannerFieldImageFile;
                 ImageUtil.SaveFieldScanImageJPG(_ScannerFieldImage, _SystemParameter.ScannerFieldImageFile, 10, false);
 
-                context.Settings.Save("SystemParameterTELVINIX", _SystemParameter, $"{nameof(SeqScout)}");
+                context.Settings.Save("SystemParameterTELVINIX", _SystemParameter, $"{nameof(SeqScoutNormal)}");
             }
 
             return SequenceAction.Ok();

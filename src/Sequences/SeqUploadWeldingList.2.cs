@@ -6,7 +6,6 @@ using System.Windows.Controls;
 
 using Xceed.Wpf.Toolkit;
 
-using WeldingCommon.GUI.Pages.MainPage;
 using WeldingCommon.Settings;
 using WeldingCommon.Alarm;
 
@@ -28,7 +27,6 @@ using System.Threading;
 
 using static AuroraLBAD.Services.LBADDataService.s_JOB_INSPECT_RESULT;
 
-using WeldingCommon.Recipe;
 using WeldingCommon.Utils;
 
 namespace WeldingCommon.Sequences
@@ -215,7 +213,13 @@ namespace WeldingCommon.Sequences
             // With select-all, every object in the active layer is welded. Otherwise only the
             // canvas selection is used, and an empty selection is passed on as is. The list is
             // referenced, not copied, so later canvas edits show through.
-            if (_InitParam.IsObjectSelectAll)
+            // Screens that weld their own objects (laser-on dot, calibration crosses) hand them
+            // in as external objects; those are welded instead of the canvas objects.
+            if (_InitParam.IsUseExternalObjects)
+            {
+                _SelectedObjectList = _InitParam.ExternalObjects;
+            }
+            else if (_InitParam.IsObjectSelectAll)
             {
                 _SelectedObjectList = _ScannerCanvasUserCtrl.Model.ActiveLayer.Objects;
             }
@@ -250,13 +254,15 @@ namespace WeldingCommon.Sequences
             // device의 이름 받아오기
             var deviceNames = new List<string>() { "Scanner", "IO_Board" };
 
-            // use option
+            var rst = true;
+
+            // use option: the stream client is a service (context.Services), not a device, so
+            // its readiness is that InitDev found it there.
             if (_InitParam.UseStream)
             {
-                deviceNames.Add("StreamLBADClient");
+                rst &= _StreamLBADClient != null;
             }
 
-            var rst = true;
             // 모든 hw가 초기 설정 상태와 실제 hw가 연결되어 있는지를 판단
             foreach (var deviceName in deviceNames)
             {

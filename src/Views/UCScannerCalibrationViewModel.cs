@@ -228,7 +228,7 @@ namespace WeldingCommon.Views
          // calibration sequence as-is.
          _FovInfo = VisionRecipeManager.GetFovInfos().FirstOrDefault();
          _CameraDisplay = CameraDisplayManager.GetDisplay(_FovInfo, eDisplayType.LineGrab) as CameraDisplay;
-         _SeqTeachingRun = _Aurora.SequenceEntry["SeqComponentTeachingRun"];
+         _SeqTeachingRun = _Aurora.SequenceEntry["SeqTeachingRun"];
 
          // Both lists must exist before InitVariable, because the commands and the event handler
          // below index into VisionCorrectionList.

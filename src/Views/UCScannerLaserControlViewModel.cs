@@ -123,7 +123,7 @@ namespace WeldingCommon.Views
             _Laser = (_Aurora.DeviceManager["Laser"] as Laser);
             _LaserConfig = (_Aurora.DeviceManager.GetDeviceConfig(_Laser.DeviceId) as LaserConfig);
             _ScannerConfig = (_Aurora.DeviceManager.GetDeviceConfig(scannerId) as ScannerConfig);
-            _SeqTeachingRun = _Aurora.SequenceEntry["SeqComponentTeachingRun"];
+            _SeqTeachingRun = _Aurora.SequenceEntry["SeqTeachingRun"];
             IsUseMarkingOnTheFly = isUseMarkingOntheFly;
             // Runs before the commands and timer exist, so the defaults are in place before any
             // binding can fire a command.

@@ -120,7 +120,7 @@ namespace WeldingCommon.Views
             _Laser = _Aurora.DeviceManager["Laser"] as Laser;
             _IODevice = _Aurora.DeviceManager["IO_Board"] as IODevice;
             _LaserConfig = _Aurora.DeviceManager.GetDeviceConfig("Laser") as LaserConfig;
-            _SeqTeachingRun = _Aurora.SequenceEntry["SeqComponentTeachingRun"];
+            _SeqTeachingRun = _Aurora.SequenceEntry["SeqTeachingRun"];
 
             InitVariable();
 

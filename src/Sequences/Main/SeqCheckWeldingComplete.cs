@@ -11,7 +11,7 @@ namespace WeldingCommon.Sequences.Main
     /// </summary>
     public class SeqCheckWeldingComplete
     {
-        private static readonly Logger Log = new Logger(nameof(SeqExecutePlcBitInterface));  // 아우로라 로거
+        private static readonly Logger Log = new Logger(CommonSequenceIds.SeqExecutePlcBitInterface);  // 아우로라 로거
 
         private PLCController _PLC;                             // PLC 정보
 
