@@ -157,7 +157,7 @@ namespace WeldingCommon.Sequences
 
             // A new parent buffer is allocated on every run. RestoreDeviceStatus either frees it
             // or hands it over to the welding data, depending on the run mode.
-            MilCommon.MilEnvironment.Instance.AllocParentImage(_CamConfig, ref scannerFieldImage_obj);
+            MilCommon.MilEnvironment.Instance.AllocParentImage(_CamConfig, out scannerFieldImage_obj);
             _ScannerFieldImage = (MIL_ID)scannerFieldImage_obj;
 
             MainPage mainPage = CommonHelper.GetMainPage();
