@@ -28,7 +28,7 @@ namespace GUI
         {
             if (_ScoutFields == null)
             {
-                CamConfig camConfig = VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig(eCamId.WeldingCam.ToString()) as CamConfig;
+                CamConfig camConfig = VisionEnv.AuroraEnv.DeviceManager.GetDeviceConfig(eCamId.Cam0.ToString()) as CamConfig;
                 _ScoutFields = camConfig.ChildImage.ChildBufRowCols;
             }
             return _ScoutFields;
