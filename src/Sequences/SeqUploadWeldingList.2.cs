@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-using Xceed.Wpf.Toolkit;
 
 using WeldingCommon.Settings;
 using WeldingCommon.Alarm;
@@ -13,13 +12,11 @@ using CoreUnit.Scanner.UserControl.ScannerCanvas;
 using CoreUnit.Control.UserControl.Canvas;
 
 using AuroraLaserScanner;
-using AuroraLaserScanner.DrawObject;
 using AuroraLBAD.Services;
 using AuroraIO;
 
 using Aurora.Api;
 
-using OpenCvSharp;
 
 using System.Diagnostics;
 using System.IO;

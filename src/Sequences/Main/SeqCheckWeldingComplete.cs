@@ -173,7 +173,7 @@ namespace WeldingCommon.Sequences.Main
 
             int writeAddress = _InitParam.WeldingCompleteAddress;
 
-            _PLC.WriteBit(writeAddress, true);
+            _PLC.WriteBit((PLCController.eCommonBitOutput)writeAddress, true);
 
             Log.I($"Set PC Welding Complete On", nameof(SetPcWeldCompletOn));
 
@@ -187,8 +187,8 @@ namespace WeldingCommon.Sequences.Main
 
             // Waits for either PLC bit, because the PLC answers with an acknowledge or a
             // page-change request, not both in sequence.
-            Func<bool> checkFunc = () => _PLC.ReadBit(completeAckAddress).Item2 ||
-                                         _PLC.ReadBit(pageChangeRequestAddress).Item2;
+            Func<bool> checkFunc = () => _PLC.ReadBit((PLCController.eCommonBitInput)completeAckAddress).Item2 ||
+                                         _PLC.ReadBit((PLCController.eCommonBitInput)pageChangeRequestAddress).Item2;
 
             var result = context.RetryUntilSuccess(checkFunc, timeoutSeconds * 1000);
 
@@ -201,13 +201,13 @@ namespace WeldingCommon.Sequences.Main
 
             // The bits are read again after the wait. If both are on, the acknowledge wins and the
             // page request is ignored.
-            if (_PLC.ReadBit(completeAckAddress).Item2)
+            if (_PLC.ReadBit((PLCController.eCommonBitInput)completeAckAddress).Item2)
             {
                 Log.I($"Get PLC Weld Complete Ack On", nameof(CheckPlcWeldingComplete));
 
                 return SEQ_SET_PC_WELD_COMPLETE_OFF_WITH_END;
             }
-            else if (_PLC.ReadBit(pageChangeRequestAddress).Item2)
+            else if (_PLC.ReadBit((PLCController.eCommonBitInput)pageChangeRequestAddress).Item2)
             {
                 Log.I($"Get PLC Page Change Request On", nameof(CheckPlcWeldingComplete));
 
@@ -229,7 +229,7 @@ namespace WeldingCommon.Sequences.Main
 
             // Dropping our bit before waiting for the ack to clear keeps the rising/falling edge
             // handshake the PLC expects.
-            _PLC.WriteBit(writeAddress, false);
+            _PLC.WriteBit((PLCController.eCommonBitOutput)writeAddress, false);
 
             Log.I($"Set PC Weld Complete Off For End", nameof(SetPcWeldCompleteOffWithEnd));
 
@@ -249,7 +249,7 @@ namespace WeldingCommon.Sequences.Main
 
             // The step ends only after the PLC clears its ack, so the next cycle cannot see a
             // stale ack as an immediate answer.
-            Func<bool> checkFunc = () => !_PLC.ReadBit(getAddress).Item2;
+            Func<bool> checkFunc = () => !_PLC.ReadBit((PLCController.eCommonBitInput)getAddress).Item2;
 
             var result = context.RetryUntilSuccess(checkFunc, timeoutSeconds * 1000);
 
@@ -269,7 +269,7 @@ namespace WeldingCommon.Sequences.Main
         {
             int writeAddress = _InitParam.WeldingCompleteAddress;
 
-            _PLC.WriteBit(writeAddress, false);
+            _PLC.WriteBit((PLCController.eCommonBitOutput)writeAddress, false);
 
             Log.I($"Set PC Weld Complete Off For End", nameof(SetPcWeldCompleteOffWithRetry));
 
@@ -288,7 +288,7 @@ namespace WeldingCommon.Sequences.Main
 
             // The page number is read before page-change-complete is raised, so it is captured
             // while the PLC still holds the request.
-            short pageNo = _PLC.ReadWord(pageNoAddress).Item2;
+            short pageNo = _PLC.ReadWord((PLCController.eCommonWordInput)pageNoAddress).Item2;
 
             context.PutValue(ContextKey.KEY_SEQUENCE_PAGE_NO, pageNo);
 
@@ -298,7 +298,7 @@ namespace WeldingCommon.Sequences.Main
 
             // Raised only after the page number is stored; the PLC takes this bit as confirmation
             // that the page was read.
-            _PLC.WriteBit(writeAddress, true);
+            _PLC.WriteBit((PLCController.eCommonBitOutput)writeAddress, true);
 
             Log.I($"Set PC Page Change Complete On", nameof(SetPcPageChangeCompleteOn));
 
@@ -311,7 +311,7 @@ namespace WeldingCommon.Sequences.Main
 
             // The PC keeps page-change-complete on until the PLC clears its request; clearing it
             // earlier could leave the PLC waiting.
-            Func<bool> checkFunc = () => !_PLC.ReadBit(getAddress).Item2;
+            Func<bool> checkFunc = () => !_PLC.ReadBit((PLCController.eCommonBitInput)getAddress).Item2;
 
             var result = context.RetryUntilSuccess(checkFunc, timeoutSeconds * 1000);
 
@@ -331,7 +331,7 @@ namespace WeldingCommon.Sequences.Main
         {
             int needPageSelAddress = _InitParam.PageChangeCompleteAddress;
 
-            _PLC.WriteBit(needPageSelAddress, false);
+            _PLC.WriteBit((PLCController.eCommonBitOutput)needPageSelAddress, false);
 
             Log.I($"Set PC Page Change Complete Off", nameof(SetPcPageChangeCompleteOff));
 

@@ -29,7 +29,7 @@ namespace VisionCommon
 
     public interface IRunParam { }
 
-    public class PatternResult
+    public partial class PatternResult
     {
         public bool IsFound { get; set; }
         public DoublePoint Position { get; set; } = new DoublePoint();
