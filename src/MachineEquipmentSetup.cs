@@ -1,0 +1,68 @@
+using Aurora.Api;
+using Aurora.Api.Manager;
+using WeldingCommon.Alarm;
+using WeldingCommon.Devices;
+using WeldingCommon.Sequences;
+using WeldingCommon.Settings;
+using WeldingCommon.Vision.Factory;
+
+namespace WeldingCommon
+{
+    /// <summary>
+    /// The machine's setup, the class the host creates. To what the common hooks do it adds what the
+    /// module's code looks up and nothing else registers or starts: the alarm manager, the sequences
+    /// under their ids, the vision views, and the monitor sequences that SequenceSetting switches on.
+    /// </summary>
+    public class MachineEquipmentSetup : CommonEquipmentSetup
+    {
+        private readonly MachineSequenceManager _SequenceManager = new MachineSequenceManager();
+
+        public override void RegisterDevices(IDeviceRegistry registry)
+        {
+            base.RegisterDevices(registry);
+
+            // After the devices are registered, so that it finds the "PLC", and before any of them
+            // is activated or any sequence runs, so that every alarm raised has its manager.
+            AlarmManager.Init(AuroraEnv);
+        }
+
+        public override void RegisterSequences(SequenceRegister register)
+        {
+            base.RegisterSequences(register);
+            _SequenceManager.Register(AuroraEnv, register);
+            register.Invoke(CommonSequenceIds.PLCMonitor, PLCMonitor.Builder(), null);
+            register.Invoke(CommonSequenceIds.AlarmMonitor, AlarmMonitoring.Builder(), null);
+        }
+
+        public override void RegisterViews(IViewManager manager)
+        {
+            // The styles are merged first: the screens created after them use them.
+            base.RegisterViews(manager);
+            VisionFactory.RegisterViews(manager);
+        }
+
+        /// <summary>
+        /// After boot, starts the monitor sequences that the "Sequence" setting switches on.
+        /// </summary>
+        public override void OnStartUp()
+        {
+            base.OnStartUp();
+
+            SequenceSetting sequenceSetting = AuroraEnv.SettingEntry[CommonSettingIds.Sequence] as SequenceSetting;
+            if (sequenceSetting.PlcMonitor)
+                AuroraEnv.SequenceEntry[CommonSequenceIds.PLCMonitor].Start(null);
+            if (sequenceSetting.AlarmMonitor)
+                AuroraEnv.SequenceEntry[CommonSequenceIds.AlarmMonitor].Start(null);
+        }
+
+        /// <summary>
+        /// Stops the monitor sequences before the devices they watch are deactivated.
+        /// </summary>
+        public override void OnShutDown()
+        {
+            AuroraEnv.SequenceEntry[CommonSequenceIds.PLCMonitor].Stop();
+            AuroraEnv.SequenceEntry[CommonSequenceIds.AlarmMonitor].Stop();
+            base.OnShutDown();
+        }
+    }
+}
