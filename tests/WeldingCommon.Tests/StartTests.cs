@@ -1,0 +1,58 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Aurora;
+using Aurora.Api;
+using Aurora.Api.Manager;
+using WeldingCommon.Settings;
+using Xunit;
+
+namespace WeldingCommon.Tests
+{
+    /// <summary>
+    /// The start HostRun makes, in-process: the machine's setup on the host stand-in's environment, its hooks in
+    /// the host's order (the WPF one, RegisterViews, left out), activation, start-up and shutdown.
+    /// </summary>
+    public class StartTests
+    {
+        [Fact]
+        public void Start_RegistersWhatTheModuleLooksUp_ActivatesStartsMonitorsAndShutsDown()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "StartTests_" + Guid.NewGuid().ToString("N"));
+            AuroraEnvironment env = new AuroraEnvironment(dir);
+            MachineEquipmentSetup setup = new MachineEquipmentSetup { AuroraEnv = env };
+            env.Settings.Register("Equipment", new EquipmentInfo { Name = setup.GetEquipmentName() }, null);
+
+            setup.RegisterSettings(env.Settings.Registrar);
+            setup.RegisterDevices(env.Devices);
+            setup.RegisterModels(env.Registrations.ModelRegister);
+            setup.RegisterRecipes(env.Registrations.RecipeRegister);
+            setup.RegisterIngredients(env.Registrations.IngredientsRegister);
+            setup.RegisterSequences(env.Sequences.Registrar);
+            setup.RegisterServices(env.Services);
+            setup.RegisterLanguageResource(env.Registrations.LangResourceRegister);
+            setup.RegisterShortcuts(env.Registrations.ShortcutRegister);
+
+            Assert.Subset(env.Settings.Ids.ToHashSet(), new[] { CommonSettingIds.SystemParameter, CommonSettingIds.LaserPowerCalParam,
+                CommonSettingIds.Sequence, CommonSettingIds.DoorInterlock, CommonSettingIds.RmsDatas, CommonSettingIds.UploadDatas }.ToHashSet());
+            Assert.Subset(env.Devices.Entries.Select(e => e.Id).ToHashSet(), new[] { CommonDeviceIds.Scanner, CommonDeviceIds.SmcChiller,
+                CommonDeviceIds.Light }.ToHashSet());
+            Assert.Subset(env.Sequences.Ids.ToHashSet(), new[] { CommonSequenceIds.SeqMarkGrid, CommonSequenceIds.SeqScannerCalibration,
+                CommonSequenceIds.SeqUploadWeldingList, CommonSequenceIds.PLCMonitor, CommonSequenceIds.AlarmMonitor }.ToHashSet());
+
+            setup.ActivateDevices().Wait();
+            Assert.All(env.DeviceManager.GetDevices(), d => Assert.True(d.IsActivated, d.DeviceId));
+
+            setup.OnStartUp();
+            Assert.True(Status.BOOT_COMPLETED);
+            Assert.Equal(SequenceRunState.Run, env.SequenceEntry[CommonSequenceIds.PLCMonitor].RunState);
+            Assert.Equal(SequenceRunState.Run, env.SequenceEntry[CommonSequenceIds.AlarmMonitor].RunState);
+
+            setup.OnShutDown();
+            Assert.True(env.Sequences.Get(CommonSequenceIds.PLCMonitor).Wait(5000));
+            Assert.True(env.Sequences.Get(CommonSequenceIds.AlarmMonitor).Wait(5000));
+            Assert.All(env.DeviceManager.GetDevices(), d => Assert.False(d.IsActivated, d.DeviceId));
+        }
+    }
+}
