@@ -80,8 +80,6 @@ public abstract class CommonSequenceManager
             _SeqCheckWeldingComplete = new Main.SeqCheckWeldingComplete();
         }
         register.Invoke(CommonSequenceIds.SeqCheckWeldingComplete, _SeqCheckWeldingComplete.Builder(), null);
-
-        register.Invoke(CommonSequenceIds.AlarmMonitor, AlarmMonitoring.Builder(), null);
     }
 
     /// <summary>

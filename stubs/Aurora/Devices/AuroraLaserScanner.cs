@@ -218,7 +218,7 @@ namespace AuroraLaserScanner
         public int SetJumpSpeed(double speed) => Cmd(nameof(SetJumpSpeed), speed);
         public int SetJumpSpeedCtrl(double speed) => Cmd(nameof(SetJumpSpeedCtrl), speed);
         public int SetMarkSpeed(double speed) => Cmd(nameof(SetMarkSpeed), speed);
-        public int JumpAbs(double x, double y, eFunctionType type = eFunctionType.NORMAL) => Cmd(nameof(JumpAbs), x, y, type);
+        public int JumpAbs(double posX, double posY, eFunctionType type = eFunctionType.NORMAL) => Cmd(nameof(JumpAbs), posX, posY, type);
         public int JumpRel(double dx, double dy, eFunctionType type = eFunctionType.NORMAL) => Cmd(nameof(JumpRel), dx, dy, type);
         public int MarkAbs(double x, double y) => Cmd(nameof(MarkAbs), x, y);
         public int ArcAbs(double centerX, double centerY, double sweepAngle) => Cmd(nameof(ArcAbs), centerX, centerY, sweepAngle);
