@@ -4,8 +4,8 @@
 // is handed to the next node, an action returning null ends the run, a decision names the next node among its
 // flows (or "#FINAL#", or null to end), a sub-sequence runs its own builder with the result before it as its
 // InitParam. Stop and EmergencyStop end the run at the next node boundary (OnStopped / OnForceError); an
-// exception in a node ends it through OnForceError. The completion callback gets the last result handed to
-// Final, or null when the run did not reach it.
+// exception in a node ends it through OnForceError (what a handler throws is logged, the run still ends). The
+// completion callback gets the last result handed to Final, or null when the run did not reach it.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -401,17 +401,30 @@ namespace Aurora.Api
             {
                 error = e.Message;
                 if (context.Emergency)
-                    builder.ForceError?.Invoke(context, e.Message);
+                    RunHandler(context, () => builder.ForceError?.Invoke(context, e.Message));
                 else
-                    builder.Stopped?.Invoke(context);
+                    RunHandler(context, () => builder.Stopped?.Invoke(context));
                 return null;
             }
             catch (Exception e)
             {
                 error = e.Message;
                 Log.E($"{context.SequenceId}: {current}: {e}");
-                builder.ForceError?.Invoke(context, e.Message);
+                RunHandler(context, () => builder.ForceError?.Invoke(context, e.Message));
                 return null;
+            }
+        }
+
+        /// <summary>Runs OnStopped or OnForceError: what the handler throws is logged, and the run still ends with its error.</summary>
+        private static void RunHandler(SequenceContext context, Action handler)
+        {
+            try
+            {
+                handler();
+            }
+            catch (Exception e)
+            {
+                Log.E($"{context.SequenceId}: stop/error handler: {e}");
             }
         }
 
