@@ -35,6 +35,7 @@ namespace WeldingCommon.Tests
     {
         private readonly string _Dir;
         private readonly AuroraEnvironment _Env;
+        private readonly IAuroraEnvironment _VisionEnvBefore = VisionEnv.AuroraEnv;
         private readonly SystemParameter _SystemParameter = new SystemParameter { WeldLinesTaskTimeOut = 5, ScannerFieldImageFile = "before" };
 
         private class AlarmBinding : AlarmManager
@@ -59,6 +60,7 @@ namespace WeldingCommon.Tests
 
         public void Dispose()
         {
+            VisionEnv.AuroraEnv = _VisionEnvBefore;
             foreach (Device device in _Env.DeviceManager.GetDevices())
                 device.Deactivate();
             try { Directory.Delete(_Dir, true); } catch (IOException) { }
@@ -109,17 +111,21 @@ namespace WeldingCommon.Tests
             var recipe = new FovRecipe { FovInfo = fov };
             recipe.MainPatterns.Add(new PatternInfo { PatternId = "Cal0", PatternClass = "MachinePattern_A", FovId = "FOV1" });
             recipe.MainPatterns.Add(new PatternInfo { PatternId = "Cal1", PatternClass = "MachinePattern_A", FovId = "FOV1" });
-            RecipeFileManager.Recipe = new VisionRecipe();
             RecipeFileManager.Recipe.FovRecipes.Add(recipe);
             var items = new List<UpdateDataGridItem>();
-            using (_Env.EventObservable.AsObservable(CommonSequenceIds.SeqScannerCalibration).Subscribe(m => items.Add((UpdateDataGridItem)m.Param)))
+            try
             {
+                using var events = _Env.EventObservable.AsObservable(CommonSequenceIds.SeqScannerCalibration).Subscribe(m => items.Add((UpdateDataGridItem)m.Param));
                 var result = Seq(CommonSequenceIds.SeqScannerCalibration).Run(new SeqScannerCalibration_InitParam
                 {
                     FovInfo = fov, IsVisionCalibration = true, ColumnCount = 2, RowCount = 2, UnitLength = 10, CheckOffset = 0.05,
                 });
 
                 Assert.True(((SeqScannerCalibration_OutParam)result.Param).Success);
+            }
+            finally
+            {
+                RecipeFileManager.Recipe.FovRecipes.Remove(recipe);
             }
 
             // The camera refuses every grab, the machine's pattern finds nothing in it, so each point gets a zero
