@@ -35,7 +35,11 @@ namespace WeldingCommon.Tests
     {
         private readonly string _Dir;
         private readonly AuroraEnvironment _Env;
+        // The vision state is static: the tests leave it as they found it.
+        private static readonly System.Reflection.FieldInfo _RecipeLoaded = typeof(VisionRecipeManager).GetField("_loaded", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
         private readonly IAuroraEnvironment _VisionEnvBefore = VisionEnv.AuroraEnv;
+        private readonly VisionRecipe _RecipeBefore = RecipeFileManager.Recipe;
+        private readonly object _RecipeLoadedBefore = _RecipeLoaded.GetValue(null);
         private readonly SystemParameter _SystemParameter = new SystemParameter { WeldLinesTaskTimeOut = 5, ScannerFieldImageFile = "before" };
 
         private class AlarmBinding : AlarmManager
@@ -61,6 +65,8 @@ namespace WeldingCommon.Tests
         public void Dispose()
         {
             VisionEnv.AuroraEnv = _VisionEnvBefore;
+            RecipeFileManager.Recipe = _RecipeBefore;
+            _RecipeLoaded.SetValue(null, _RecipeLoadedBefore);
             foreach (Device device in _Env.DeviceManager.GetDevices())
                 device.Deactivate();
             try { Directory.Delete(_Dir, true); } catch (IOException) { }
@@ -107,25 +113,20 @@ namespace WeldingCommon.Tests
         {
             Scanner scanner = AddScanner();
             (FovInfo fov, _) = AddCamera();
-            VisionRecipeManager.EnsureLoaded();
             var recipe = new FovRecipe { FovInfo = fov };
             recipe.MainPatterns.Add(new PatternInfo { PatternId = "Cal0", PatternClass = "MachinePattern_A", FovId = "FOV1" });
             recipe.MainPatterns.Add(new PatternInfo { PatternId = "Cal1", PatternClass = "MachinePattern_A", FovId = "FOV1" });
-            RecipeFileManager.Recipe.FovRecipes.Add(recipe);
+            RecipeFileManager.Recipe = new VisionRecipe { FovRecipes = { recipe } };
+            _RecipeLoaded.SetValue(null, true);
             var items = new List<UpdateDataGridItem>();
-            try
+            using (_Env.EventObservable.AsObservable(CommonSequenceIds.SeqScannerCalibration).Subscribe(m => items.Add((UpdateDataGridItem)m.Param)))
             {
-                using var events = _Env.EventObservable.AsObservable(CommonSequenceIds.SeqScannerCalibration).Subscribe(m => items.Add((UpdateDataGridItem)m.Param));
                 var result = Seq(CommonSequenceIds.SeqScannerCalibration).Run(new SeqScannerCalibration_InitParam
                 {
                     FovInfo = fov, IsVisionCalibration = true, ColumnCount = 2, RowCount = 2, UnitLength = 10, CheckOffset = 0.05,
                 });
 
                 Assert.True(((SeqScannerCalibration_OutParam)result.Param).Success);
-            }
-            finally
-            {
-                RecipeFileManager.Recipe.FovRecipes.Remove(recipe);
             }
 
             // The camera refuses every grab, the machine's pattern finds nothing in it, so each point gets a zero
