@@ -12,7 +12,6 @@ using System.Windows.Input;
 using VisionCommon;
 using WeldingCommon.CustomControl;
 using WeldingCommon.Settings;
-using WeldingCommon.Types;
 using WeldingCommon.Utils;
 using WeldingCommon.Vision;
 using WeldingCommon.Vision.Factory;
@@ -399,6 +398,11 @@ namespace WeldingCommon
             register.Invoke(
                 "RmsDatas",
                 new SettingRmsDataList(),
+                null);
+
+            register.Invoke(
+                "UploadDatas",
+                new SettingUploadDataList(),
                 null);
 
             VisionFactory.RegisterSetting(AuroraEnv, register);

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using VisionCommon;
-using WeldingCommon.Arch;
 using WeldingCommon.Devices.Laser;
 using WeldingCommon.Settings;
 
@@ -120,7 +119,7 @@ namespace WeldingCommon.Data
 
 		public WeldingData()
 		{
-			var aurora = Application.Current.AuroraEnv();
+			var aurora = Status.AuroraEnv;
 			SettingUploadDataList settings = aurora.SettingEntry["UploadDatas"] as SettingUploadDataList;
 
 			foreach (var item in settings.PlcUploadList)
