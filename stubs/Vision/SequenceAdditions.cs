@@ -8,7 +8,7 @@ using Matrox.MatroxImagingLibrary;
 
 namespace VisionCommon
 {
-    public enum eDisplayType { Cross, SCOUT, ScoutNormal }
+    public enum eDisplayType { Cross, SCOUT, ScoutNormal, AutoRun, CalibrationView, ChildImage, FOV, LineGrab, Manual, RCC }
 
     public enum eFoundStatus { NotFound, Found }
 
