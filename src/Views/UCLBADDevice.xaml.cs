@@ -1,11 +1,8 @@
 using Aurora;
-using Aurora.Api.Control;
 using Aurora.Api.Manager;
-using Aurora.Util;
 using Aurora.View;
 using AuroraIO;
 using AuroraLBAD;
-using AuroraLBAD.Device;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,13 +1,10 @@
 using Aurora;
 using Aurora.Api;
-using Aurora.Api.Control;
 using Aurora.Api.Manager;
 using Aurora.Api.Services;
-using Aurora.Util;
 using Aurora.View;
 using AuroraIO;
 using AuroraLBAD;
-using AuroraLBAD.Device;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,6 +1,5 @@
 using Aurora;
 using Aurora.Api;
-using Aurora.Api.Auto;
 using Aurora.Api.Devices;
 using Aurora.Api.Manager;
 using Aurora.View;

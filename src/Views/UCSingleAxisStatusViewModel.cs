@@ -3,8 +3,6 @@ using Aurora.Api;
 using Aurora.Api.Devices;
 using Aurora.Api.Manager;
 using Aurora.View;
-using LiveCharts;
-using LiveCharts.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Windows.Input;

@@ -218,7 +218,7 @@ namespace WeldingCommon.Views
 
             // The main page must already exist when this view model is built, because the teaching
             // canvas is taken from it once and kept.
-            GUI.MainPage mp = CommonHelper.GetMainPage();
+            global::GUI.MainPage mp = CommonHelper.GetMainPage();
             _ScannerCanvasUserCtrl = mp.ScannerCanvasCtrlTeaching;
             #endregion
 
@@ -240,6 +240,7 @@ namespace WeldingCommon.Views
             #region 명령 생성
             // No can-execute predicate is passed, so these commands stay enabled while a sequence
             // runs; the RunState checks in the handlers are the only guard against starting twice.
+            CMD_VisibleChanged = new DelegateCommand(o => { });
             CMD_RunSeqMarkGrid = new DelegateCommand(PerformCmdRunSeqMarkGrid);
             CMD_RunSeqScannerCalibration = new DelegateCommand(PerformCmdRunSeqScannerCalibration);
             CMD_RunSeqReceiveCellInfo = new DelegateCommand(PerformCmdRunSeqReceiveCellInfo);

@@ -222,7 +222,7 @@ namespace CoreUnit.Control.UserControl.Canvas
 namespace CoreUnit.Scanner.UserControl.ScannerCanvas
 {
     // The canvas's objects: the active layer's and the selection.
-    public class CanvasModel
+    public partial class CanvasModel
     {
         public CanvasLayer ActiveLayer { get; } = new CanvasLayer();
         public List<IDrawObject> SelectedObjects { get; set; } = new List<IDrawObject>();
