@@ -1,31 +1,36 @@
-// Stand-in for the host framework's toasts and message boxes (Aurora.View.MessageUtil, Aurora.View.MessageDialog):
-// no window is shown; each message is kept (kind, title, text) and logged, and a question gets the answer the
-// operator has set in Answer (Yes unless set).
+// Stand-in for the host framework's message boxes and toasts (Aurora.View.MessageUtil, MessageDialog): each message
+// is written to the console and kept in Shown (kind, title, text) for the host to read back; a Yes/No question is
+// answered by Answer, which the operator side (a host or a test) sets beforehand.
+using System;
 using System.Collections.Generic;
-using System.Windows;
 using Aurora.Api;
 
 namespace Aurora.View
 {
     public static partial class MessageUtil
     {
-        private static readonly Logger Log = new Logger("MessageUtil");
+        public static readonly List<(string Kind, string Title, string Text)> Shown = new List<(string, string, string)>();
 
-        public static List<(string Kind, string Title, string Text)> Shown { get; } = new List<(string, string, string)>();
-
+        /// <summary>The operator's answer to the next Yes/No question.</summary>
         public static bool Answer { get; set; } = true;
 
         internal static void Keep(string kind, string title, string text, Logger log = null)
         {
             lock (Shown)
                 Shown.Add((kind, title, text));
-            (log ?? Log).I($"{kind} {title}: {text}");
+            Console.WriteLine($"[{kind}] {title}: {text}");
+            if (kind == "Error") log?.E(text);
+            else if (kind == "Warning") log?.W(text);
+            else log?.I(text);
         }
 
-        public static void ShowWarningToast(string text, Logger Log = null) => Keep("Warning", null, text, Log);
-        public static void ShowErrorToast(string text, Logger Log = null) => Keep("Error", null, text, Log);
-        public static void ShowSuccessToast(string text, Logger Log = null) => Keep("Success", null, text, Log);
         public static void CreateAndShowMessageDialog(string title, string message) => Keep("Dialog", title, message);
+
+        public static void ShowErrorToast(string text, Logger Log = null) => Keep("Error", "", text, Log);
+
+        public static void ShowWarningToast(string text, Logger Log = null) => Keep("Warning", "", text, Log);
+
+        public static void ShowSuccessToast(string text, Logger Log = null) => Keep("Success", "", text, Log);
 
         public static bool ShowYesNoMessageDialog(string title, string message)
         {
@@ -36,16 +41,25 @@ namespace Aurora.View
 
     public static partial class MessageDialog
     {
-        public enum Type { Default, YesOrNo }
-
-        public enum Result { None, Ok, Yes, No }
-
-        public static Result Show(Window owner, string title, string message, Type type)
+        public enum Type
         {
-            MessageUtil.Keep(type.ToString(), title, message);
-            if (type == Type.Default)
-                return Result.Ok;
-            return MessageUtil.Answer ? Result.Yes : Result.No;
+            Default,
+            YesNo,
+            YesOrNo = YesNo,
+        }
+
+        public enum Result
+        {
+            None,
+            Ok,
+            Yes,
+            No,
+        }
+
+        public static Result Show(System.Windows.Window owner, string title, string message, Type type = Type.Default)
+        {
+            MessageUtil.Keep(type == Type.Default ? "Dialog" : "YesNo", title, message);
+            return type == Type.Default ? Result.Ok : MessageUtil.Answer ? Result.Yes : Result.No;
         }
     }
 }
