@@ -1,4 +1,4 @@
-namespace WeldingCommon.GUI
+namespace GUI
 {
     /// <summary>
     /// Process-wide objects of the module's application code.

@@ -6,7 +6,7 @@ namespace WeldingCommon.Utils
     /// Hands out the one main page the teaching screen hosts, so sequences and view models reach its
     /// canvases and scout fields.
     /// </summary>
-    public static class CommonHelper
+    public static partial class CommonHelper
     {
         private static MainPage _MainPage;
 

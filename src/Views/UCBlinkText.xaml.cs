@@ -6,6 +6,7 @@ using System.Windows.Media;
 using System.Globalization;
 using System.Windows.Threading;
 using static Aurora.View.NotifyPropertyChangedBase; 
+using Aurora.View;
 
 namespace WeldingCommon.Views
 {

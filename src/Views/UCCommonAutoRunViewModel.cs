@@ -3,7 +3,7 @@ using Aurora.Api;
 
 namespace WeldingCommon.Views
 {
-    public class UCCommonAutoRunViewModel : View.NotifyPropertyChangedBase
+    public class UCCommonAutoRunViewModel : Aurora.View.NotifyPropertyChangedBase
     {
         protected readonly IAuroraEnvironment _Aurora;
         private readonly Logger Log = new Logger("UCCommonAutoRunViewModel");

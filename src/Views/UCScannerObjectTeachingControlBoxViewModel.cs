@@ -13,7 +13,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using VisionCommon;
-using WeldingCommon.Forms.Dialogs;
 using WeldingCommon.Models;
 using WeldingCommon.Sequences;
 using WeldingCommon.Settings;

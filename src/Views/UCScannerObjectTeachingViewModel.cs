@@ -9,15 +9,11 @@ using Aurora.Framework.Core;
 using Aurora.View;
 using Aurora.View.DataControl;
 using Aurora.View.RecipeCollection;
-using Aurora.View.Test;
-using Aurora.View.Test.ViewModel;
 using CoreUnit.Scanner.UserControl.ScannerCanvas;
 using DB.Recipe;
-using WeldingCommon.ChillerControl;
 using WeldingCommon.Devices;
 using WeldingCommon.Utils;
 using WeldingCommon.Utils.Diff;
-using CoreUnit.Scanner.UserControl.ScannerObject;
 
 namespace WeldingCommon.Views
 {

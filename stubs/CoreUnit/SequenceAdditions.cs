@@ -233,7 +233,7 @@ namespace CoreUnit.Scanner.UserControl.ScannerCanvas
         public List<IDrawObject> Objects { get; set; } = new List<IDrawObject>();
     }
 
-    public class CanvasView
+    public partial class CanvasView
     {
         public CanvasView(CanvasModel model) { Model = model; }
         public CanvasModel Model { get; }
@@ -261,7 +261,7 @@ namespace CoreUnit.Scanner.UserControl.ScannerCanvas
         public uint JumpDelay { get; set; }
         public uint MarkDelay { get; set; }
         public uint PolygonDelay { get; set; }
-        public uint SpotShotTime { get; set; }
+        public double SpotShotTime { get; set; }
         public double WobbelTransversal { get; set; }
         public double WobbelLongditudinal { get; set; }
         public double WobbelFrequency { get; set; }

@@ -2,7 +2,7 @@
 // VisionCommonUI.MessageBoxUtil): the host registers the token type as a language resource.
 namespace VisionCommonUI.Resources
 {
-    public static class StrTokens
+    public static partial class StrTokens
     {
         public static string MSG_E_NoMilLicense => "No valid MIL license.";
         public static string MSG_E_DigitizerInitError => "Digitizer initialization failed.";
@@ -16,7 +16,7 @@ namespace VisionCommonUI.Resources
 
 namespace VisionCommonUI
 {
-    public static class MessageBoxUtil
+    public static partial class MessageBoxUtil
     {
         /// <summary>Logs the error and shows it in a WPF message box where WPF runs.</summary>
         public static void ShowMessageBoxError(string message)
