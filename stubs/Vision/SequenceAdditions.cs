@@ -51,7 +51,7 @@ namespace VisionCommon
         public static void ClearAllGraphics(this ICameraDisplay cameraDisplay) => (cameraDisplay as SequenceCameraDisplay)?.Graphics.Clear();
     }
 
-    public class FovPatternAgent : PatternAgentBase { }
+    public class SubSysPatternAgent : PatternAgentBase { }
 
     // One pattern agent per sub-system.
     public static class FovPatternAgentManager
@@ -62,7 +62,7 @@ namespace VisionCommon
         {
             string key = $"{subSysInfo.UnitId}/{subSysInfo.SubSysId}";
             lock (_Agents)
-                return _Agents.TryGetValue(key, out var agent) ? agent : _Agents[key] = new FovPatternAgent();
+                return _Agents.TryGetValue(key, out var agent) ? agent : _Agents[key] = new SubSysPatternAgent();
         }
     }
 
