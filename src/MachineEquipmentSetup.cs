@@ -1,9 +1,13 @@
 using Aurora.Api;
 using Aurora.Api.Manager;
+using Aurora.View;
+using AuroraLaserScanner;
 using WeldingCommon.Alarm;
 using WeldingCommon.Devices;
+using WeldingCommon.Models;
 using WeldingCommon.Sequences;
 using WeldingCommon.Settings;
+using WeldingCommon.Views;
 using WeldingCommon.Vision.Factory;
 
 namespace WeldingCommon
@@ -26,6 +30,16 @@ namespace WeldingCommon
             AlarmManager.Init(AuroraEnv);
         }
 
+        /// <summary>
+        /// Each model holds its equipment-specific item, which the model editor edits and the
+        /// teaching run reads.
+        /// </summary>
+        public override void RegisterModels(ModelRegister register)
+        {
+            base.RegisterModels(register);
+            register.Invoke(CommonModelIds.EquipmentSpecificModel, new EquipmentSpecificModel(), null, false);
+        }
+
         public override void RegisterSequences(SequenceRegister register)
         {
             base.RegisterSequences(register);
@@ -39,6 +53,20 @@ namespace WeldingCommon
             // The styles are merged first: the screens created after them use them.
             base.RegisterViews(manager);
             VisionFactory.RegisterViews(manager);
+
+            // ===== Screens 1: scanner operation, teaching, model editor and auto run =====
+            ScannerConfig scannerConfig = AuroraEnv.DeviceManager.GetDeviceConfig(CommonDeviceIds.Scanner) as ScannerConfig;
+            var manual = new MainMenu(CommonViewIds.Manual, MenuIcon.GetMenuIcon(eMenuIcon.Manual));
+            manual.AddSubMenu(CommonViewIds.ScannerOperation, new UCManualScannerOperation(new UCManualScannerOperationViewModel(AuroraEnv, CommonDeviceIds.Scanner, scannerConfig?.UseMarkingOnTheFly ?? false)));
+            manager.RegisterMainMenu(manual);
+            var recipe = new MainMenu(CommonViewIds.Recipe, MenuIcon.GetMenuIcon(eMenuIcon.Recipe));
+            recipe.AddSubMenu(CommonViewIds.Teaching, new UCScannerObjectTeaching(AuroraEnv));
+            recipe.AddSubMenu(CommonViewIds.ModelEditor, new UCModelEditor(new UCModelEditorViewModel(AuroraEnv), UCModelEditor.CreateEquipmentSpecificEditor));
+            manager.RegisterMainMenu(recipe);
+            var autoRun = new MainMenu(CommonViewIds.AutoRun, MenuIcon.GetMenuIcon(eMenuIcon.Manual));
+            autoRun.AddSubMenu(CommonViewIds.AutoRun, new UCCommonAutoRun { DataContext = new UCCommonAutoRunViewModel(AuroraEnv, CommonSequenceIds.SeqAutoRun) });
+            manager.RegisterMainMenu(autoRun);
+            // ===== end of Screens 1 =====
         }
 
         /// <summary>

@@ -254,8 +254,9 @@ namespace WeldingCommon.Views
         private void PerformCmdJogMove(object commandParameter)
         {
             // Manual jogs are refused while the automatic sequence is running so they cannot
-            // disturb an ongoing weld.
-            SequenceRunState seqAutoRunState = _Aurora.SequenceEntry["SeqAutoRun"].RunState;
+            // disturb an ongoing weld. The machine's setup registers its auto run under
+            // CommonSequenceIds.SeqAutoRun; a machine without one never blocks.
+            SequenceRunState? seqAutoRunState = _Aurora.SequenceEntry["SeqAutoRun"]?.RunState;
             if (seqAutoRunState == SequenceRunState.Busy) return;
 
             string strJogMode = (string)commandParameter;
