@@ -16,7 +16,6 @@ namespace WeldingCommon.Devices
     using AuroraMXComponent;
     using AuroraPLC;
     using AuroraPLC.Utils;
-    using AuroraUIComponent;
     using WeldingCommon.Data;
     using WeldingCommon.Alarm;
     using WeldingCommon.Utils;
@@ -159,11 +158,11 @@ namespace WeldingCommon.Devices
                 return;
             }
 
-            // IsChangedBoolMonitoring is keyed by name. It publishes on any change, rising or
-            // falling, so releasing the request also raises a start event.
+            // IsChangedBoolMonitoring is keyed by name and reports any change: the rise of the
+            // request asks for the start, its release for the stop.
             if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStart", block))
             {
-                EventPublisher.Publish(new EventMessage("PLC", "EventAutoRunStartRequest"));
+                EventPublisher.Publish(new EventMessage("PLC", block ? "EventAutoRunStartRequest" : "EventAutoRunStopRequest"));
             }
 
             if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStop", go))
@@ -212,8 +211,8 @@ namespace WeldingCommon.Devices
                     updateLiveWait = true;
                 }
 
-                // Livetimer starts as DateTime.MinValue, so before the first toggle this alarm
-                // fires on every tick. The alarm is raised each tick while the condition holds.
+                // DoActivate starts Livetimer at the activation time, so the first 10 s give the PLC
+                // time to toggle. The alarm is raised each tick while the condition holds.
                 if (DateTime.Now.Subtract(Livetimer).TotalMilliseconds > 10 * 1000)
                 {
                     AlarmManager.Alarm(210002, true, true);
@@ -232,6 +231,7 @@ namespace WeldingCommon.Devices
             // The value is in microseconds: 100000 µs gives a 100 ms tick. The timer starts before
             // base activation, so ticks can come before the link is up.
             this._monitorPlcInterfaceMap.UpdateRateUS = 100000;
+            this.Livetimer = DateTime.Now;
             this._monitorPlcInterfaceMap.Start();
             
             // The maps are reloaded after base activation whether it succeeds or fails.
@@ -404,7 +404,7 @@ namespace WeldingCommon.Devices
 
                 if (item.IsDoubleWord)
                 {
-                    var result = this.ReadDWord(item.Address);
+                    var result = this.ReadDWord((eCommonWordInput)item.Address);
 
                     if (result.Item1 != 0)
                     {
@@ -418,7 +418,7 @@ namespace WeldingCommon.Devices
                     {
                         // ThrowAddress 0 means no separate target. The PC word at offset 0,
                         // PC_ERROR_CODE, can therefore never be chosen as a throw target.
-                        if(this.WriteDWord(item.ThrowAddress == 0 ? item.Address : item.ThrowAddress, item.Value)!= 0)
+                        if(this.WriteDWord((eCommonWordOutput)(item.ThrowAddress == 0 ? item.Address : item.ThrowAddress), (int)item.Value)!= 0)
                         {
                             Log.E("RMS ThrowValue Write Fail (DWord): "+ item.DataName, nameof(UpdateReportDatas));
                             return (int)ePLCErrCode.PLC_WORD_WRITE_REQUEST_FAIL;
@@ -429,7 +429,7 @@ namespace WeldingCommon.Devices
                 {
                     // Items that are not double-word take the 16-bit path. The short is widened
                     // into item.Value.
-                    var result = this.ReadWord(item.Address);
+                    var result = this.ReadWord((eCommonWordInput)item.Address);
 
                     if (result.Item1 != 0)
                     {
@@ -441,7 +441,7 @@ namespace WeldingCommon.Devices
 
                     if (item.IsThrow)
                     {
-                        if (this.WriteWord(item.ThrowAddress == 0 ? item.Address : item.ThrowAddress, item.Value) != 0)
+                        if (this.WriteWord((eCommonWordOutput)(item.ThrowAddress == 0 ? item.Address : item.ThrowAddress), (short)item.Value) != 0)
                         {
                             Log.E("RMS ThrowValue Write Fail (Word): " + item.DataName, nameof(UpdateReportDatas));
                             return (int)ePLCErrCode.PLC_WORD_WRITE_REQUEST_FAIL;
@@ -469,7 +469,7 @@ namespace WeldingCommon.Devices
 
                 if (item.IsDoubleWord)
                 {
-                    if (this.WriteDWord(item.Address, item.getValue()) != 0)
+                    if (this.WriteDWord((eCommonWordOutput)item.Address, item.getValue()) != 0)
                     {
                         Log.E("Upload PLC Report Data Write Fail", nameof(UploadReportDatas));
                         return -1000;
@@ -479,7 +479,7 @@ namespace WeldingCommon.Devices
                 {
                     // The cast to short drops the high 16 bits, so a single-word item whose value
                     // is above 32767 or below -32768 wraps.
-                    if (this.WriteWord(item.Address, (short)item.getValue()) != 0)
+                    if (this.WriteWord((eCommonWordOutput)item.Address, (short)item.getValue()) != 0)
                     {
                         Log.E("Upload PLC Report Data Write Fail", nameof(UploadReportDatas));
                         return -1000;
