@@ -1,7 +1,15 @@
+using Aurora;
 using Aurora.Api;
 using Aurora.Api.Manager;
+using AuroraCellTracker;
+using AuroraIO;
+using AuroraLaser;
+using AuroraLBAD;
+using AuroraOCT;
+using AuroraPLC;
 using WeldingCommon.Alarm;
 using WeldingCommon.Devices;
+using WeldingCommon.Devices.Laser;
 using WeldingCommon.Sequences;
 using WeldingCommon.Settings;
 using WeldingCommon.Vision.Factory;
@@ -17,8 +25,27 @@ namespace WeldingCommon
     {
         private readonly MachineSequenceManager _SequenceManager = new MachineSequenceManager();
 
+        /// <summary>
+        /// Registers, before the common devices, the devices the module fetches by id that the common
+        /// hook does not register: the PLC, the prismatic scanner's I/O board, the laser, the LBAD, the
+        /// OCT and the cell tracker.
+        /// </summary>
         public override void RegisterDevices(IDeviceRegistry registry)
         {
+            bool isSimul = ApplicationExt.IsSimulation;
+
+            registry
+                .Register(CommonDeviceIds.PLCDevice,
+                    () => new CommonPLCController(CommonDeviceIds.PLCDevice, ePLCNetType.PLC_MELSEC_NET, isSimul, PLCMMapFileType.MMAP_FILE_TYPE_CSV, AuroraEnv),
+                    new PLCConfig())
+                .Register(CommonDeviceIds.IODevice,
+                    () => new PAIX_PrismaticScanner(AuroraEnv, CommonDeviceIds.IODevice, isSimul),
+                    new IOConfig())
+                .Register(CommonDeviceIds.Laser, () => new AuroraLaser.Laser(CommonDeviceIds.Laser, isSimul), new LaserConfig())
+                .Register(CommonDeviceIds.LBAD, () => new LBAD(CommonDeviceIds.LBAD, isSimul), new LBADConfig())
+                .Register(CommonDeviceIds.OCT, () => new OCT(CommonDeviceIds.OCT, isSimul), new OCTConfig())
+                .Register(CommonDeviceIds.CellTracker, () => new CellTracker(CommonDeviceIds.CellTracker, isSimul), new CellTrackerConfig());
+
             base.RegisterDevices(registry);
 
             // After the devices are registered, so that it finds the "PLC", and before any of them
