@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Threading;
 using Aurora;
 using Aurora.Api;
 using Aurora.Api.Manager;
@@ -32,7 +33,9 @@ namespace HostRun
                     sequenceIds.Add(args[i]);
             }
 
-            // The host runs the hooks on its UI thread, whose dispatcher reports what an async void hook throws.
+            // The host runs the hooks on its UI thread: it has a dispatcher (the module observes events on it), and
+            // what an async void hook throws is reported there.
+            _ = Dispatcher.CurrentDispatcher;
             SynchronizationContext.SetSynchronizationContext(new HostContext());
 
             Console.WriteLine($"== Settings folder: {Path.GetFullPath(settingFolder)}");
@@ -130,8 +133,11 @@ namespace HostRun
             }
         }
 
+        private static string _Hook;
+
         private static void Hook(string name, Action hook)
         {
+            _Hook = name;
             Console.WriteLine($"-- {name}");
             try
             {
@@ -157,7 +163,13 @@ namespace HostRun
                     return;
                 }
             }
-            Console.WriteLine($"   {name} failed: {e.GetType().Name}: {e.Message}");
+            if (e is NotImplementedException)
+            {
+                string site = e.StackTrace?.Split('\n')[0].Split(new[] { " [0x" }, StringSplitOptions.None)[0].Trim();
+                Console.WriteLine($"   {name}: not implemented in Mono ({site}); this part is followed through the code, the host goes on.");
+            }
+            else
+                Console.WriteLine($"   {name} failed: {e.GetType().Name}: {e.Message}");
         }
 
         /// <summary>Stands in for the host's UI dispatcher: runs what is posted, and reports what it throws.</summary>
@@ -171,7 +183,7 @@ namespace HostRun
                 }
                 catch (Exception e)
                 {
-                    Report("async hook", e);
+                    Report(_Hook + " (async)", e);
                 }
             }
         }
