@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
+using System.Threading.Tasks;
 using Aurora;
 using Aurora.Api;
 using Aurora.Api.Manager;
@@ -17,7 +17,7 @@ namespace WeldingCommon.Tests
     public class StartTests
     {
         [Fact]
-        public void Start_RegistersWhatTheModuleLooksUp_ActivatesStartsMonitorsAndShutsDown()
+        public async Task Start_RegistersWhatTheModuleLooksUp_ActivatesStartsMonitorsAndShutsDown()
         {
             string dir = Path.Combine(Path.GetTempPath(), "StartTests_" + Guid.NewGuid().ToString("N"));
             AuroraEnvironment env = new AuroraEnvironment(dir);
@@ -36,13 +36,15 @@ namespace WeldingCommon.Tests
 
             Assert.Subset(env.Settings.Ids.ToHashSet(), new[] { CommonSettingIds.SystemParameter, CommonSettingIds.LaserPowerCalParam,
                 CommonSettingIds.Sequence, CommonSettingIds.DoorInterlock, CommonSettingIds.RmsDatas, CommonSettingIds.UploadDatas }.ToHashSet());
-            Assert.Subset(env.Devices.Entries.Select(e => e.Id).ToHashSet(), new[] { CommonDeviceIds.Scanner, CommonDeviceIds.SmcChiller,
-                CommonDeviceIds.Light }.ToHashSet());
+            string[] deviceIds = { CommonDeviceIds.PLCDevice, CommonDeviceIds.IODevice, CommonDeviceIds.Laser, CommonDeviceIds.LBAD,
+                CommonDeviceIds.OCT, CommonDeviceIds.CellTracker, CommonDeviceIds.Scanner, CommonDeviceIds.SmcChiller, CommonDeviceIds.Light };
+            Assert.Subset(env.Devices.Entries.Select(e => e.Id).ToHashSet(), deviceIds.ToHashSet());
             Assert.Subset(env.Sequences.Ids.ToHashSet(), new[] { CommonSequenceIds.SeqMarkGrid, CommonSequenceIds.SeqScannerCalibration,
                 CommonSequenceIds.SeqUploadWeldingList, CommonSequenceIds.PLCMonitor, CommonSequenceIds.AlarmMonitor }.ToHashSet());
 
-            setup.ActivateDevices().Wait();
-            Assert.All(env.DeviceManager.GetDevices(), d => Assert.True(d.IsActivated, d.DeviceId));
+            await setup.ActivateDevices();
+            // The vision camera stops at its MIL licence check, which no key passes here.
+            Assert.All(deviceIds, id => Assert.True(env.DeviceManager[id].IsActivated, id));
 
             setup.OnStartUp();
             Assert.True(Status.BOOT_COMPLETED);
