@@ -1,10 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Aurora;
 using Aurora.Api;
 using Aurora.Api.Manager;
+using WeldingCommon.Alarm;
 using WeldingCommon.Settings;
 using Xunit;
 
@@ -16,8 +18,31 @@ namespace WeldingCommon.Tests
     /// </summary>
     public class StartTests
     {
+        /// <summary>The start binds process-wide statics to its environment; the other tests bind their own.</summary>
+        private static readonly FieldInfo[] StartStatics =
+        {
+            typeof(AlarmManager).GetField("_Instance", BindingFlags.NonPublic | BindingFlags.Static),
+            typeof(SystemParameterManager).GetField("_IsInitialized", BindingFlags.NonPublic | BindingFlags.Static),
+        };
+
         [Fact]
         public async Task Start_RegistersWhatTheModuleLooksUp_ActivatesStartsMonitorsAndShutsDown()
+        {
+            object[] before = StartStatics.Select(f => f.GetValue(null)).ToArray();
+            StartStatics[0].SetValue(null, null);
+            StartStatics[1].SetValue(null, false);
+            try
+            {
+                await Start();
+            }
+            finally
+            {
+                for (int i = 0; i < StartStatics.Length; i++)
+                    StartStatics[i].SetValue(null, before[i]);
+            }
+        }
+
+        private static async Task Start()
         {
             string dir = Path.Combine(Path.GetTempPath(), "StartTests_" + Guid.NewGuid().ToString("N"));
             AuroraEnvironment env = new AuroraEnvironment(dir);
