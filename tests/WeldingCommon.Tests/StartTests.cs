@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Aurora;
 using Aurora.Api;
-using Aurora.Api.Manager;
 using WeldingCommon.Alarm;
 using WeldingCommon.Settings;
 using Xunit;
@@ -65,7 +64,9 @@ namespace WeldingCommon.Tests
                 CommonDeviceIds.OCT, CommonDeviceIds.CellTracker, CommonDeviceIds.Scanner, CommonDeviceIds.SmcChiller, CommonDeviceIds.Light };
             Assert.Subset(env.Devices.Entries.Select(e => e.Id).ToHashSet(), deviceIds.ToHashSet());
             Assert.Subset(env.Sequences.Ids.ToHashSet(), new[] { CommonSequenceIds.SeqMarkGrid, CommonSequenceIds.SeqScannerCalibration,
-                CommonSequenceIds.SeqUploadWeldingList, CommonSequenceIds.PLCMonitor, CommonSequenceIds.AlarmMonitor }.ToHashSet());
+                CommonSequenceIds.SeqUploadWeldingList, CommonSequenceIds.SeqTeachingRun, CommonSequenceIds.SeqScoutNormal,
+                CommonSequenceIds.SeqScoutFlyingVision, CommonSequenceIds.SeqReceiveCellInfo, CommonSequenceIds.SeqReportCellResult,
+                CommonSequenceIds.SeqCheckWeldingComplete, CommonSequenceIds.PLCMonitor, CommonSequenceIds.AlarmMonitor }.ToHashSet());
 
             await setup.ActivateDevices();
             // The vision camera stops at its MIL licence check, which no key passes here.
