@@ -74,14 +74,14 @@ namespace HostRun
 
             Hook("OnStartUp", () => setup.OnStartUp());
             Console.WriteLine("== Sequences running after start-up: " +
-                string.Join(", ", env.Sequences.Ids.Where(id => env.SequenceEntry[id].RunState != SequenceRunState.Idle)));
+                List(env.Sequences.Ids.Where(id => env.SequenceEntry[id].RunState != SequenceRunState.Idle)));
 
             foreach (string id in sequenceIds)
                 RunSequence(env, id);
 
             Hook("OnShutDown", () => setup.OnShutDown());
             Console.WriteLine("== Devices still activated after shutdown: " +
-                string.Join(", ", env.DeviceManager.GetDevices().Where(d => d.IsActivated).Select(d => d.DeviceId)));
+                List(env.DeviceManager.GetDevices().Where(d => d.IsActivated).Select(d => d.DeviceId)));
             Console.WriteLine("== Shut down.");
             Console.Out.Flush();
             // Device timers and monitor threads are the host's to end with the process.
@@ -118,6 +118,8 @@ namespace HostRun
                 ? $"   returned: nothing (ended before Final{(error == null ? "" : ": " + error)})"
                 : $"   returned: {Describe(result.Param)}");
         }
+
+        private static string List(IEnumerable<string> ids) => ids.Any() ? string.Join(", ", ids) : "none";
 
         private static string Describe(object param)
         {
