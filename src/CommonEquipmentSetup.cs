@@ -55,8 +55,8 @@ namespace WeldingCommon
         {
 
             // Each name must match a device ID given to Register in RegisterDevices, or its status
-            // indicator has no device behind it. "Laser", "IO_Board" and "PLC" are not registered
-            // in this class.
+            // indicator has no device behind it. "Laser", "IO_Board" and "PLC" are registered by
+            // the machine's setup (MachineEquipmentSetup), not in this class.
             _ = builder.AddLanguage("en-US", "ko-KR")
                 .AddDeviceActiveStatus("Scanner")
                 .AddDeviceActiveStatus("Laser")
