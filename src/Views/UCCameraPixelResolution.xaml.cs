@@ -1,4 +1,3 @@
-using VisionCalibrator_Camera;
 using AuroraUIComponent.Util;
 using VisionCommonUI;
 using System;

@@ -11,8 +11,6 @@ using System.Linq;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using WeldingCommon.Settings;
-using WeldingCommon.Utilities;
-using WeldingCommon.Utilities.FileIO;
 using System.Windows;
 
 

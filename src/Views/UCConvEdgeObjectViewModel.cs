@@ -1,5 +1,4 @@
 using Aurora.Api;
-using Aurora.Api.Control;
 using Aurora.View;
 using CoreUnit.Control.UserControl.Canvas;
 using CoreUnit.Scanner;
@@ -40,7 +39,7 @@ using MilCommon;
 using System.Configuration;
 using Newtonsoft.Json;
 using WeldingCommon.Sequences;
-using WeldingCommon.Motion;
+using SystemParameter = WeldingCommon.Settings.SystemParameter;
 
 namespace WeldingCommon.Views
 {

@@ -1,7 +1,6 @@
 using Aurora;
 using Aurora.Api;
 using Aurora.View;
-using AuroraLaser.View;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -1,28 +1,14 @@
 using Aurora;
 using Aurora.Api;
 using Aurora.Api.Manager;
-using Aurora.Events;
-using Aurora.IO;
-using Aurora.Model;
-using Aurora.Storage;
-using Aurora.Util;
 using Aurora.View;
-using Aurora.Xml;
-using AuroraAligner.ViewModels;
 using AuroraIO;
-using AuroraLBAD.UI.Views;
 using AuroraLBAD;
 using AuroraLight;
-using AuroraLight.Motion;
 using AuroraLaserScanner;
 using AuroraMotionBoard;
-using AuroraMotionBoard.Model;
 using AuroraPLC;
-using AuroraPLC.ViewModels;
 using AuroraPowerMeter;
-using AuroraSequence;
-using AuroraSequence.Execution;
-using AuroraSequence.Model;
 using AuroraUIComponent.Chart;
 using LiveChartsCore;
 using LiveChartsCore.Defaults;
@@ -46,17 +32,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
 using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using System.Runtime.CompilerServices;
 using System.Linq.Expressions;
 using System.Reactive.Linq;
 using System.Linq;
-using AuroraDI;
-using OpenCvSharp.Blob;
-using WeldingCommon.Services;
 using System.Windows.Threading;
-using WeldingCommon.Extensions;
-using hermes.csharp;
 
 namespace WeldingCommon.Views
 {
@@ -207,6 +187,44 @@ namespace WeldingCommon.Views
         public ICommand SELECT_BeamType { get; }
         public bool IsVisible { get; set; } = false;
 
+        public UCPowerCalibrationViewModel(IAuroraEnvironment aurora)
+        {
+            DeviceManager = aurora.DeviceManager;
+            powermeter = DeviceManager[CommonDeviceIds.PowerMeter] as PowerMeter;
+            InitializeScanner();
+            InitializePowerMeter();
+
+            nSliderMax = 10000;
+            nInterval = 10;
+            nMaximumPower = (int)Settings.LaserPowerCalParam.MaxCenterPower;
+            nSamplingPeriod = 100;
+            nPowerReadingTime = 10000;
+            radioBeamTypeCenterChecked = true;
+
+            // The power meter is sampled every sampling period while the view is visible.
+            MonitorTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(nSamplingPeriod) };
+            MonitorTimer.Tick += OnMonitoring;
+
+            PowerMeterChart = new UCLineChartViewModel();
+            Series = new ObservableCollection<ISeries>
+            {
+                new LineSeries<ObservablePoint> { Name = "DesiredPower", Values = new ObservableCollection<ObservablePoint>() },
+                new LineSeries<ObservablePoint> { Name = "CalibratedPower", Values = new ObservableCollection<ObservablePoint>() }
+            };
+            XAxes = new[] { new Axis { Name = "Index" } };
+            YAxes = new[] { new Axis { Name = "Power" } };
+            LegendTextPaint = new SolidColorPaint(SKColors.Black);
+
+            CMD_VisibleChanged = new DelegateCommand(VisibleChange);
+            EH_ComboBoxIndexChanged = new DelegateCommand(obj => ComboBoxIndexChanged(Convert.ToInt32(obj)));
+            CMD_PowerReading = new DelegateCommand(PowerReading);
+            CMD_StopEmission = new DelegateCommand(StopEmission);
+            CMD_Apply = new DelegateCommand(ChartApply);
+            CMD_AutoSet = new DelegateCommand(ChartAutoSet);
+            CMD_InitializeTable = new DelegateCommand(InitializeTable);
+            SELECT_BeamType = new DelegateCommand(SelecteBeamType);
+        }
+
         private void InitializePowerMeter()
         {
             if (powermeter != null)
@@ -249,6 +267,15 @@ namespace WeldingCommon.Views
         {
             try
             {
+                // Average and peak of the samples read since the last emission started.
+                if (powermeter != null && powermeter.IsActivated)
+                {
+                    double power = powermeter.GetPower();
+                    nSampingCount++;
+                    dbPeakPower = Math.Max(dbPeakPower, power);
+                    dbAveragePower += (power - dbAveragePower) / nSampingCount;
+                    PowerMeterChart.Points.Add(new System.Windows.Point(nSampingCount, power));
+                }
             }
             catch (Exception ex)
             {
@@ -455,7 +482,9 @@ namespace WeldingCommon.Views
                     cp.Add(CalibrationpPoint);
                 }
 
-                uint beamMode = (uint)((radioBeamTypeCenterChecked) ? 0 : 1);
+                // LaserPowerCalParam numbers the beams Center=1, Ring=2.
+                uint beamMode = (uint)((radioBeamTypeCenterChecked) ? 1 : 2);
+                (Status.AuroraEnv.SettingEntry[CommonSettingIds.LaserPowerCalParam] as Settings.LaserPowerCalParam)?.SaveTable(CalibrationDataTable, beamMode);
             }
             catch
             {

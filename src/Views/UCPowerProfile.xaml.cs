@@ -1,28 +1,14 @@
 using Aurora;
 using Aurora.Api;
 using Aurora.Api.Manager;
-using Aurora.Events;
-using Aurora.IO;
-using Aurora.Model;
-using Aurora.Storage;
-using Aurora.Util;
 using Aurora.View;
-using Aurora.Xml;
-using AuroraAligner.ViewModels;
 using AuroraIO;
-using AuroraLBAD.UI.Views;
 using AuroraLBAD;
 using AuroraLight;
-using AuroraLight.Motion;
 using AuroraLaserScanner;
 using AuroraMotionBoard;
-using AuroraMotionBoard.Model;
 using AuroraPLC;
-using AuroraPLC.ViewModels;
 using AuroraPowerMeter;
-using AuroraSequence;
-using AuroraSequence.Execution;
-using AuroraSequence.Model;
 using AuroraUIComponent.Chart;
 using LiveChartsCore;
 using LiveChartsCore.Defaults;
@@ -43,16 +29,10 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using Xceed.Wpf.Toolkit;
 using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 using System.Runtime.CompilerServices;
 using System.Linq.Expressions;
 using System.Reactive.Linq;
-using AuroraDI;
-using OpenCvSharp.Blob;
-using WeldingCommon.Services;
 using System.Windows.Threading;
-using WeldingCommon.Extensions;
-using hermes.csharp;
 
 namespace WeldingCommon.Views
 {
