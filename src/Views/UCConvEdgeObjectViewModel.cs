@@ -1680,8 +1680,8 @@ namespace WeldingCommon.Views
             int radius_x = result.Item5;
             int radius_y = result.Item6;
             int circle_x = result.Item7;
-            int circle_y = result.Rest.Item1;
-            double circle_radius = result.Rest.Item2;
+            int circle_y = result.Item8.Item1;
+            double circle_radius = result.Item8.Item2;
 
             if (maxContour[0].Length== 0)
             {
@@ -1793,8 +1793,8 @@ namespace WeldingCommon.Views
             int radius_x = result.Item5;
             int radius_y = result.Item6;
             int circle_x = result.Item7;
-            int circle_y = result.Rest.Item1;
-            double circle_radius = result.Rest.Item2;
+            int circle_y = result.Item8.Item1;
+            double circle_radius = result.Item8.Item2;
 
             #region test example
             if (maxContour[0].Length == 0)
