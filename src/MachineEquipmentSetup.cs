@@ -30,6 +30,7 @@ namespace WeldingCommon
         {
             base.RegisterSequences(register);
             _SequenceManager.Register(AuroraEnv, register);
+            register.Invoke(nameof(SeqManualRunRCC), new SeqManualRunRCC().Builder(), null); // issue 11: the RCC screen's manual run
             register.Invoke(CommonSequenceIds.PLCMonitor, PLCMonitor.Builder(), null);
             register.Invoke(CommonSequenceIds.AlarmMonitor, AlarmMonitoring.Builder(), null);
         }

@@ -170,6 +170,7 @@ namespace WeldingCommon.Views
         public UCPowerProfileViewModel(IAuroraEnvironment aurora, string deviceId)
         {
             _DeviceManger = aurora.DeviceManager;
+            _Laser = _DeviceManger[deviceId] as Laser;
             CMD_SaveProfiles = new DelegateCommand(PerformCmdSaveProfiles);
             CMD_LoadProfiles = new DelegateCommand(PerformCmdLoadProfiles);
             CMD_AddProfiles = new DelegateCommand(PerformCmdAddProfiles);
