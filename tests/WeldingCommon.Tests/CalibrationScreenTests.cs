@@ -2,13 +2,24 @@ using System;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Collections.Generic;
 using Aurora;
 using Aurora.Api;
 using AuroraLaser;
+using AuroraLaserScanner;
+using CoreUnit.Control.UserControl.Canvas;
+using Matrox.MatroxImagingLibrary;
 using Newtonsoft.Json;
+using OpenCvSharp;
+using VisionCommon;
+using WeldingCommon.Alarm;
+using WeldingCommon.Data;
+using WeldingCommon.Sequences;
 using WeldingCommon.Settings;
+using WeldingCommon.Utils;
 using WeldingCommon.Views;
 using Xunit;
+using Point = OpenCvSharp.Point;
 
 namespace WeldingCommon.Tests
 {
@@ -27,6 +38,33 @@ namespace WeldingCommon.Tests
             Directory.CreateDirectory(_Dir);
             _Env = new AuroraEnvironment(_Dir);
             Status.Init(_Env);
+        }
+
+        /// <summary>Binds AlarmManager's static instance to the test's environment.</summary>
+        private class AlarmBinding : AlarmManager
+        {
+            private AlarmBinding() : base(null) { }
+
+            public static void Bind(IAuroraEnvironment env) => _Instance = new AlarmManager(env);
+        }
+
+        /// <summary>A camera whose flying scout leaves a white disc (radius 200 px at (560, 450)) on black as its field image.</summary>
+        private class DiscCamera : CameraBase
+        {
+            public DiscCamera(string deviceId) : base(deviceId) { }
+
+            public override int StartFlying(FovInfo fovInfo, object param = null)
+            {
+                var image = new Mat(1000, 1000, MatType.CV_8UC3, Scalar.All(0));
+                Cv2.Circle(image, new Point(560, 450), 200, Scalar.All(255), -1);
+                byte[] bgr = new byte[1000 * 1000 * 3];
+                System.Runtime.InteropServices.Marshal.Copy(image.Data, bgr, 0, bgr.Length);
+                MIL.MbufAllocColor(MIL.M_DEFAULT, 3, 1000, 1000, 8, 0, ref _ParentImage);
+                MIL.MbufPutColor(_ParentImage, MIL.M_PACKED_BGR24, MIL.M_ALL_BANDS, bgr);
+                return 0;
+            }
+
+            public override int StopFlying(object param = null) => 0;
         }
 
         public void Dispose()
@@ -103,6 +141,48 @@ namespace WeldingCommon.Tests
             Assert.Equal(2000.0, LaserPowerCalParam.MaxCenterPower);
             Assert.Equal(1000.0, LaserPowerCalParam.MaxRingPower);
             Assert.Equal(5, reloaded.CenterCalibrationTable.Rows.Count);
+        }
+
+        [Fact]
+        public void ManualRunRCC_ScoutsTheFieldAndPublishesItsImageWithTheWeldPathAroundTheRecipesRCCArc()
+        {
+            AlarmBinding.Bind(_Env);
+            VisionEnv.AuroraEnv = _Env;
+            // 10 um pixels at magnification 1: 0.01 mm a pixel, the image centre at (0, 0) mm, Y up.
+            _Env.Settings.Register(CommonSettingIds.SystemParameter, new SystemParameter
+            {
+                CameraPixelSize = 10, LensMagnification = 1, Radius = 2, Margin = 20, PointNum = 360, CVThreshold = 50, DetectPointPercent = 80,
+                dMergeDist = 30, nMaxArcRadius = 1000, nLineTolerance = 1, nArcTolerance = 3,
+            }, null);
+            _Env.Settings.Register("UploadDatas", new SettingUploadDataList(), null);
+            AddDevice("Scanner", new Scanner("Scanner", true), new ScannerConfig());
+            var camConfig = new CamConfig();
+            camConfig.ChildImage.ChildBufRowCols.Add(new ChildBufRowCol());
+            AddDevice("Cam0", new DiscCamera("Cam0"), camConfig);
+            var fov = new FovInfo { Name = "FOV1", CamId = "Cam0" };
+            RecipeFileManager.Recipe = new VisionRecipe();
+            RecipeFileManager.Recipe.FovRecipes.Add(new FovRecipe { FovInfo = fov });
+            var mainPage = new global::GUI.MainPage();
+            CommonHelper.SetMainPage(mainPage);
+            mainPage.ScannerCanvasCtrlTeaching.Model.Layers[0].Objects.Add(new Arc { Center = new UnitPoint(0.6, 0.5), Radius = 2f, StartAngle = 0, SweepAngle = 360, RCCArc = true });
+            _Env.Sequences.Registrar.Invoke(nameof(SeqManualRunRCC), new SeqManualRunRCC().Builder(), null);
+            var published = new List<UpdateManualRunResult>();
+            using (_Env.EventObservable.AsObservable("SeqManualRunRCC").Subscribe(m => published.Add(m.Param as UpdateManualRunResult)))
+            {
+                SequenceActionResult result = _Env.Sequences.Get(nameof(SeqManualRunRCC)).Run(new ScoutSeqParams(fov, eDisplayType.RCC));
+
+                Assert.True(((SeqManualRunRCC_OutParam)result.Param).Success);
+            }
+            UpdateManualRunResult run = Assert.Single(published);
+            Assert.Equal(new Size(1000, 1000), run.ResultImage.Size());
+            Assert.Equal(255, run.ResultImage.At<Vec3b>(450, 560).Item0);
+            Assert.NotEmpty(run.PathItemList);
+            // The path runs on the disc's edge: every start point lies about 200 px from its centre.
+            foreach (var item in run.PathItemList)
+            {
+                item.GetStart(out long x, out long y);
+                Assert.InRange(Math.Sqrt((x - 560) * (x - 560) + (y - 450) * (y - 450)), 190, 210);
+            }
         }
     }
 }
