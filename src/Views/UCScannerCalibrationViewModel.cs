@@ -665,7 +665,7 @@ namespace WeldingCommon.Views
          parameter.MarkSpeed = MarkSpeed;
          parameter.JumpSpeed = 1000.0;
          parameter.LaserFrequency = MarkFreq;
-         parameter.LaserPulseDuration = MarkPulseWidth;
+         parameter.LaserPulseDuration = (uint)MarkPulseWidth;
          parameter.MarkDelay = 200;
          parameter.JumpDelay = 200;
          parameter.PolygonDelay = 200;
