@@ -37,7 +37,7 @@ namespace AuroraMotionBoard.Ajin
         public bool ReadInMotion(int axis) => false;
     }
 
-    public class AJINMotor : Device
+    public class AJINMotor : Aurora.Api.Devices.BaseMotor
     {
         public AJINMotor(string deviceId, bool isSimul) : base(deviceId, isSimul) { }
 
