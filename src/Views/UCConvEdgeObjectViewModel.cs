@@ -1,5 +1,4 @@
 using Aurora.Api;
-using Aurora.Api.Control;
 using Aurora.View;
 using CoreUnit.Control.UserControl.Canvas;
 using CoreUnit.Scanner;
@@ -40,7 +39,7 @@ using MilCommon;
 using System.Configuration;
 using Newtonsoft.Json;
 using WeldingCommon.Sequences;
-using WeldingCommon.Motion;
+using SystemParameter = WeldingCommon.Settings.SystemParameter;
 
 namespace WeldingCommon.Views
 {
@@ -1681,8 +1680,8 @@ namespace WeldingCommon.Views
             int radius_x = result.Item5;
             int radius_y = result.Item6;
             int circle_x = result.Item7;
-            int circle_y = result.Rest.Item1;
-            double circle_radius = result.Rest.Item2;
+            int circle_y = result.Item8.Item1;
+            double circle_radius = result.Item8.Item2;
 
             if (maxContour[0].Length== 0)
             {
@@ -1794,8 +1793,8 @@ namespace WeldingCommon.Views
             int radius_x = result.Item5;
             int radius_y = result.Item6;
             int circle_x = result.Item7;
-            int circle_y = result.Rest.Item1;
-            double circle_radius = result.Rest.Item2;
+            int circle_y = result.Item8.Item1;
+            double circle_radius = result.Item8.Item2;
 
             #region test example
             if (maxContour[0].Length == 0)
