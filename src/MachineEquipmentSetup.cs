@@ -39,6 +39,20 @@ namespace WeldingCommon
             // The styles are merged first: the screens created after them use them.
             base.RegisterViews(manager);
             VisionFactory.RegisterViews(manager);
+
+            // Screens 12: LBAD, device and sequence tests, the IO information panel and the single-axis button
+            // (Device); the recipe change history (History). The sequence test reads the
+            // teaching page's canvas, so it comes after the teaching screen is made.
+            var device12 = new Aurora.View.MainMenu(CommonViewIds.Device, null);
+            device12.AddSubMenu(CommonViewIds.LBAD, new Views.UCLBADDevice(AuroraEnv, CommonDeviceIds.LBAD, CommonDeviceIds.IODevice));
+            device12.AddSubMenu(CommonViewIds.TestDevice, new Views.UCTestDevice(new Views.UCTestDeviceViewModel(AuroraEnv)));
+            device12.AddSubMenu(CommonViewIds.TestSequence, new Views.UCTestSequence(new Views.UCTestSequenceViewModel(AuroraEnv)));
+            device12.AddSubMenu(CommonViewIds.IOInterfaceView, new Views.UCInformationPanelView { DataContext = new Views.UCInformationPanelViewModel(AuroraEnv, CommonDeviceIds.IODevice) });
+            device12.AddSubMenu(nameof(Views.WDSingleAxisControl), new Views.UCManualMotionButton(AuroraEnv));
+            manager.RegisterMainMenu(device12);
+            var history12 = new Aurora.View.MainMenu(CommonViewIds.History, null);
+            history12.AddSubMenu(CommonViewIds.RecipeChangeHistory, new Views.Recipes.History.UCRecipeChangeHistory { DataContext = new Views.Recipes.History.UCRecipeChangeHistoryViewModel(AuroraEnv) });
+            manager.RegisterMainMenu(history12);
         }
 
         /// <summary>
