@@ -173,7 +173,7 @@ namespace WeldingCommon.Tests
             VisionFactory.RegisterDevices(env.Devices);
             VisionFactory.RegisterSequences(env, env.Sequences.Registrar);
 
-            FovPatternAgent agent = FovPatternAgentFactory.GetAgent(VisionRecipeManager.GetFovInfos()[0]);
+            MilPattern.FovPatternAgent agent = FovPatternAgentFactory.GetAgent(VisionRecipeManager.GetFovInfos()[0]);
             Assert.Equal("WeldingCommon.Vision.Pattern.MachinePattern_A", agent.GetPatternFinder(patterns[0]).GetType().FullName);
             Assert.Equal("WeldingCommon.Vision.Pattern.MachinePattern_C", agent.GetPatternFinder(patterns[1]).GetType().FullName);
             Assert.Equal("WeldingCommon.Vision.Aligner.MachineAlign_A", AlignerFactory.GetAligner("A1").GetType().FullName);
