@@ -41,7 +41,7 @@ namespace WeldingCommon
             VisionFactory.RegisterViews(manager);
 
             // Screens 12: LBAD, device and sequence tests, the IO information panel and the single-axis button
-            // (Device); the recipe change history (History). The sequence test reads the
+            // (Device); the model finder (Manual); the recipe change history (History). The sequence test reads the
             // teaching page's canvas, so it comes after the teaching screen is made.
             var device12 = new Aurora.View.MainMenu(CommonViewIds.Device, null);
             device12.AddSubMenu(CommonViewIds.LBAD, new Views.UCLBADDevice(AuroraEnv, CommonDeviceIds.LBAD, CommonDeviceIds.IODevice));
@@ -50,6 +50,9 @@ namespace WeldingCommon
             device12.AddSubMenu(CommonViewIds.IOInterfaceView, new Views.UCInformationPanelView { DataContext = new Views.UCInformationPanelViewModel(AuroraEnv, CommonDeviceIds.IODevice) });
             device12.AddSubMenu(nameof(Views.WDSingleAxisControl), new Views.UCManualMotionButton(AuroraEnv));
             manager.RegisterMainMenu(device12);
+            var manual12 = new Aurora.View.MainMenu(CommonViewIds.Manual, null);
+            manual12.AddSubMenu(CommonViewIds.ModelFinder, new Views.Manual.UCManualModelFinder(new Views.Manual.UCManualModelFinderViewModel(AuroraEnv)));
+            manager.RegisterMainMenu(manual12);
             var history12 = new Aurora.View.MainMenu(CommonViewIds.History, null);
             history12.AddSubMenu(CommonViewIds.RecipeChangeHistory, new Views.Recipes.History.UCRecipeChangeHistory { DataContext = new Views.Recipes.History.UCRecipeChangeHistoryViewModel(AuroraEnv) });
             manager.RegisterMainMenu(history12);

@@ -48,7 +48,7 @@ namespace WeldingCommon.Views.Manual
         private SequenceSetting _sequenceSetting;
         private ModelFinderRunParam _currentParam;
         private ModelFinderRunParam _testParam;
-        private ImagePoint _testLeftTopPoint;
+        private ImagePoint _testLeftTopPoint = new ImagePoint();
 
         #region member variable
         private object _selectedItem;

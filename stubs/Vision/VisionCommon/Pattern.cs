@@ -10,7 +10,7 @@ namespace VisionCommon
 {
     public enum ePatternType { MilModel, MilPattern, Machine }
 
-    public class PatternInfo
+    public partial class PatternInfo
     {
         public string PatternId { get; set; }
         public ePatternType PatternType { get; set; } = ePatternType.Machine;
@@ -19,7 +19,7 @@ namespace VisionCommon
         public string FovId { get; set; }
     }
 
-    public class ROI
+    public partial class ROI
     {
         public double X { get; set; }
         public double Y { get; set; }

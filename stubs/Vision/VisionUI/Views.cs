@@ -82,7 +82,7 @@ namespace VisionUI.Camera
     public class SubMenuMainCamWindow : VisionView { }
 
     /// <summary>Opens the main camera window once.</summary>
-    public class CameraUcManager
+    public partial class CameraUcManager
     {
         private System.Windows.Window _mainCameraWindow;
 
