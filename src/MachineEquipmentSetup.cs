@@ -1,17 +1,21 @@
 using Aurora;
 using Aurora.Api;
 using Aurora.Api.Manager;
+using Aurora.View;
 using AuroraCellTracker;
 using AuroraIO;
 using AuroraLaser;
 using AuroraLBAD;
+using AuroraLaserScanner;
 using AuroraOCT;
 using AuroraPLC;
 using WeldingCommon.Alarm;
 using WeldingCommon.Devices;
 using WeldingCommon.Devices.Laser;
+using WeldingCommon.Models;
 using WeldingCommon.Sequences;
 using WeldingCommon.Settings;
+using WeldingCommon.Views;
 using WeldingCommon.Vision.Factory;
 
 namespace WeldingCommon
@@ -53,6 +57,16 @@ namespace WeldingCommon
             AlarmManager.Init(AuroraEnv);
         }
 
+        /// <summary>
+        /// Each model holds its equipment-specific item, which the model editor edits and the
+        /// teaching run reads.
+        /// </summary>
+        public override void RegisterModels(ModelRegister register)
+        {
+            base.RegisterModels(register);
+            register.Invoke(CommonModelIds.EquipmentSpecificModel, new EquipmentSpecificModel(), null, false);
+        }
+
         public override void RegisterSequences(SequenceRegister register)
         {
             base.RegisterSequences(register);
@@ -67,8 +81,22 @@ namespace WeldingCommon
             base.RegisterViews(manager);
             VisionFactory.RegisterViews(manager);
 
+            // ===== Screens 1: scanner operation, teaching, model editor and auto run =====
+            ScannerConfig scannerConfig = AuroraEnv.DeviceManager.GetDeviceConfig(CommonDeviceIds.Scanner) as ScannerConfig;
+            var manual = new MainMenu(CommonViewIds.Manual, MenuIcon.GetMenuIcon(eMenuIcon.Manual));
+            manual.AddSubMenu(CommonViewIds.ScannerOperation, new UCManualScannerOperation(new UCManualScannerOperationViewModel(AuroraEnv, CommonDeviceIds.Scanner, scannerConfig?.UseMarkingOnTheFly ?? false)));
+            manager.RegisterMainMenu(manual);
+            var recipe = new MainMenu(CommonViewIds.Recipe, MenuIcon.GetMenuIcon(eMenuIcon.Recipe));
+            recipe.AddSubMenu(CommonViewIds.Teaching, new UCScannerObjectTeaching(AuroraEnv));
+            recipe.AddSubMenu(CommonViewIds.ModelEditor, new UCModelEditor(new UCModelEditorViewModel(AuroraEnv), UCModelEditor.CreateEquipmentSpecificEditor));
+            manager.RegisterMainMenu(recipe);
+            var autoRun = new MainMenu(CommonViewIds.AutoRun, MenuIcon.GetMenuIcon(eMenuIcon.Manual));
+            autoRun.AddSubMenu(CommonViewIds.AutoRun, new UCCommonAutoRun { DataContext = new UCCommonAutoRunViewModel(AuroraEnv, CommonSequenceIds.SeqAutoRun) });
+            manager.RegisterMainMenu(autoRun);
+            // ===== end of Screens 1 =====
+
             // Screens 12: LBAD, device and sequence tests, the IO information panel and the single-axis button
-            // (Device); the model finder (Manual); the recipe change history (History). The sequence test reads the
+            // (Device); the model finder (in the Manual menu above); the recipe change history (History). The sequence test reads the
             // teaching page's canvas, so it comes after the teaching screen is made.
             var device12 = new Aurora.View.MainMenu(CommonViewIds.Device, null);
             device12.AddSubMenu(CommonViewIds.LBAD, new Views.UCLBADDevice(AuroraEnv, CommonDeviceIds.LBAD, CommonDeviceIds.IODevice));
@@ -77,9 +105,7 @@ namespace WeldingCommon
             device12.AddSubMenu(CommonViewIds.IOInterfaceView, new Views.UCInformationPanelView { DataContext = new Views.UCInformationPanelViewModel(AuroraEnv, CommonDeviceIds.IODevice) });
             device12.AddSubMenu(nameof(Views.WDSingleAxisControl), new Views.UCManualMotionButton(AuroraEnv));
             manager.RegisterMainMenu(device12);
-            var manual12 = new Aurora.View.MainMenu(CommonViewIds.Manual, null);
-            manual12.AddSubMenu(CommonViewIds.ModelFinder, new Views.Manual.UCManualModelFinder(new Views.Manual.UCManualModelFinderViewModel(AuroraEnv)));
-            manager.RegisterMainMenu(manual12);
+            manual.AddSubMenu(CommonViewIds.ModelFinder, new Views.Manual.UCManualModelFinder(new Views.Manual.UCManualModelFinderViewModel(AuroraEnv)));
             var history12 = new Aurora.View.MainMenu(CommonViewIds.History, null);
             history12.AddSubMenu(CommonViewIds.RecipeChangeHistory, new Views.Recipes.History.UCRecipeChangeHistory { DataContext = new Views.Recipes.History.UCRecipeChangeHistoryViewModel(AuroraEnv) });
             manager.RegisterMainMenu(history12);
