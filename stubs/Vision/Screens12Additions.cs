@@ -1,6 +1,6 @@
 // Stand-in for the vision framework parts the manual model finder uses (VisionCommon ImageManager, ImagePoint, ROI by
 // centre and angle, PatternInfo.Clone, VisionRecipeManager.GetFovInfo, a pattern agent's GetPattern and Draw, a display's SetImage and
-// ClearMeasureGraphics; MilPattern.ModelFinderRunParam; VisionUI.Camera.CameraUcManager live start and stop): an
+// ClearMeasureGraphics; MilPattern.ModelFinderRunParam): an
 // image file is restored into a MIL buffer of the camera's system, a display keeps the image and the graphics drawn
 // on it, a run parameter keeps its find region.
 using Matrox.MatroxImagingLibrary;
@@ -80,18 +80,5 @@ namespace MilPattern
         public ROI GetFindRoi() => FindRoi;
 
         public void SetFindROI(ROI roi) => FindRoi = roi;
-    }
-}
-
-namespace VisionUI.Camera
-{
-    public partial class CameraUcManager
-    {
-        /// <summary>The display types whose cameras are live.</summary>
-        public System.Collections.Generic.HashSet<eDisplayType> LiveDisplays { get; } = new System.Collections.Generic.HashSet<eDisplayType>();
-
-        public void StartLiveAll(eDisplayType displayType) => LiveDisplays.Add(displayType);
-
-        public void StopLiveAll() => LiveDisplays.Clear();
     }
 }

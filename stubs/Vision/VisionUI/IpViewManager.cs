@@ -1,6 +1,6 @@
-// Stand-in for the vision framework's camera and pattern list views (VisionUI.IpViewManager, CameraView,
-// VisionUI.Pattern.PatternListView, FovPatternListViewModel): a camera view names its FOV and display type and shows
-// the display's image id; the pattern list shows the FOV's main patterns.
+// Stand-in for the vision framework's pattern list view and its camera-view housekeeping (VisionUI.IpViewManager's
+// DisposeCameraView and CreateFovPatternListViewModel, VisionUI.Pattern.PatternListView, FovPatternListViewModel): a
+// disposed camera view lets go of its content; the pattern list shows the FOV's main patterns.
 using System.Collections.Generic;
 using System.Windows.Controls;
 using VisionCommon;
@@ -8,24 +8,8 @@ using VisionUI.Pattern;
 
 namespace VisionUI
 {
-    public class CameraView : UserControl
+    public static partial class IpViewManager
     {
-        public CameraView(FovInfo fovInfo, eDisplayType displayType)
-        {
-            FovInfo = fovInfo;
-            DisplayType = displayType;
-            Content = new TextBlock { Text = $"{fovInfo?.Name} {displayType}" };
-        }
-
-        public FovInfo FovInfo { get; }
-        public eDisplayType DisplayType { get; }
-        public ICameraDisplay Display => CameraDisplayManager.GetDisplay(FovInfo, DisplayType);
-    }
-
-    public static class IpViewManager
-    {
-        public static CameraView CreateCameraView(FovInfo fovInfo, eDisplayType displayType) => new CameraView(fovInfo, displayType);
-
         public static void DisposeCameraView(UserControl cameraView) => cameraView.Content = null;
 
         public static FovPatternListViewModel CreateFovPatternListViewModel(FovInfo fovInfo, UserControl cameraView) => new FovPatternListViewModel(fovInfo);
