@@ -146,6 +146,34 @@ namespace WeldingCommon.Tests
         }
 
         [Fact]
+        public void LaserControl_AutoOffShotFiresOneTimedDotAtTheHeadThroughTheTeachingRun()
+        {
+            Scanner scanner = AddScanner();
+            string csv = Path.Combine(_Dir, "cal.csv");
+            File.WriteAllText(csv, "Index,DesiredPower,CalibratedPower,MeasuredVoltage\n0,0,0,0\n100,1000,1000,10\n");
+            var cal = new LaserPowerCalParam { PowerCalibrationCenterBeamCSVFile = csv, PowerCalibrationRingBeamCSVFile = csv };
+            cal.Initialize(csv, csv);
+            _Env.Settings.Register(CommonSettingIds.LaserPowerCalParam, cal, null);
+            AddDevice("Laser", new Laser("Laser", true), new LaserConfig { TruFiberType = eTruFiberType.TRUFIBERTYPE_P });
+            AddDevice("IO_Board", new AuroraIO.IODevice(_Env, "IO_Board", true), new AuroraIO.IOConfig());
+            _Env.Models.Items[("M1", CommonModelIds.EquipmentSpecificModel)] = new WeldingCommon.Models.EquipmentSpecificModel();
+            scanner.JumpAbs(4, -3);
+            var vm = new UCScannerLaserControlViewModel(_Env, "Scanner") { LaserPower1Percent = 20, LaserOnTime = 50 };
+            int shown = MessageUtil.Shown.Count;
+
+            vm.CMD_LaserShotOnPercent.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => MessageUtil.Shown.Skip(shown).Any(m => m.Kind == "Success" || m.Kind == "Warning"), 5000));
+
+            Assert.Contains(MessageUtil.Shown.Skip(shown), m => m.Kind == "Success");
+            List<ScannerCommand> list = scanner.GetList(eListNo._List2);
+            ScannerCommand jump = list.Last(c => c.Name == "JumpAbs");
+            Assert.Equal((4.0, -3.0), (Convert.ToDouble(jump.Args[0]), Convert.ToDouble(jump.Args[1])));
+            Assert.Equal(50.0, Convert.ToDouble(list.Single(c => c.Name == "LaserOnList").Args[0]));
+            // Slot 127 carries the shot: 20 % of the 1000 W centre beam.
+            Assert.Equal(200.0, ScannerCanvasUserCtrl.ScannerParams[127].LaserPower1);
+        }
+
+        [Fact]
         public void TeachingPage_ImportsADxfFileAndItsRecipeSavesAndReloadsWithTheParameterTable()
         {
             global::GUI.MainPage page = CommonHelper.GetMainPage();
