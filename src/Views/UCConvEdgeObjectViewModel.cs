@@ -1892,8 +1892,9 @@ namespace WeldingCommon.Views
             _SequenceDialog = new SequenceDialog("RCC Sequence is running...") { Owner = System.Windows.Application.Current.MainWindow };
 
             // Starts only when both automatic sequences and the manual sequence are idle;
-            // otherwise it only logs, and the dialog built above is never shown.
-            if(_AutoRunSMWSeq_Scout.RunState == Aurora.Api.SequenceRunState.Idle && _AutoRunSMWSeq_wo_Scout.RunState == Aurora.Api.SequenceRunState.Idle  && _ManualRunRCC.RunState == Aurora.Api.SequenceRunState.Idle)
+            // otherwise it only logs, and the dialog built above is never shown. Nothing in the
+            // module sets the two automatic sequences, so an absent one counts as idle.
+            if((_AutoRunSMWSeq_Scout?.RunState ?? Aurora.Api.SequenceRunState.Idle) == Aurora.Api.SequenceRunState.Idle && (_AutoRunSMWSeq_wo_Scout?.RunState ?? Aurora.Api.SequenceRunState.Idle) == Aurora.Api.SequenceRunState.Idle  && _ManualRunRCC.RunState == Aurora.Api.SequenceRunState.Idle)
             {
                 _SequenceDialog.Show();
                 _ManualRunRCC.Start(new ScoutSeqParams(VisionRecipeManager.GetFovInfos()[0], eDisplayType.RCC), OnCompleted, true);
