@@ -159,9 +159,9 @@ namespace HostRun
         {
             for (Exception inner = e; inner != null; inner = inner.InnerException)
             {
-                if (inner is FileNotFoundException missing && (missing.FileName ?? missing.Message).Contains("Presentation"))
+                if ((inner is FileNotFoundException || inner is TypeLoadException) && inner.Message.Contains("Presentation"))
                 {
-                    Console.WriteLine($"   {name}: WPF is not in Mono ({missing.FileName?.Split(',')[0]} missing); this part is followed through the code, the host goes on.");
+                    Console.WriteLine($"   {name}: WPF is not in Mono ({inner.GetType().Name}: {inner.Message.Split('\n')[0]}); this part is followed through the code, the host goes on.");
                     return;
                 }
             }
