@@ -80,8 +80,8 @@ namespace WeldingCommon.Views
         private Point? _DragStart = null;
 
         /// <summary>
-        /// The press only starts the drag rectangle; the release handler toggles every cell the
-        /// rectangle touches, a click's cell included.
+        /// A click toggles the cell under the pointer straight away, and the release handler
+        /// toggles again every cell the drag rectangle touches.
         /// </summary>
         private void ListBox_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
@@ -91,6 +91,18 @@ namespace WeldingCommon.Views
             layer.Add(adorner);
             adorner.Start(e.GetPosition(listBox));
             _DragStart = e.GetPosition(listBox);
+
+            foreach (object item in listBox.Items)
+            {
+                // Items are hit-tested by hand because ListBoxItem has IsHitTestVisible false in
+                // the style; every container must be realised, or the cast yields null.
+                ListBoxItem listBoxItem = (ListBoxItem)listBox.ItemContainerGenerator.ContainerFromItem(item);
+                Rect itemRect = VisualTreeHelper.GetDescendantBounds(listBoxItem);
+                if (listBoxItem.TransformToAncestor(listBox).TransformBounds(itemRect).Contains(_DragStart.Value))
+                {
+                    listBoxItem.IsSelected = !listBoxItem.IsSelected;
+                }
+            }
         }
 
         private void ListBox_PreviewMouseMove(object sender, MouseEventArgs e)
@@ -124,10 +136,8 @@ namespace WeldingCommon.Views
             if (_DragStart.HasValue)
             {
                 Point dragEnd = e.GetPosition(listBox);
-                // A plain click gives a zero-size rectangle at the start point, which toggles the
-                // cell under it. Items are hit-tested by hand because ListBoxItem has
-                // IsHitTestVisible false in the style; every container must be realised, or the
-                // cast yields null.
+                // A plain click gives a zero-size rectangle at the start point, so the cell under
+                // it is toggled a second time here.
                 Rect selectionRect = new Rect(_DragStart.Value, dragEnd);
 
                 foreach (object item in listBox.Items)
