@@ -1,9 +1,22 @@
+using Aurora;
 using Aurora.Api;
 using Aurora.Api.Manager;
+using Aurora.View;
+using AuroraCellTracker;
+using AuroraIO;
+using AuroraLaser;
+using AuroraLaserScanner;
+using AuroraLBAD;
+using AuroraLaserScanner;
+using AuroraOCT;
+using AuroraPLC;
 using WeldingCommon.Alarm;
 using WeldingCommon.Devices;
+using WeldingCommon.Devices.Laser;
+using WeldingCommon.Models;
 using WeldingCommon.Sequences;
 using WeldingCommon.Settings;
+using WeldingCommon.Views;
 using WeldingCommon.Vision.Factory;
 
 namespace WeldingCommon
@@ -17,8 +30,27 @@ namespace WeldingCommon
     {
         private readonly MachineSequenceManager _SequenceManager = new MachineSequenceManager();
 
+        /// <summary>
+        /// Registers, before the common devices, the devices the module fetches by id that the common
+        /// hook does not register: the PLC, the prismatic scanner's I/O board, the laser, the LBAD, the
+        /// OCT and the cell tracker.
+        /// </summary>
         public override void RegisterDevices(IDeviceRegistry registry)
         {
+            bool isSimul = ApplicationExt.IsSimulation;
+
+            registry
+                .Register(CommonDeviceIds.PLCDevice,
+                    () => new CommonPLCController(CommonDeviceIds.PLCDevice, ePLCNetType.PLC_MELSEC_NET, isSimul, PLCMMapFileType.MMAP_FILE_TYPE_CSV, AuroraEnv),
+                    new PLCConfig())
+                .Register(CommonDeviceIds.IODevice,
+                    () => new PAIX_PrismaticScanner(AuroraEnv, CommonDeviceIds.IODevice, isSimul),
+                    new IOConfig())
+                .Register(CommonDeviceIds.Laser, () => new AuroraLaser.Laser(CommonDeviceIds.Laser, isSimul), new LaserConfig())
+                .Register(CommonDeviceIds.LBAD, () => new LBAD(CommonDeviceIds.LBAD, isSimul), new LBADConfig())
+                .Register(CommonDeviceIds.OCT, () => new OCT(CommonDeviceIds.OCT, isSimul), new OCTConfig())
+                .Register(CommonDeviceIds.CellTracker, () => new CellTracker(CommonDeviceIds.CellTracker, isSimul), new CellTrackerConfig());
+
             base.RegisterDevices(registry);
 
             // After the devices are registered, so that it finds the "PLC", and before any of them
@@ -26,10 +58,21 @@ namespace WeldingCommon
             AlarmManager.Init(AuroraEnv);
         }
 
+        /// <summary>
+        /// Each model holds its equipment-specific item, which the model editor edits and the
+        /// teaching run reads.
+        /// </summary>
+        public override void RegisterModels(ModelRegister register)
+        {
+            base.RegisterModels(register);
+            register.Invoke(CommonModelIds.EquipmentSpecificModel, new EquipmentSpecificModel(), null, false);
+        }
+
         public override void RegisterSequences(SequenceRegister register)
         {
             base.RegisterSequences(register);
             _SequenceManager.Register(AuroraEnv, register);
+            register.Invoke(nameof(SeqManualRunRCC), new SeqManualRunRCC().Builder(), null); // issue 11: the RCC screen's manual run
             register.Invoke(CommonSequenceIds.PLCMonitor, PLCMonitor.Builder(), null);
             register.Invoke(CommonSequenceIds.AlarmMonitor, AlarmMonitoring.Builder(), null);
         }
@@ -39,6 +82,35 @@ namespace WeldingCommon
             // The styles are merged first: the screens created after them use them.
             base.RegisterViews(manager);
             VisionFactory.RegisterViews(manager);
+
+            // ===== Screens 1: scanner operation, teaching, model editor and auto run =====
+            ScannerConfig scannerConfig = AuroraEnv.DeviceManager.GetDeviceConfig(CommonDeviceIds.Scanner) as ScannerConfig;
+            var manual = new MainMenu(CommonViewIds.Manual, MenuIcon.GetMenuIcon(eMenuIcon.Manual));
+            manual.AddSubMenu(CommonViewIds.ScannerOperation, new UCManualScannerOperation(new UCManualScannerOperationViewModel(AuroraEnv, CommonDeviceIds.Scanner, scannerConfig?.UseMarkingOnTheFly ?? false)));
+            manager.RegisterMainMenu(manual);
+            var recipe = new MainMenu(CommonViewIds.Recipe, MenuIcon.GetMenuIcon(eMenuIcon.Recipe));
+            recipe.AddSubMenu(CommonViewIds.Teaching, new UCScannerObjectTeaching(AuroraEnv));
+            recipe.AddSubMenu(CommonViewIds.ModelEditor, new UCModelEditor(new UCModelEditorViewModel(AuroraEnv), UCModelEditor.CreateEquipmentSpecificEditor));
+            manager.RegisterMainMenu(recipe);
+            var autoRun = new MainMenu(CommonViewIds.AutoRun, MenuIcon.GetMenuIcon(eMenuIcon.Manual));
+            autoRun.AddSubMenu(CommonViewIds.AutoRun, new UCCommonAutoRun { DataContext = new UCCommonAutoRunViewModel(AuroraEnv, CommonSequenceIds.SeqAutoRun) });
+            manager.RegisterMainMenu(autoRun);
+            // ===== end of Screens 1 =====
+
+            // Screens 12: LBAD, device and sequence tests, the IO information panel and the single-axis button
+            // (Device); the model finder (in the Manual menu above); the recipe change history (History). The sequence test reads the
+            // teaching page's canvas, so it comes after the teaching screen is made.
+            var device12 = new Aurora.View.MainMenu(CommonViewIds.Device, null);
+            device12.AddSubMenu(CommonViewIds.LBAD, new Views.UCLBADDevice(AuroraEnv, CommonDeviceIds.LBAD, CommonDeviceIds.IODevice));
+            device12.AddSubMenu(CommonViewIds.TestDevice, new Views.UCTestDevice(new Views.UCTestDeviceViewModel(AuroraEnv)));
+            device12.AddSubMenu(CommonViewIds.TestSequence, new Views.UCTestSequence(new Views.UCTestSequenceViewModel(AuroraEnv)));
+            device12.AddSubMenu(CommonViewIds.IOInterfaceView, new Views.UCInformationPanelView { DataContext = new Views.UCInformationPanelViewModel(AuroraEnv, CommonDeviceIds.IODevice) });
+            device12.AddSubMenu(nameof(Views.WDSingleAxisControl), new Views.UCManualMotionButton(AuroraEnv));
+            manager.RegisterMainMenu(device12);
+            manual.AddSubMenu(CommonViewIds.ModelFinder, new Views.Manual.UCManualModelFinder(new Views.Manual.UCManualModelFinderViewModel(AuroraEnv)));
+            var history12 = new Aurora.View.MainMenu(CommonViewIds.History, null);
+            history12.AddSubMenu(CommonViewIds.RecipeChangeHistory, new Views.Recipes.History.UCRecipeChangeHistory { DataContext = new Views.Recipes.History.UCRecipeChangeHistoryViewModel(AuroraEnv) });
+            manager.RegisterMainMenu(history12);
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Threading;
 using Aurora;
 using Aurora.Api;
 using Aurora.Api.Manager;
@@ -32,7 +33,9 @@ namespace HostRun
                     sequenceIds.Add(args[i]);
             }
 
-            // The host runs the hooks on its UI thread, whose dispatcher reports what an async void hook throws.
+            // The host runs the hooks on its UI thread: it has a dispatcher (the module observes events on it), and
+            // what an async void hook throws is reported there.
+            _ = Dispatcher.CurrentDispatcher;
             SynchronizationContext.SetSynchronizationContext(new HostContext());
 
             Console.WriteLine($"== Settings folder: {Path.GetFullPath(settingFolder)}");
@@ -71,14 +74,14 @@ namespace HostRun
 
             Hook("OnStartUp", () => setup.OnStartUp());
             Console.WriteLine("== Sequences running after start-up: " +
-                string.Join(", ", env.Sequences.Ids.Where(id => env.SequenceEntry[id].RunState != SequenceRunState.Idle)));
+                List(env.Sequences.Ids.Where(id => env.SequenceEntry[id].RunState != SequenceRunState.Idle)));
 
             foreach (string id in sequenceIds)
                 RunSequence(env, id);
 
             Hook("OnShutDown", () => setup.OnShutDown());
             Console.WriteLine("== Devices still activated after shutdown: " +
-                string.Join(", ", env.DeviceManager.GetDevices().Where(d => d.IsActivated).Select(d => d.DeviceId)));
+                List(env.DeviceManager.GetDevices().Where(d => d.IsActivated).Select(d => d.DeviceId)));
             Console.WriteLine("== Shut down.");
             Console.Out.Flush();
             // Device timers and monitor threads are the host's to end with the process.
@@ -116,6 +119,8 @@ namespace HostRun
                 : $"   returned: {Describe(result.Param)}");
         }
 
+        private static string List(IEnumerable<string> ids) => ids.Any() ? string.Join(", ", ids) : "none";
+
         private static string Describe(object param)
         {
             if (param == null)
@@ -130,8 +135,11 @@ namespace HostRun
             }
         }
 
+        private static string _Hook;
+
         private static void Hook(string name, Action hook)
         {
+            _Hook = name;
             Console.WriteLine($"-- {name}");
             try
             {
@@ -151,13 +159,19 @@ namespace HostRun
         {
             for (Exception inner = e; inner != null; inner = inner.InnerException)
             {
-                if (inner is FileNotFoundException missing && (missing.FileName ?? missing.Message).Contains("Presentation"))
+                if ((inner is FileNotFoundException || inner is TypeLoadException) && inner.Message.Contains("Presentation"))
                 {
-                    Console.WriteLine($"   {name}: WPF is not in Mono ({missing.FileName?.Split(',')[0]} missing); this part is followed through the code, the host goes on.");
+                    Console.WriteLine($"   {name}: WPF is not in Mono ({inner.GetType().Name}: {inner.Message.Split('\n')[0]}); this part is followed through the code, the host goes on.");
                     return;
                 }
             }
-            Console.WriteLine($"   {name} failed: {e.GetType().Name}: {e.Message}");
+            if (e is NotImplementedException)
+            {
+                string site = e.StackTrace?.Split('\n')[0].Split(new[] { " [0x" }, StringSplitOptions.None)[0].Trim();
+                Console.WriteLine($"   {name}: not implemented in Mono ({site}); this part is followed through the code, the host goes on.");
+            }
+            else
+                Console.WriteLine($"   {name} failed: {e.GetType().Name}: {e.Message}");
         }
 
         /// <summary>Stands in for the host's UI dispatcher: runs what is posted, and reports what it throws.</summary>
@@ -171,7 +185,7 @@ namespace HostRun
                 }
                 catch (Exception e)
                 {
-                    Report("async hook", e);
+                    Report(_Hook + " (async)", e);
                 }
             }
         }

@@ -1,5 +1,4 @@
 using Aurora.Api;
-using Aurora.Api.Control;
 using Aurora.View;
 using CoreUnit.Control.UserControl.Canvas;
 using CoreUnit.Scanner;
@@ -40,7 +39,7 @@ using MilCommon;
 using System.Configuration;
 using Newtonsoft.Json;
 using WeldingCommon.Sequences;
-using WeldingCommon.Motion;
+using SystemParameter = WeldingCommon.Settings.SystemParameter;
 
 namespace WeldingCommon.Views
 {
@@ -1681,8 +1680,8 @@ namespace WeldingCommon.Views
             int radius_x = result.Item5;
             int radius_y = result.Item6;
             int circle_x = result.Item7;
-            int circle_y = result.Rest.Item1;
-            double circle_radius = result.Rest.Item2;
+            int circle_y = result.Item8.Item1;
+            double circle_radius = result.Item8.Item2;
 
             if (maxContour[0].Length== 0)
             {
@@ -1794,8 +1793,8 @@ namespace WeldingCommon.Views
             int radius_x = result.Item5;
             int radius_y = result.Item6;
             int circle_x = result.Item7;
-            int circle_y = result.Rest.Item1;
-            double circle_radius = result.Rest.Item2;
+            int circle_y = result.Item8.Item1;
+            double circle_radius = result.Item8.Item2;
 
             #region test example
             if (maxContour[0].Length == 0)
@@ -1893,8 +1892,9 @@ namespace WeldingCommon.Views
             _SequenceDialog = new SequenceDialog("RCC Sequence is running...") { Owner = System.Windows.Application.Current.MainWindow };
 
             // Starts only when both automatic sequences and the manual sequence are idle;
-            // otherwise it only logs, and the dialog built above is never shown.
-            if(_AutoRunSMWSeq_Scout.RunState == Aurora.Api.SequenceRunState.Idle && _AutoRunSMWSeq_wo_Scout.RunState == Aurora.Api.SequenceRunState.Idle  && _ManualRunRCC.RunState == Aurora.Api.SequenceRunState.Idle)
+            // otherwise it only logs, and the dialog built above is never shown. Nothing in the
+            // module sets the two automatic sequences, so an absent one counts as idle.
+            if((_AutoRunSMWSeq_Scout?.RunState ?? Aurora.Api.SequenceRunState.Idle) == Aurora.Api.SequenceRunState.Idle && (_AutoRunSMWSeq_wo_Scout?.RunState ?? Aurora.Api.SequenceRunState.Idle) == Aurora.Api.SequenceRunState.Idle  && _ManualRunRCC.RunState == Aurora.Api.SequenceRunState.Idle)
             {
                 _SequenceDialog.Show();
                 _ManualRunRCC.Start(new ScoutSeqParams(VisionRecipeManager.GetFovInfos()[0], eDisplayType.RCC), OnCompleted, true);

@@ -222,7 +222,7 @@ namespace CoreUnit.Control.UserControl.Canvas
 namespace CoreUnit.Scanner.UserControl.ScannerCanvas
 {
     // The canvas's objects: the active layer's and the selection.
-    public class CanvasModel
+    public partial class CanvasModel
     {
         public CanvasLayer ActiveLayer { get; } = new CanvasLayer();
         public List<IDrawObject> SelectedObjects { get; set; } = new List<IDrawObject>();
@@ -233,7 +233,7 @@ namespace CoreUnit.Scanner.UserControl.ScannerCanvas
         public List<IDrawObject> Objects { get; set; } = new List<IDrawObject>();
     }
 
-    public class CanvasView
+    public partial class CanvasView
     {
         public CanvasView(CanvasModel model) { Model = model; }
         public CanvasModel Model { get; }
@@ -261,7 +261,7 @@ namespace CoreUnit.Scanner.UserControl.ScannerCanvas
         public uint JumpDelay { get; set; }
         public uint MarkDelay { get; set; }
         public uint PolygonDelay { get; set; }
-        public uint SpotShotTime { get; set; }
+        public double SpotShotTime { get; set; }
         public double WobbelTransversal { get; set; }
         public double WobbelLongditudinal { get; set; }
         public double WobbelFrequency { get; set; }
