@@ -51,23 +51,30 @@ namespace WeldingCommon.Tests
             var env = NewHost(NewDir());
             WeldingCam(env);
             var fov = new FovRecipe { FovInfo = new FovInfo { Name = "FOV1" } };
+            VisionRecipe recipeBefore = RecipeFileManager.Recipe;
             RecipeFileManager.Recipe = new VisionRecipe { FovRecipes = { fov } };
+            try
+            {
+                SystemParameterManager.Initialize(env);
+                Assert.Same(env.SettingEntry[CommonSettingIds.SystemParameter], SystemParameterManager.SysParam);
+                Assert.Equal(6.9, fov.CalFovRecipe.PixelSize.X);
+                Assert.True(File.Exists(RecipeFileManager.FilePath));
 
-            SystemParameterManager.Initialize(env);
-            Assert.Same(env.SettingEntry[CommonSettingIds.SystemParameter], SystemParameterManager.SysParam);
-            Assert.Equal(6.9, fov.CalFovRecipe.PixelSize.X);
-            Assert.True(File.Exists(RecipeFileManager.FilePath));
+                var edited = new SystemParameter { CameraPixelSize = 3.45 };
+                env.SettingEntry.Save(CommonSettingIds.SystemParameter, edited, "USER_via_UI");
+                Assert.Same(edited, SystemParameterManager.SysParam);
+                Assert.Equal((3.45, 3.45), (fov.CalFovRecipe.PixelSize.X, fov.CalFovRecipe.PixelSize.Y));
 
-            var edited = new SystemParameter { CameraPixelSize = 3.45 };
-            env.SettingEntry.Save(CommonSettingIds.SystemParameter, edited, "USER_via_UI");
-            Assert.Same(edited, SystemParameterManager.SysParam);
-            Assert.Equal((3.45, 3.45), (fov.CalFovRecipe.PixelSize.X, fov.CalFovRecipe.PixelSize.Y));
-
-            // Another sender refreshes the parameter but leaves the vision recipes alone.
-            var other = new SystemParameter { CameraPixelSize = 9.0 };
-            env.SettingEntry.Save(CommonSettingIds.SystemParameter, other, "SeqScout");
-            Assert.Same(other, SystemParameterManager.SysParam);
-            Assert.Equal(3.45, fov.CalFovRecipe.PixelSize.X);
+                // Another sender refreshes the parameter but leaves the vision recipes alone.
+                var other = new SystemParameter { CameraPixelSize = 9.0 };
+                env.SettingEntry.Save(CommonSettingIds.SystemParameter, other, "SeqScout");
+                Assert.Same(other, SystemParameterManager.SysParam);
+                Assert.Equal(3.45, fov.CalFovRecipe.PixelSize.X);
+            }
+            finally
+            {
+                RecipeFileManager.Recipe = recipeBefore;
+            }
         }
 
         [Fact]

@@ -54,10 +54,11 @@ namespace VisionCommon
     {
         private static VisionSetting _visionSetting;
 
-        /// <summary>Reads the registered setting again; repeating it is harmless.</summary>
+        /// <summary>Reads the registered setting and the recipe files of the environment again; repeating it is harmless.</summary>
         public static void Initialize()
         {
             _visionSetting = VisionEnv.AuroraEnv?.SettingEntry[VisionKeys.VisionSettingKey] as VisionSetting ?? new VisionSetting();
+            VisionRecipeManager.Reload();
         }
 
         public static VisionSetting VisionSetting
