@@ -11,7 +11,19 @@ namespace VisionCommon
 {
     public static partial class VisionEnv
     {
-        public static IAuroraEnvironment AuroraEnv { get; set; }
+        private static IAuroraEnvironment _auroraEnv;
+
+        /// <summary>The host's environment; the vision recipe is read again from a new environment's setting folder.</summary>
+        public static IAuroraEnvironment AuroraEnv
+        {
+            get => _auroraEnv;
+            set
+            {
+                if (ReferenceEquals(_auroraEnv, value)) return;
+                _auroraEnv = value;
+                VisionRecipeManager.Reload();
+            }
+        }
     }
 
     public partial class FovInfo
