@@ -1,10 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Threading;
+using System.Reflection;
+using System.Threading.Tasks;
 using Aurora;
 using Aurora.Api;
-using Aurora.Api.Manager;
+using WeldingCommon.Alarm;
 using WeldingCommon.Settings;
 using Xunit;
 
@@ -16,8 +17,31 @@ namespace WeldingCommon.Tests
     /// </summary>
     public class StartTests
     {
+        /// <summary>The start binds process-wide statics to its environment; the other tests bind their own.</summary>
+        private static readonly FieldInfo[] StartStatics =
+        {
+            typeof(AlarmManager).GetField("_Instance", BindingFlags.NonPublic | BindingFlags.Static),
+            typeof(SystemParameterManager).GetField("_IsInitialized", BindingFlags.NonPublic | BindingFlags.Static),
+        };
+
         [Fact]
-        public void Start_RegistersWhatTheModuleLooksUp_ActivatesStartsMonitorsAndShutsDown()
+        public async Task Start_RegistersWhatTheModuleLooksUp_ActivatesStartsMonitorsAndShutsDown()
+        {
+            object[] before = StartStatics.Select(f => f.GetValue(null)).ToArray();
+            StartStatics[0].SetValue(null, null);
+            StartStatics[1].SetValue(null, false);
+            try
+            {
+                await Start();
+            }
+            finally
+            {
+                for (int i = 0; i < StartStatics.Length; i++)
+                    StartStatics[i].SetValue(null, before[i]);
+            }
+        }
+
+        private static async Task Start()
         {
             string dir = Path.Combine(Path.GetTempPath(), "StartTests_" + Guid.NewGuid().ToString("N"));
             AuroraEnvironment env = new AuroraEnvironment(dir);
@@ -36,13 +60,17 @@ namespace WeldingCommon.Tests
 
             Assert.Subset(env.Settings.Ids.ToHashSet(), new[] { CommonSettingIds.SystemParameter, CommonSettingIds.LaserPowerCalParam,
                 CommonSettingIds.Sequence, CommonSettingIds.DoorInterlock, CommonSettingIds.RmsDatas, CommonSettingIds.UploadDatas }.ToHashSet());
-            Assert.Subset(env.Devices.Entries.Select(e => e.Id).ToHashSet(), new[] { CommonDeviceIds.Scanner, CommonDeviceIds.SmcChiller,
-                CommonDeviceIds.Light }.ToHashSet());
+            string[] deviceIds = { CommonDeviceIds.PLCDevice, CommonDeviceIds.IODevice, CommonDeviceIds.Laser, CommonDeviceIds.LBAD,
+                CommonDeviceIds.OCT, CommonDeviceIds.CellTracker, CommonDeviceIds.Scanner, CommonDeviceIds.SmcChiller, CommonDeviceIds.Light };
+            Assert.Subset(env.Devices.Entries.Select(e => e.Id).ToHashSet(), deviceIds.ToHashSet());
             Assert.Subset(env.Sequences.Ids.ToHashSet(), new[] { CommonSequenceIds.SeqMarkGrid, CommonSequenceIds.SeqScannerCalibration,
-                CommonSequenceIds.SeqUploadWeldingList, CommonSequenceIds.PLCMonitor, CommonSequenceIds.AlarmMonitor }.ToHashSet());
+                CommonSequenceIds.SeqUploadWeldingList, CommonSequenceIds.SeqTeachingRun, CommonSequenceIds.SeqScoutNormal,
+                CommonSequenceIds.SeqScoutFlyingVision, CommonSequenceIds.SeqReceiveCellInfo, CommonSequenceIds.SeqReportCellResult,
+                CommonSequenceIds.SeqCheckWeldingComplete, CommonSequenceIds.PLCMonitor, CommonSequenceIds.AlarmMonitor }.ToHashSet());
 
-            setup.ActivateDevices().Wait();
-            Assert.All(env.DeviceManager.GetDevices(), d => Assert.True(d.IsActivated, d.DeviceId));
+            await setup.ActivateDevices();
+            // The vision camera stops at its MIL licence check, which no key passes here.
+            Assert.All(deviceIds, id => Assert.True(env.DeviceManager[id].IsActivated, id));
 
             setup.OnStartUp();
             Assert.True(Status.BOOT_COMPLETED);
