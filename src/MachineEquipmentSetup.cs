@@ -110,6 +110,16 @@ namespace WeldingCommon
             var history12 = new Aurora.View.MainMenu(CommonViewIds.History, null);
             history12.AddSubMenu(CommonViewIds.RecipeChangeHistory, new Views.Recipes.History.UCRecipeChangeHistory { DataContext = new Views.Recipes.History.UCRecipeChangeHistoryViewModel(AuroraEnv) });
             manager.RegisterMainMenu(history12);
+
+            // ===== Screens 2 (issue 11): scanner calibration, camera pixel resolution, laser power and RCC =====
+            var calibration11 = new Aurora.View.MainMenu(CommonViewIds.Calibration, MenuIcon.GetMenuIcon(eMenuIcon.Setting));
+            calibration11.AddSubMenu(CommonViewIds.VisionLaserCal, new Views.UCScannerCalibration(new Views.UCScannerCalibrationViewModel(AuroraEnv)));
+            calibration11.AddSubMenu(CommonViewIds.PixelResolution, new Views.UCCameraPixelResolution(new Views.UCCameraPixelResolutionViewModel(AuroraEnv)));
+            calibration11.AddSubMenu(CommonViewIds.Power, new Views.UCPowerCalibration(AuroraEnv));
+            calibration11.AddSubMenu(CommonViewIds.PowerCalProfile, new Views.UCPowerProfile(AuroraEnv, CommonDeviceIds.Laser));
+            calibration11.AddSubMenu(CommonViewIds.ConvEdgeObject, new Views.UCConvEdgeObject(AuroraEnv));
+            manager.RegisterMainMenu(calibration11);
+            // ===== end of Screens 2 =====
         }
 
         /// <summary>
