@@ -31,6 +31,9 @@ namespace WeldingCommon.Tests
     {
         private readonly string _Dir;
         private readonly AuroraEnvironment _Env;
+        // The vision framework's state is static: the tests that set it give it back.
+        private readonly VisionRecipe _Recipe = RecipeFileManager.Recipe;
+        private readonly IAuroraEnvironment _VisionEnv = VisionEnv.AuroraEnv;
 
         public CalibrationScreenTests()
         {
@@ -69,6 +72,9 @@ namespace WeldingCommon.Tests
 
         public void Dispose()
         {
+            RecipeFileManager.Recipe = _Recipe;
+            VisionEnv.AuroraEnv = _VisionEnv;
+            CommonHelper.SetMainPage(null);
             try { Directory.Delete(_Dir, true); } catch (IOException) { }
         }
 
