@@ -5,6 +5,7 @@ using Aurora.View;
 using AuroraCellTracker;
 using AuroraIO;
 using AuroraLaser;
+using AuroraLaserScanner;
 using AuroraLBAD;
 using AuroraLaserScanner;
 using AuroraOCT;
