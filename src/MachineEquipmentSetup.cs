@@ -7,7 +7,6 @@ using AuroraIO;
 using AuroraLaser;
 using AuroraLaserScanner;
 using AuroraLBAD;
-using AuroraLaserScanner;
 using AuroraOCT;
 using AuroraPLC;
 using WeldingCommon.Alarm;
@@ -23,8 +22,9 @@ namespace WeldingCommon
 {
     /// <summary>
     /// The machine's setup, the class the host creates. To what the common hooks do it adds what the
-    /// module's code looks up and nothing else registers or starts: the alarm manager, the sequences
-    /// under their ids, the vision views, and the monitor sequences that SequenceSetting switches on.
+    /// module's code looks up and nothing else registers or starts: the devices fetched by id, the alarm
+    /// manager, the sequences under their ids, the vision views and the module's screens, and the monitor
+    /// sequences that SequenceSetting switches on.
     /// </summary>
     public class MachineEquipmentSetup : CommonEquipmentSetup
     {
@@ -72,7 +72,7 @@ namespace WeldingCommon
         {
             base.RegisterSequences(register);
             _SequenceManager.Register(AuroraEnv, register);
-            register.Invoke(nameof(SeqManualRunRCC), new SeqManualRunRCC().Builder(), null); // issue 11: the RCC screen's manual run
+            register.Invoke(nameof(SeqManualRunRCC), new SeqManualRunRCC().Builder(), null);
             register.Invoke(CommonSequenceIds.PLCMonitor, PLCMonitor.Builder(), null);
             register.Invoke(CommonSequenceIds.AlarmMonitor, AlarmMonitoring.Builder(), null);
         }
@@ -83,10 +83,11 @@ namespace WeldingCommon
             base.RegisterViews(manager);
             VisionFactory.RegisterViews(manager);
 
-            // ===== Screens 1: scanner operation, teaching, model editor and auto run =====
+            // Scanner operation and the model finder (Manual), teaching and the model editor (Recipe), the auto page.
             ScannerConfig scannerConfig = AuroraEnv.DeviceManager.GetDeviceConfig(CommonDeviceIds.Scanner) as ScannerConfig;
             var manual = new MainMenu(CommonViewIds.Manual, MenuIcon.GetMenuIcon(eMenuIcon.Manual));
             manual.AddSubMenu(CommonViewIds.ScannerOperation, new UCManualScannerOperation(new UCManualScannerOperationViewModel(AuroraEnv, CommonDeviceIds.Scanner, scannerConfig?.UseMarkingOnTheFly ?? false)));
+            manual.AddSubMenu(CommonViewIds.ModelFinder, new Views.Manual.UCManualModelFinder(new Views.Manual.UCManualModelFinderViewModel(AuroraEnv)));
             manager.RegisterMainMenu(manual);
             var recipe = new MainMenu(CommonViewIds.Recipe, MenuIcon.GetMenuIcon(eMenuIcon.Recipe));
             recipe.AddSubMenu(CommonViewIds.Teaching, new UCScannerObjectTeaching(AuroraEnv));
@@ -95,32 +96,28 @@ namespace WeldingCommon
             var autoRun = new MainMenu(CommonViewIds.AutoRun, MenuIcon.GetMenuIcon(eMenuIcon.Manual));
             autoRun.AddSubMenu(CommonViewIds.AutoRun, new UCCommonAutoRun { DataContext = new UCCommonAutoRunViewModel(AuroraEnv, CommonSequenceIds.SeqAutoRun) });
             manager.RegisterMainMenu(autoRun);
-            // ===== end of Screens 1 =====
 
-            // Screens 12: LBAD, device and sequence tests, the IO information panel and the single-axis button
-            // (Device); the model finder (in the Manual menu above); the recipe change history (History). The sequence test reads the
-            // teaching page's canvas, so it comes after the teaching screen is made.
-            var device12 = new Aurora.View.MainMenu(CommonViewIds.Device, null);
-            device12.AddSubMenu(CommonViewIds.LBAD, new Views.UCLBADDevice(AuroraEnv, CommonDeviceIds.LBAD, CommonDeviceIds.IODevice));
-            device12.AddSubMenu(CommonViewIds.TestDevice, new Views.UCTestDevice(new Views.UCTestDeviceViewModel(AuroraEnv)));
-            device12.AddSubMenu(CommonViewIds.TestSequence, new Views.UCTestSequence(new Views.UCTestSequenceViewModel(AuroraEnv)));
-            device12.AddSubMenu(CommonViewIds.IOInterfaceView, new Views.UCInformationPanelView { DataContext = new Views.UCInformationPanelViewModel(AuroraEnv, CommonDeviceIds.IODevice) });
-            device12.AddSubMenu(nameof(Views.WDSingleAxisControl), new Views.UCManualMotionButton(AuroraEnv));
-            manager.RegisterMainMenu(device12);
-            manual.AddSubMenu(CommonViewIds.ModelFinder, new Views.Manual.UCManualModelFinder(new Views.Manual.UCManualModelFinderViewModel(AuroraEnv)));
-            var history12 = new Aurora.View.MainMenu(CommonViewIds.History, null);
-            history12.AddSubMenu(CommonViewIds.RecipeChangeHistory, new Views.Recipes.History.UCRecipeChangeHistory { DataContext = new Views.Recipes.History.UCRecipeChangeHistoryViewModel(AuroraEnv) });
-            manager.RegisterMainMenu(history12);
+            // LBAD, device and sequence tests, the IO information panel and the single-axis button. The sequence test
+            // reads the teaching page's canvas, so it comes after the teaching screen is made.
+            var device = new MainMenu(CommonViewIds.Device, null);
+            device.AddSubMenu(CommonViewIds.LBAD, new Views.UCLBADDevice(AuroraEnv, CommonDeviceIds.LBAD, CommonDeviceIds.IODevice));
+            device.AddSubMenu(CommonViewIds.TestDevice, new Views.UCTestDevice(new Views.UCTestDeviceViewModel(AuroraEnv)));
+            device.AddSubMenu(CommonViewIds.TestSequence, new Views.UCTestSequence(new Views.UCTestSequenceViewModel(AuroraEnv)));
+            device.AddSubMenu(CommonViewIds.IOInterfaceView, new Views.UCInformationPanelView { DataContext = new Views.UCInformationPanelViewModel(AuroraEnv, CommonDeviceIds.IODevice) });
+            device.AddSubMenu(nameof(Views.WDSingleAxisControl), new Views.UCManualMotionButton(AuroraEnv));
+            manager.RegisterMainMenu(device);
+            var history = new MainMenu(CommonViewIds.History, null);
+            history.AddSubMenu(CommonViewIds.RecipeChangeHistory, new Views.Recipes.History.UCRecipeChangeHistory { DataContext = new Views.Recipes.History.UCRecipeChangeHistoryViewModel(AuroraEnv) });
+            manager.RegisterMainMenu(history);
 
-            // ===== Screens 2 (issue 11): scanner calibration, camera pixel resolution, laser power and RCC =====
-            var calibration11 = new Aurora.View.MainMenu(CommonViewIds.Calibration, MenuIcon.GetMenuIcon(eMenuIcon.Setting));
-            calibration11.AddSubMenu(CommonViewIds.VisionLaserCal, new Views.UCScannerCalibration(new Views.UCScannerCalibrationViewModel(AuroraEnv)));
-            calibration11.AddSubMenu(CommonViewIds.PixelResolution, new Views.UCCameraPixelResolution(new Views.UCCameraPixelResolutionViewModel(AuroraEnv)));
-            calibration11.AddSubMenu(CommonViewIds.Power, new Views.UCPowerCalibration(AuroraEnv));
-            calibration11.AddSubMenu(CommonViewIds.PowerCalProfile, new Views.UCPowerProfile(AuroraEnv, CommonDeviceIds.Laser));
-            calibration11.AddSubMenu(CommonViewIds.ConvEdgeObject, new Views.UCConvEdgeObject(AuroraEnv));
-            manager.RegisterMainMenu(calibration11);
-            // ===== end of Screens 2 =====
+            // Scanner calibration, camera pixel resolution, laser power calibration and profiles, RCC.
+            var calibration = new MainMenu(CommonViewIds.Calibration, MenuIcon.GetMenuIcon(eMenuIcon.Setting));
+            calibration.AddSubMenu(CommonViewIds.VisionLaserCal, new Views.UCScannerCalibration(new Views.UCScannerCalibrationViewModel(AuroraEnv)));
+            calibration.AddSubMenu(CommonViewIds.PixelResolution, new Views.UCCameraPixelResolution(new Views.UCCameraPixelResolutionViewModel(AuroraEnv)));
+            calibration.AddSubMenu(CommonViewIds.Power, new Views.UCPowerCalibration(AuroraEnv));
+            calibration.AddSubMenu(CommonViewIds.PowerCalProfile, new Views.UCPowerProfile(AuroraEnv, CommonDeviceIds.Laser));
+            calibration.AddSubMenu(CommonViewIds.ConvEdgeObject, new Views.UCConvEdgeObject(AuroraEnv));
+            manager.RegisterMainMenu(calibration);
         }
 
         /// <summary>
