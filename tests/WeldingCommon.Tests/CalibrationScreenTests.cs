@@ -24,7 +24,7 @@ using Point = OpenCvSharp.Point;
 namespace WeldingCommon.Tests
 {
     /// <summary>
-    /// The calibration screens (issue 11) where no WPF type is in the way: power profiles on the laser stand-in,
+    /// The calibration screens where no WPF type is in the way: power profiles on the laser stand-in,
     /// the power calibration table through LaserPowerCalParam, and the RCC manual run through the host's engine.
     /// </summary>
     public class CalibrationScreenTests : IDisposable

@@ -55,7 +55,7 @@ namespace VisionCommon
         }
     }
 
-    public static class Screens12PatternExtensions
+    public static class ModelFinderPatternExtensions
     {
         public static IPatternFinder GetPattern(this PatternAgentBase agent, PatternInfo patternInfo) => agent.GetPatternFinder(patternInfo);
 
