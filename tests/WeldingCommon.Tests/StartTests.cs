@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Aurora;
 using Aurora.Api;
@@ -25,14 +27,14 @@ namespace WeldingCommon.Tests
         };
 
         [Fact]
-        public async Task Start_RegistersWhatTheModuleLooksUp_ActivatesStartsMonitorsAndShutsDown()
+        public void Start_RegistersWhatTheModuleLooksUp_ActivatesStartsMonitorsAndShutsDown()
         {
             object[] before = StartStatics.Select(f => f.GetValue(null)).ToArray();
             StartStatics[0].SetValue(null, null);
             StartStatics[1].SetValue(null, false);
             try
             {
-                await Start();
+                Start();
             }
             finally
             {
@@ -41,7 +43,7 @@ namespace WeldingCommon.Tests
             }
         }
 
-        private static async Task Start()
+        private static void Start()
         {
             string dir = Path.Combine(Path.GetTempPath(), "StartTests_" + Guid.NewGuid().ToString("N"));
             AuroraEnvironment env = new AuroraEnvironment(dir);
@@ -68,11 +70,26 @@ namespace WeldingCommon.Tests
                 CommonSequenceIds.SeqScoutFlyingVision, CommonSequenceIds.SeqReceiveCellInfo, CommonSequenceIds.SeqReportCellResult,
                 CommonSequenceIds.SeqCheckWeldingComplete, CommonSequenceIds.PLCMonitor, CommonSequenceIds.AlarmMonitor }.ToHashSet());
 
-            await setup.ActivateDevices();
+            // Awaited from the thread pool, as the host does off its UI thread: under Mono, a continuation posted to
+            // the test framework's context after the devices' worker thread is at times never run.
+            Assert.True(Task.Run(() => setup.ActivateDevices()).Wait(30000));
             // The vision camera stops at its MIL licence check, which no key passes here.
             Assert.All(deviceIds, id => Assert.True(env.DeviceManager[id].IsActivated, id));
 
-            setup.OnStartUp();
+            // OnStartUp runs on the host's UI thread. Its event log subscribes on WPF's dispatcher scheduler, which Mono
+            // lacks: what that async part throws goes to the host's context, as in HostRun.
+            var ui = new HostUiContext();
+            SynchronizationContext test = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(ui);
+            try
+            {
+                setup.OnStartUp();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(test);
+            }
+            Assert.All(ui.Thrown, e => Assert.IsType<NotImplementedException>(e));
             Assert.True(Status.BOOT_COMPLETED);
             Assert.Equal(SequenceRunState.Run, env.SequenceEntry[CommonSequenceIds.PLCMonitor].RunState);
             Assert.Equal(SequenceRunState.Run, env.SequenceEntry[CommonSequenceIds.AlarmMonitor].RunState);
@@ -81,6 +98,24 @@ namespace WeldingCommon.Tests
             Assert.True(env.Sequences.Get(CommonSequenceIds.PLCMonitor).Wait(5000));
             Assert.True(env.Sequences.Get(CommonSequenceIds.AlarmMonitor).Wait(5000));
             Assert.All(env.DeviceManager.GetDevices(), d => Assert.False(d.IsActivated, d.DeviceId));
+        }
+
+        /// <summary>The host's UI context: runs what is posted, and keeps what it throws.</summary>
+        private class HostUiContext : SynchronizationContext
+        {
+            public List<Exception> Thrown { get; } = new List<Exception>();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                try
+                {
+                    d(state);
+                }
+                catch (Exception e)
+                {
+                    Thrown.Add(e);
+                }
+            }
         }
     }
 }
