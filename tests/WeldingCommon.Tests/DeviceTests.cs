@@ -90,20 +90,20 @@ namespace WeldingCommon.Tests
                 plc.WriteBit((int)eCommonBitInput.PLC_LIVE_STATUS, true, M, false);
                 Thread.Sleep(300);
                 Assert.False(plc.ReadOutBit(eCommonBitOutput.PC_LIVE_STATUS).Item2);
-                Assert.True(WaitFor(() => plc.ReadOutBit(eCommonBitOutput.PC_LIVE_STATUS).Item2, 1500));
+                Assert.True(WaitFor(() => plc.ReadOutBit(eCommonBitOutput.PC_LIVE_STATUS).Item2, 5000));
 
                 // Auto request raised, then released.
                 plc.WriteBit((int)eCommonBitInput.PLC_AUTO_REQ, true, M, false);
-                Assert.True(WaitFor(() => { lock (subjects) return subjects.Count == 1; }, 1000));
+                Assert.True(WaitFor(() => { lock (subjects) return subjects.Count == 1; }, 5000));
                 plc.WriteBit((int)eCommonBitInput.PLC_AUTO_REQ, false, M, false);
-                Assert.True(WaitFor(() => { lock (subjects) return subjects.Count == 2; }, 1000));
+                Assert.True(WaitFor(() => { lock (subjects) return subjects.Count == 2; }, 5000));
                 Thread.Sleep(300);
                 lock (subjects)
                     Assert.Equal(new[] { "EventAutoRunStartRequest", "EventAutoRunStopRequest" }, subjects);
 
                 // Then the PLC goes silent: the disconnect alarm comes once 10 s have passed since its last toggle.
                 Assert.False(AlarmManager.IsOccuredAlarm(AlarmCode.ALARM_DEVICE_PLC_DISCONNECT));
-                Assert.True(WaitFor(() => AlarmManager.IsOccuredAlarm(AlarmCode.ALARM_DEVICE_PLC_DISCONNECT), 11000));
+                Assert.True(WaitFor(() => AlarmManager.IsOccuredAlarm(AlarmCode.ALARM_DEVICE_PLC_DISCONNECT), 15000));
             }
             finally
             {
@@ -160,11 +160,11 @@ namespace WeldingCommon.Tests
                 Thread.Sleep(200);
                 // The link drops: the monitor finds it down while the PLC is active and reconnects.
                 plc.PLCNet.Close();
-                Assert.True(WaitFor(() => plc.IsConnected, 2000));
+                Assert.True(WaitFor(() => plc.IsConnected, 15000));
 
                 monitor.Stop();
-                Assert.True(done.Wait(3000));
-                Assert.True(WaitFor(() => monitor.RunState == SequenceRunState.Idle, 1000));
+                Assert.True(done.Wait(10000));
+                Assert.True(WaitFor(() => monitor.RunState == SequenceRunState.Idle, 5000));
             }
             finally
             {

@@ -76,8 +76,9 @@ namespace WeldingCommon.Tests
             // The vision camera stops at its MIL licence check, which no key passes here.
             Assert.All(deviceIds, id => Assert.True(env.DeviceManager[id].IsActivated, id));
 
-            // OnStartUp runs on the host's UI thread. Its event log subscribes on WPF's dispatcher scheduler, which Mono
-            // lacks: what that async part throws goes to the host's context, as in HostRun.
+            // OnStartUp runs on the host's UI thread, which has a dispatcher. Its event log subscribes on WPF's
+            // dispatcher scheduler, which Mono lacks: what that async part throws goes to the host's context, as in HostRun.
+            _ = System.Windows.Threading.Dispatcher.CurrentDispatcher;
             var ui = new HostUiContext();
             SynchronizationContext test = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(ui);
