@@ -43,14 +43,6 @@ namespace WeldingCommon.Tests
             Status.Init(_Env);
         }
 
-        /// <summary>Binds AlarmManager's static instance to the test's environment.</summary>
-        private class AlarmBinding : AlarmManager
-        {
-            private AlarmBinding() : base(null) { }
-
-            public static void Bind(IAuroraEnvironment env) => _Instance = new AlarmManager(env);
-        }
-
         /// <summary>A camera whose flying scout leaves a white disc (radius 200 px at (560, 450)) on black as its field image.</summary>
         private class DiscCamera : CameraBase
         {
@@ -152,7 +144,7 @@ namespace WeldingCommon.Tests
         [Fact]
         public void ManualRunRCC_ScoutsTheFieldAndPublishesItsImageWithTheWeldPathAroundTheRecipesRCCArc()
         {
-            AlarmBinding.Bind(_Env);
+            SequenceTests.AlarmBinding.Bind(_Env);
             VisionEnv.AuroraEnv = _Env;
             // 10 um pixels at magnification 1: 0.01 mm a pixel, the image centre at (0, 0) mm, Y up.
             _Env.Settings.Register(CommonSettingIds.SystemParameter, new SystemParameter

@@ -30,13 +30,6 @@ namespace WeldingCommon.Tests
         private readonly string _Dir;
         private readonly AuroraEnvironment _Env;
 
-        private class AlarmBinding : AlarmManager
-        {
-            private AlarmBinding() : base(null) { }
-
-            public static void Bind(IAuroraEnvironment env) => _Instance = new AlarmManager(env);
-        }
-
         public DeviceScreenTests()
         {
             _Dir = Path.Combine(Path.GetTempPath(), "DeviceScreenTests_" + Guid.NewGuid().ToString("N"));
@@ -177,7 +170,7 @@ namespace WeldingCommon.Tests
         [Fact]
         public void TestSequence_RunsTheSequenceWithItsInitParamAndReportsTheResult()
         {
-            AlarmBinding.Bind(_Env);
+            SequenceTests.AlarmBinding.Bind(_Env);
             Status.Init(_Env);
             _Env.Settings.Register(CommonSettingIds.SystemParameter, new SystemParameter { WeldLinesTaskTimeOut = 5 }, null);
             _Env.Settings.Register(CommonSettingIds.Sequence, new SequenceSetting(), null);

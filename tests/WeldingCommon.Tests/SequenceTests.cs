@@ -35,7 +35,7 @@ namespace WeldingCommon.Tests
         private readonly SystemParameter _SystemParameter = new SystemParameter { WeldLinesTaskTimeOut = 5 };
 
         /// <summary>Binds AlarmManager's static instance to a test's environment.</summary>
-        private class AlarmBinding : AlarmManager
+        internal class AlarmBinding : AlarmManager
         {
             private AlarmBinding() : base(null) { }
 

@@ -42,19 +42,12 @@ namespace WeldingCommon.Tests
         private readonly object _RecipeLoadedBefore = _RecipeLoaded.GetValue(null);
         private readonly SystemParameter _SystemParameter = new SystemParameter { WeldLinesTaskTimeOut = 5, ScannerFieldImageFile = "before" };
 
-        private class AlarmBinding : AlarmManager
-        {
-            private AlarmBinding() : base(null) { }
-
-            public static void Bind(IAuroraEnvironment env) => _Instance = new AlarmManager(env);
-        }
-
         public SequenceTests2()
         {
             _Dir = Path.Combine(Path.GetTempPath(), "SequenceTests2_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_Dir);
             _Env = new AuroraEnvironment(_Dir);
-            AlarmBinding.Bind(_Env);
+            SequenceTests.AlarmBinding.Bind(_Env);
             Status.Init(_Env);
             _Env.Settings.Register(CommonSettingIds.SystemParameter, _SystemParameter, null);
             _Env.Settings.Register(CommonSettingIds.Sequence, new SequenceSetting(), null);
