@@ -7,6 +7,7 @@ using AuroraIO;
 using AuroraLaser;
 using AuroraLaserScanner;
 using AuroraLBAD;
+using AuroraMotionBoard.Ajin;
 using AuroraOCT;
 using AuroraPLC;
 using WeldingCommon.Alarm;
@@ -33,7 +34,7 @@ namespace WeldingCommon
         /// <summary>
         /// Registers, before the common devices, the devices the module fetches by id that the common
         /// hook does not register: the PLC, the prismatic scanner's I/O board, the laser, the LBAD, the
-        /// OCT and the cell tracker.
+        /// OCT, the cell tracker and the single-axis window's motors.
         /// </summary>
         public override void RegisterDevices(IDeviceRegistry registry)
         {
@@ -49,7 +50,9 @@ namespace WeldingCommon
                 .Register(CommonDeviceIds.Laser, () => new AuroraLaser.Laser(CommonDeviceIds.Laser, isSimul), new LaserConfig())
                 .Register(CommonDeviceIds.LBAD, () => new LBAD(CommonDeviceIds.LBAD, isSimul), new LBADConfig())
                 .Register(CommonDeviceIds.OCT, () => new OCT(CommonDeviceIds.OCT, isSimul), new OCTConfig())
-                .Register(CommonDeviceIds.CellTracker, () => new CellTracker(CommonDeviceIds.CellTracker, isSimul), new CellTrackerConfig());
+                .Register(CommonDeviceIds.CellTracker, () => new CellTracker(CommonDeviceIds.CellTracker, isSimul), new CellTrackerConfig())
+                .Register("Welding Y1", () => new AJINMotor("Welding Y1", isSimul), new AJINMotorConfig())
+                .Register("Welding Z", () => new AJINMotor("Welding Z", isSimul), new AJINMotorConfig());
 
             base.RegisterDevices(registry);
 

@@ -600,8 +600,6 @@ namespace WeldingCommon.Views
             dot.Enabled = true;
             dot.Selected = true;
             dot.ScannerParamNo = 127;
-            // The upload takes the laser timing from the 1-based ScannerParamID, the rest from ScannerParamNo.
-            dot.ScannerParamID = 128;
             List<IDrawObject> obj = new List<IDrawObject>();
             obj.Add(dot);
             return obj;

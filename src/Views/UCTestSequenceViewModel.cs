@@ -359,11 +359,11 @@ namespace WeldingCommon.Views
                         return;
                     }
 
-                    // FovInfo is passed as null here, and vision calibration is on, over the same
-                    // 13 by 13 grid as the mark test.
+                    // The recipe's first FOV, as the scout buttons pass, and vision calibration is on,
+                    // over the same 13 by 13 grid as the mark test.
                     SeqScannerCalibration_InitParam initParam = new SeqScannerCalibration_InitParam
                     {
-                        FovInfo = null,
+                        FovInfo = VisionRecipeManager.GetFovInfos()[0],
                         IsVisionCalibration = true,
                         ColumnCount = 13,
                         RowCount = 13,

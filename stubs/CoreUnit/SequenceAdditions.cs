@@ -56,7 +56,7 @@ namespace CoreUnit.Control.UserControl.Canvas
         public bool Enabled { get; set; } = true;
         public bool Selected { get; set; }
         public int ScannerParamNo { get; set; }
-        public int ScannerParamID { get; set; }
+        public int ScannerParamID { get => ScannerParamNo + 1; set => ScannerParamNo = value - 1; }
         public string Type => GetType().Name;
         public abstract PointF PF1 { get; }
         public abstract PointF PF2 { get; }

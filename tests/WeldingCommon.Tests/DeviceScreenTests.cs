@@ -11,6 +11,7 @@ using AuroraIO;
 using AuroraLaserScanner;
 using AuroraLBAD;
 using AuroraMotionBoard.Ajin;
+using VisionCommon;
 using WeldingCommon.Alarm;
 using WeldingCommon.Sequences;
 using WeldingCommon.Settings;
@@ -206,11 +207,35 @@ namespace WeldingCommon.Tests
         }
 
         [Fact]
+        public void TestSequence_CalibrationRunLooksUpThePatternsOfTheRecipesFov()
+        {
+            using (var start = new HostStart())
+            {
+                start.ActivateDevices();
+                CommonHelper.SetMainPage(new global::GUI.MainPage());
+                var vm = new UCTestSequenceViewModel(start.Env);
+
+                vm.CMD_RunSeqScannerCalibration.Execute("Run");
+                Assert.True(SpinWait.SpinUntil(() => !vm.IsSequenceRunning_SeqScannerCalibration, 5000));
+                // No main pattern is taught for the recipe's FOV, and the sequence takes the second: the run ends there.
+                FovInfo fov = VisionRecipeManager.GetFovInfos()[0];
+                Assert.Empty(FovPatternAgentManager.GetAgent(fov.ToSubSysInfo()).GetMainPatterns(fov));
+                Assert.StartsWith("Index was out of range", start.Env.Sequences.Get(CommonSequenceIds.SeqScannerCalibration).LastError);
+            }
+        }
+
+        [Fact]
         public void SingleAxis_ServoAlarmAndMotorSelectionOnTheMotionBoard()
         {
-            var y1 = Add("Welding Y1", () => new AJINMotor("Welding Y1", true), new AJINMotorConfig());
-            var z = Add("Welding Z", () => new AJINMotor("Welding Z", true), new AJINMotorConfig());
-            var status = new UCSingleAxisStatusViewModel(_Env);
+            using (var start = new HostStart())
+                SingleAxis(start.Env);
+        }
+
+        private static void SingleAxis(AuroraEnvironment env)
+        {
+            var y1 = (AJINMotor)env.DeviceManager["Welding Y1"];
+            var z = (AJINMotor)env.DeviceManager["Welding Z"];
+            var status = new UCSingleAxisStatusViewModel(env);
 
             status.CMD_ServoOnOff.Execute(null);
             Assert.True(y1.IsServoOn());

@@ -209,6 +209,22 @@ namespace WeldingCommon.Tests
             Assert.Equal(90f, ((Arc)page.ScannerCanvasCtrlTeaching.Model.ActiveLayer.Objects[1]).SweepAngle, 3);
             Assert.Equal(150u, ScannerCanvasUserCtrl.ScannerParams[1].MarkDelay);
             Assert.Equal((1, _Recipe), RecipeHelper.SelectedRecipe);
+
+            // The test-sequence screen's upload, on the start's registrations, sends the page's objects to the scanner.
+            using (var start = new HostStart())
+            {
+                start.ActivateDevices();
+                string csv = Path.Combine(_Dir, "cal.csv");
+                File.WriteAllText(csv, "Index,DesiredPower,CalibratedPower,MeasuredVoltage\n0,0,0,0\n100,1000,1000,10\n");
+                var cal = (LaserPowerCalParam)start.Env.SettingEntry[CommonSettingIds.LaserPowerCalParam];
+                cal.PowerCalibrationCenterBeamCSVFile = cal.PowerCalibrationRingBeamCSVFile = csv;
+                var vm = new UCTestSequenceViewModel(start.Env);
+                vm.CMD_RunSeqUploadWeldingList.Execute("Run");
+                Assert.True(SpinWait.SpinUntil(() => !vm.IsSequenceRunning_SeqUploadWeldingList, 5000));
+                Assert.Contains(MessageUtil.Shown, m => m.Text == "Success SeqUploadWeldingList");
+                List<ScannerCommand> list = ((Scanner)start.Env.DeviceManager[CommonDeviceIds.Scanner]).GetList(eListNo.USER_LIST_1);
+                Assert.Equal(new[] { "JumpAbs", "MarkAbs", "JumpAbs", "ArcAbs" }, list.Where(c => c.Name.EndsWith("Abs")).Select(c => c.Name));
+            }
         }
     }
 }

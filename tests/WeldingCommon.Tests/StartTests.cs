@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using System.Threading.Tasks;
 using Aurora;
 using Aurora.Api;
-using WeldingCommon.Alarm;
 using WeldingCommon.Settings;
 using Xunit;
 
@@ -19,47 +15,17 @@ namespace WeldingCommon.Tests
     /// </summary>
     public class StartTests
     {
-        /// <summary>The start binds process-wide statics to its environment; the other tests bind their own.</summary>
-        private static readonly FieldInfo[] StartStatics =
-        {
-            typeof(AlarmManager).GetField("_Instance", BindingFlags.NonPublic | BindingFlags.Static),
-            typeof(SystemParameterManager).GetField("_IsInitialized", BindingFlags.NonPublic | BindingFlags.Static),
-        };
-
         [Fact]
         public void Start_RegistersWhatTheModuleLooksUp_ActivatesStartsMonitorsAndShutsDown()
         {
-            object[] before = StartStatics.Select(f => f.GetValue(null)).ToArray();
-            StartStatics[0].SetValue(null, null);
-            StartStatics[1].SetValue(null, false);
-            try
-            {
-                Start();
-            }
-            finally
-            {
-                for (int i = 0; i < StartStatics.Length; i++)
-                    StartStatics[i].SetValue(null, before[i]);
-            }
+            using (var start = new HostStart())
+                Start(start);
         }
 
-        private static void Start()
+        private static void Start(HostStart start)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "StartTests_" + Guid.NewGuid().ToString("N"));
-            AuroraEnvironment env = new AuroraEnvironment(dir);
-            MachineEquipmentSetup setup = new MachineEquipmentSetup { AuroraEnv = env };
-            env.Settings.Register("Equipment", new EquipmentInfo { Name = setup.GetEquipmentName() }, null);
-
-            setup.RegisterSettings(env.Settings.Registrar);
-            setup.RegisterDevices(env.Devices);
-            setup.RegisterModels(env.Registrations.ModelRegister);
-            setup.RegisterRecipes(env.Registrations.RecipeRegister);
-            setup.RegisterIngredients(env.Registrations.IngredientsRegister);
-            setup.RegisterSequences(env.Sequences.Registrar);
-            setup.RegisterServices(env.Services);
-            setup.RegisterLanguageResource(env.Registrations.LangResourceRegister);
-            setup.RegisterShortcuts(env.Registrations.ShortcutRegister);
-
+            AuroraEnvironment env = start.Env;
+            MachineEquipmentSetup setup = start.Setup;
             Assert.Subset(env.Settings.Ids.ToHashSet(), new[] { CommonSettingIds.SystemParameter, CommonSettingIds.LaserPowerCalParam,
                 CommonSettingIds.Sequence, CommonSettingIds.DoorInterlock, CommonSettingIds.RmsDatas, CommonSettingIds.UploadDatas }.ToHashSet());
             string[] deviceIds = { CommonDeviceIds.PLCDevice, CommonDeviceIds.IODevice, CommonDeviceIds.Laser, CommonDeviceIds.LBAD,
@@ -70,9 +36,7 @@ namespace WeldingCommon.Tests
                 CommonSequenceIds.SeqScoutFlyingVision, CommonSequenceIds.SeqReceiveCellInfo, CommonSequenceIds.SeqReportCellResult,
                 CommonSequenceIds.SeqCheckWeldingComplete, CommonSequenceIds.PLCMonitor, CommonSequenceIds.AlarmMonitor }.ToHashSet());
 
-            // Awaited from the thread pool, as the host does off its UI thread: under Mono, a continuation posted to
-            // the test framework's context after the devices' worker thread is at times never run.
-            Assert.True(Task.Run(() => setup.ActivateDevices()).Wait(30000));
+            start.ActivateDevices();
             // The vision camera stops at its MIL licence check, which no key passes here.
             Assert.All(deviceIds, id => Assert.True(env.DeviceManager[id].IsActivated, id));
 

@@ -23,7 +23,7 @@ namespace CoreUnit.Control.UserControl.Canvas
         public int No { get; set; }
         public bool Enabled { get; set; } = true;
         public int ScannerParamNo { get; set; }
-        public int ScannerParamID { get; set; }
+        public int ScannerParamID { get => ScannerParamNo + 1; set => ScannerParamNo = value - 1; }
         public bool MadebyRCC { get; set; }
         public bool RCCArc { get; set; }
         public float RCC_PowerRatio { get; set; } = 1.0f;

@@ -11,7 +11,7 @@ namespace CoreUnit.Control.UserControl.Canvas
         public int No { get; set; }
         public bool Enabled { get; set; } = true;
         public int ScannerParamNo { get; set; }
-        public int ScannerParamID { get; set; }
+        public int ScannerParamID { get => ScannerParamNo + 1; set => ScannerParamNo = value - 1; }
 
         public PointF PF1 => SubObjects.Count > 0 ? SubObjects[0].PF1 : PointF.Empty;
         public PointF PF2 => SubObjects.Count > 0 ? SubObjects[SubObjects.Count - 1].PF2 : PointF.Empty;

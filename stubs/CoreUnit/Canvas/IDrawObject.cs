@@ -9,6 +9,7 @@ namespace CoreUnit.Control.UserControl.Canvas
         PointF PF2 { get; }
         int No { get; set; }
         bool Enabled { get; set; }
+        // The 1-based form of the object's ScannerParamNo: the two are one value.
         int ScannerParamID { get; set; }
         IDrawObject Clone();
         // Translates by offset (mm).
