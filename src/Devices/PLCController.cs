@@ -158,11 +158,11 @@ namespace WeldingCommon.Devices
                 return;
             }
 
-            // IsChangedBoolMonitoring is keyed by name and reports any change: the rise of the
-            // request asks for the start, its release for the stop.
+            // IsChangedBoolMonitoring is keyed by name. It publishes on any change, rising or
+            // falling, so releasing the request also raises a start event.
             if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStart", block))
             {
-                EventPublisher.Publish(new EventMessage("PLC", block ? "EventAutoRunStartRequest" : "EventAutoRunStopRequest"));
+                EventPublisher.Publish(new EventMessage("PLC", "EventAutoRunStartRequest"));
             }
 
             if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStop", go))
