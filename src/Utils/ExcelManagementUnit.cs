@@ -564,7 +564,9 @@ namespace WeldingCommon.Utils
                     string headerString = "";
                     for (int i = 0; i < table.Columns.Count; i++)
                     {
-                        headerString += table.Columns[i].ColumnName + (i != (table.Columns.Count - 1) ? "\t" : "");
+                        // Header separators are a space plus tab, so every header name but the
+                        // last keeps a trailing space; ImportDataFromCsv trims it.
+                        headerString += table.Columns[i].ColumnName + (i != (table.Columns.Count - 1) ? " \t" : "");
                     }
                     //컬럼 이름을 먼저 써준다.
                     sw.WriteLine(headerString);

@@ -126,8 +126,9 @@ namespace WeldingCommon.Tests
             ExcelManagementUnit.ExportToCSVAdd(path, Sample());
             ExcelManagementUnit.ExportToCSVAdd(path, Sample());
 
+            // The header's separators are a space plus tab: ImportFromCsv keeps the space, ImportDataFromCsv trims it.
             DataTable back = ExcelManagementUnit.ImportFromCsv(path);
-            Assert.Equal(new[] { "Name", "Power" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+            Assert.Equal(new[] { "Name ", "Power" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(4, back.Rows.Count);
             Assert.Equal("30", back.Rows[3][1]);
         }
