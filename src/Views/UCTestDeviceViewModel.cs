@@ -258,7 +258,6 @@ namespace WeldingCommon.Views
             }
 
             // Command
-            CMD_VisibleChanged = new DelegateCommand(new Action<Object>(o => { }));
             CMD_TestDevice_CAS = new DelegateCommand(new Action<Object>(PerformCmdTestDevice_CAS));
             CMD_TestDevice_CellTracker = new DelegateCommand(new Action<Object>(PerformCmdTestDevice_CellTracker));
             CMD_TestDevice_IODevice = new DelegateCommand(new Action<Object>(PerformCmdTestDevice_IODevice));

@@ -240,7 +240,6 @@ namespace WeldingCommon.Views
             #region 명령 생성
             // No can-execute predicate is passed, so these commands stay enabled while a sequence
             // runs; the RunState checks in the handlers are the only guard against starting twice.
-            CMD_VisibleChanged = new DelegateCommand(o => { });
             CMD_RunSeqMarkGrid = new DelegateCommand(PerformCmdRunSeqMarkGrid);
             CMD_RunSeqScannerCalibration = new DelegateCommand(PerformCmdRunSeqScannerCalibration);
             CMD_RunSeqReceiveCellInfo = new DelegateCommand(PerformCmdRunSeqReceiveCellInfo);
