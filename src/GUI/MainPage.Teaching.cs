@@ -32,11 +32,6 @@ namespace GUI
             base.OnLoad(e);
         }
 
-        /// <summary>
-        /// The object tree: one node per canvas layer, one child per object.
-        /// </summary>
-        public TreeView ObjectTree => _ObjectTree;
-
         public void UpdateObjetsInTreeView()
         {
             _ObjectTree.Nodes.Clear();

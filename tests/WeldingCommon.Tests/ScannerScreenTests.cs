@@ -194,7 +194,6 @@ namespace WeldingCommon.Tests
             Assert.Equal((1.5, 2.0, 11.5, 2.0), (line.P1.X, line.P1.Y, line.P2.X, line.P2.Y));
             var arc = (Arc)objects[1];
             Assert.Equal((5f, 0f, 90f), (arc.Radius, arc.StartAngle, arc.SweepAngle));
-            Assert.Equal(2, page.ObjectTree.Nodes[0].Nodes.Count);
 
             // What the teaching view model's save and reload do: the recipe keeps the objects and the parameter
             // table, the auto page shows the active recipe.

@@ -11,7 +11,6 @@ using MilPattern;
 using Newtonsoft.Json;
 using VisionAligner;
 using VisionCommon;
-using VisionLight;
 using WeldingCommon.Vision.Factory;
 using Xunit;
 
@@ -101,33 +100,6 @@ namespace WeldingCommon.Tests
             Assert.NotEqual(0, camera.Activate());
             Assert.False(camera.IsConnected());
             Assert.Equal(digitizers, MIL.AllocatedDigitizerCount);
-        }
-
-        [Fact]
-        public void Lights_SetLevelOnAndOff()
-        {
-            var setting = new VisionSetting
-            {
-                Lights = new List<VisionDeviceDef>
-                {
-                    new VisionDeviceDef { DeviceId = "Light0", ClassName = "MachineLight_A" },
-                    new VisionDeviceDef { DeviceId = "Light1", ClassName = "MachineLight_C" },
-                },
-            };
-            AuroraEnvironment env = NewEnv(setting, Recipe());
-            VisionFactory.RegisterDevices(env.Devices);
-
-            foreach (string id in new[] { "Light0", "Light1" })
-            {
-                var light = (LightBase)env.DeviceManager[id];
-                Assert.Equal(0, light.Activate());
-                Assert.Equal(eLightResult.SUCCESS, light.SetLevel(120, 1));
-                Assert.Equal(120, light.GetLevel(1));
-                Assert.Equal(eLightResult.SUCCESS, light.SetOn(1));
-                Assert.True(light.IsOn(1));
-                Assert.Equal(eLightResult.SUCCESS, light.SetOff(1));
-                Assert.False(light.IsOn(1));
-            }
         }
 
         [Fact]

@@ -1,8 +1,7 @@
 // Stand-in for the vision framework's light layer (VisionLight.LightBase_Serial/_Socket, eLightResult, LightFactory,
-// LightConfig): a light keeps the level and on/off state of each channel once the machine's Impl accepts the
-// command; the factory registers with the host the lights the vision setting names, by their class names.
+// LightConfig): a light's level and on/off commands are the machine's Impl methods; the factory registers with
+// the host the lights the vision setting names, by their class names.
 using System;
-using System.Collections.Generic;
 using Aurora.Api;
 using Aurora.Api.Manager;
 using VisionCommon;
@@ -21,9 +20,6 @@ namespace VisionLight
 
     public abstract class LightBase : Device
     {
-        private readonly Dictionary<int, int> _levels = new Dictionary<int, int>();
-        private readonly HashSet<int> _onChannels = new HashSet<int>();
-
         protected LightBase(string deviceId) : base(deviceId) { }
 
         public VisionLightConfig LightConfig { get; private set; }
@@ -36,41 +32,12 @@ namespace VisionLight
 
         protected override int DoDeactivate()
         {
-            _onChannels.Clear();
             return 0;
         }
 
         protected abstract eLightResult SetLevelImpl(int level, int channel);
         protected abstract eLightResult SetOnImpl(int channel);
         protected abstract eLightResult SetOffImpl(int channel);
-
-        public eLightResult SetLevel(int level, int channel = 0)
-        {
-            if (!IsActivated) return eLightResult.NOT_ACTIVATED;
-            eLightResult result = SetLevelImpl(level, channel);
-            if (result == eLightResult.SUCCESS) _levels[channel] = level;
-            return result;
-        }
-
-        public eLightResult SetOn(int channel = 0)
-        {
-            if (!IsActivated) return eLightResult.NOT_ACTIVATED;
-            eLightResult result = SetOnImpl(channel);
-            if (result == eLightResult.SUCCESS) _onChannels.Add(channel);
-            return result;
-        }
-
-        public eLightResult SetOff(int channel = 0)
-        {
-            if (!IsActivated) return eLightResult.NOT_ACTIVATED;
-            eLightResult result = SetOffImpl(channel);
-            if (result == eLightResult.SUCCESS) _onChannels.Remove(channel);
-            return result;
-        }
-
-        public int GetLevel(int channel = 0) => _levels.TryGetValue(channel, out int level) ? level : 0;
-
-        public bool IsOn(int channel = 0) => _onChannels.Contains(channel);
     }
 
     public abstract class LightBase_Serial : LightBase
