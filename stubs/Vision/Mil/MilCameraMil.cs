@@ -27,14 +27,12 @@ namespace Matrox.MatroxImagingLibrary
         public const long M_ENABLE = -9997;
         public const long M_DISABLE = -9999;
         public const long M_ON = 1;
-        public const long M_OFF = 0;
         public const long M_START = 0x00000002;
         public const long M_STOP = 0x00000004;
         public const long M_SYNCHRONOUS = 0x00000001;
         public const long M_MODIFIED_BUFFER = 0x40000000;
         public const long M_BUFFER_ID = 0x00000001;
         public const long M_BUFFER_INDEX = 0x00000002;
-        public const long M_FEATURE_VALUE_AS_STRING = 16449536;
 
         // Raw control ids the machine's camera uses (see its source): software trigger fire, presence, exposure.
         private const long SW_TRIGGER_GEV = 4209;
@@ -94,9 +92,6 @@ namespace Matrox.MatroxImagingLibrary
         private static long _NextDigId = 1L << 32;
 
         private static long NewId() { lock (_Buffers) return _NextDigId++; }
-
-        /// <summary>Number of buffers allocated and not yet freed.</summary>
-        public static int AllocatedBufferCount { get { lock (_Buffers) return _Buffers.Count; } }
 
         /// <summary>Frees a buffer with its children (a child also leaves its parent's list).</summary>
         public static void MbufFreeWithChildren(MIL_ID bufferId)

@@ -54,27 +54,13 @@ namespace VisionAligner
         private static DoublePoint Centroid(List<DoublePoint> points)
             => points.Count == 0 ? new DoublePoint() : new DoublePoint(points.Average(p => p.X), points.Average(p => p.Y));
 
-        /// <summary>Rotation from the reference line (first to last point) to the measured one.</summary>
-        protected virtual AlignDelta CalculateT(List<DoublePoint> meaPoints, List<DoublePoint> refPoints, int flipY)
-        {
-            double Dir(List<DoublePoint> p) => Math.Atan2(flipY * (p[p.Count - 1].Y - p[0].Y), p[p.Count - 1].X - p[0].X);
-            return new AlignDelta { T = Angle.CreateWithRadian(meaPoints.Count < 2 ? 0 : Dir(refPoints) - Dir(meaPoints)) };
-        }
+        protected abstract AlignDelta CalculateT(List<DoublePoint> meaPoints, List<DoublePoint> refPoints, int flipY);
 
-        protected virtual AlignDelta CalculateT_ICP(List<DoublePoint> meaPoints, List<DoublePoint> refPoints, int flipY)
-            => CalculateT(meaPoints, refPoints, flipY);
+        protected abstract AlignDelta CalculateT_ICP(List<DoublePoint> meaPoints, List<DoublePoint> refPoints, int flipY);
 
-        protected virtual AlignDelta CalculateXY(List<DoublePoint> meaPoints, List<DoublePoint> refPoints, int flipY, DoublePoint thetaOrigin, Angle alignT)
-            => CalculateXYT(Centroid(meaPoints), Centroid(refPoints), flipY, thetaOrigin, alignT);
+        protected abstract AlignDelta CalculateXY(List<DoublePoint> meaPoints, List<DoublePoint> refPoints, int flipY, DoublePoint thetaOrigin, Angle alignT);
 
-        /// <summary>Rotates the measured point by theta about thetaOrigin, then the translation to the reference.</summary>
-        protected virtual AlignDelta CalculateXYT(DoublePoint meaPoint, DoublePoint refPoint, int flipY, DoublePoint thetaOrigin, Angle theta)
-        {
-            double c = Math.Cos(theta.Radian), s = Math.Sin(theta.Radian);
-            double dx = meaPoint.X - thetaOrigin.X, dy = meaPoint.Y - thetaOrigin.Y;
-            double rx = thetaOrigin.X + c * dx - s * dy, ry = thetaOrigin.Y + s * dx + c * dy;
-            return new AlignDelta { Translation = new StaticPoint(refPoint.X - rx, refPoint.Y - ry), T = theta };
-        }
+        protected abstract AlignDelta CalculateXYT(DoublePoint meaPoint, DoublePoint refPoint, int flipY, DoublePoint thetaOrigin, Angle theta);
     }
 
     public static class AlignerFactory

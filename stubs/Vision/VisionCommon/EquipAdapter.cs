@@ -119,8 +119,6 @@ namespace VisionCommon
         public void SetDeicisionNode(string nodeId, Func<SequenceContext, string, ICollection<string>, SequenceActionResult, string> decision) => _decisions[nodeId] = decision;
 
         public Func<SequenceContext, string, SequenceActionResult, SequenceActionResult> GetActionNode(string nodeId) => _actions.TryGetValue(nodeId, out var a) ? a : null;
-
-        public Func<SequenceContext, string, ICollection<string>, SequenceActionResult, string> GetDecisionNode(string nodeId) => _decisions.TryGetValue(nodeId, out var d) ? d : null;
     }
 
     /// <summary>The sequence adapter of each sub-system; a later SetAdapter for the same sub-system replaces the earlier.</summary>

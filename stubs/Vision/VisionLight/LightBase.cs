@@ -14,7 +14,6 @@ namespace VisionLight
     {
         public string Port { get; set; } = "COM1";
         public string IpAddress { get; set; } = "127.0.0.1";
-        public int TcpPort { get; set; } = 1000;
         public int ChannelCount { get; set; } = 4;
     }
 

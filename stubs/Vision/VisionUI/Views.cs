@@ -1,10 +1,7 @@
 // Stand-in for the vision framework's screens (VisionUI.*): the recipe editor and the Vision menu's sub-menu views,
-// plain WPF user controls whose content names what they stand for; the recipe view models keep the environment
-// and the recipes of the current type.
-using System.Collections.Generic;
+// plain WPF user controls whose content names what they stand for; the recipe view models keep the environment.
 using System.Windows.Controls;
 using Aurora;
-using VisionCommon;
 
 namespace VisionUI
 {
@@ -28,7 +25,6 @@ namespace VisionUI.RecipeMenu
 
         public IAuroraEnvironment AuroraEnv { get; }
         public bool IsReadOnly { get; }
-        public List<UnitInfo> Units => VisionRecipeManager.GetUnitInfos();
     }
 
     public class UCVisionRecipeMenuRecipe : UCVisionRecipeMenuBase
