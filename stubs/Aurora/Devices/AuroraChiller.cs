@@ -1,5 +1,5 @@
-// Stand-in for the SMC chiller plug-in (AuroraChiller): a simulated chiller that connects on activation and keeps the
-// run state it is set to; its device view is a plain control bound to a view model that reads the chiller's state.
+// Stand-in for the SMC chiller plug-in (AuroraChiller): a simulated chiller that connects on activation and reports
+// its run state; its device view is a plain control with a view model.
 using System.Windows.Controls;
 using Aurora;
 using Aurora.Api;
@@ -10,8 +10,6 @@ namespace AuroraChiller
     {
         public class Config : IDeviceConfig
         {
-            public string PortName { get; set; } = "COM1";
-            public double TargetTemperature { get; set; } = 20;
         }
 
         private bool _open;
@@ -25,7 +23,6 @@ namespace AuroraChiller
         protected override int DoDeactivate() { _open = false; Running = false; return 0; }
 
         public bool GetConnected() => _open;
-        public int SetRun(bool run) { Running = run && _open; return _open ? 0 : -1; }
         public bool GetChillerRunningFlag() => Running;
     }
 
@@ -37,11 +34,6 @@ namespace AuroraChiller
     {
         public UCSMCChillerDeviceViewModel(IAuroraEnvironment aurora, string deviceId)
         {
-            Chiller = aurora?.DeviceManager?[deviceId] as SmcChiller;
         }
-
-        public SmcChiller Chiller { get; }
-        public bool Connected => Chiller?.GetConnected() == true;
-        public bool Running => Chiller?.GetChillerRunningFlag() == true;
     }
 }

@@ -8,11 +8,9 @@ namespace AuroraMotionBoard.Ajin
 {
     public class AJINMotorConfig : IDeviceConfig
     {
-        public int AxisNo { get; set; }
         public double Speed { get; set; } = 10;
         public double Acceleration { get; set; } = 100;
         public double Deceleration { get; set; } = 100;
-        public double InPositionTolerance { get; set; } = 0.01;
     }
 
     public class AJINDevice : Device

@@ -25,7 +25,5 @@ namespace Aurora.View
             if (CanExecute(parameter))
                 _execute?.Invoke(parameter);
         }
-
-        public void RaiseCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
 }
