@@ -125,7 +125,7 @@ namespace Matrox.MatroxImagingLibrary
                         int dx = x + ox, dy = y + oy;
                         if (dx < 0 || dy < 0 || dx >= dst.Width || dy >= dst.Height) continue;
                         int sb = b < src.Bands ? b : 0;
-                        dst.Data[b * dst.Width * dst.Height + dy * dst.Width + dx] = src.Data[sb * src.Width * src.Height + y * src.Width + x];
+                        dst.SetPixel(b, dx, dy, src.GetPixel(sb, x, y));
                     }
         }
     }
