@@ -92,6 +92,7 @@ namespace VisionCommon
     public static partial class VisionRecipeManager
     {
         private static bool _loaded;
+        private static Aurora.IAuroraEnvironment _loadedFrom;
 
         public static bool CalibrationEnabled { get; set; }
         public static bool AutoFocusEnabled { get; set; }
@@ -109,7 +110,10 @@ namespace VisionCommon
                 RecipeFileManager.Recipe.FovRecipes.Add(new FovRecipe { FovInfo = new FovInfo { Name = "FOV1", UnitId = eUnitId.BOTTOM, SubSysId = eSubSysId.BOTTOM_CAM1, CamId = eCamId.Cam0.ToString() } });
             }
             _loaded = true;
+            _loadedFrom = VisionEnv.AuroraEnv;
         }
+
+        public static bool IsLoadedFrom(Aurora.IAuroraEnvironment env) => _loaded && ReferenceEquals(_loadedFrom, env);
 
         public static void EnsureLoaded()
         {

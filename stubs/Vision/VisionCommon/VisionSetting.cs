@@ -54,11 +54,14 @@ namespace VisionCommon
     {
         private static VisionSetting _visionSetting;
 
-        /// <summary>Reads the registered setting and the recipe files of the environment again; repeating it is harmless.</summary>
+        /// <summary>
+        /// Reads the registered setting again, and the recipe files when the recipe was not loaded from this
+        /// environment; repeating it is harmless: the FOVs and sub-systems the devices were keyed by stay.
+        /// </summary>
         public static void Initialize()
         {
             _visionSetting = VisionEnv.AuroraEnv?.SettingEntry[VisionKeys.VisionSettingKey] as VisionSetting ?? new VisionSetting();
-            VisionRecipeManager.Reload();
+            if (!VisionRecipeManager.IsLoadedFrom(VisionEnv.AuroraEnv)) VisionRecipeManager.Reload();
         }
 
         public static VisionSetting VisionSetting
