@@ -1,6 +1,7 @@
 // Stand-in for the galvo scanner plug-in (AuroraLaserScanner): every command sent between SetStartList and
 // SetEndList is kept in order for that list; ExecuteList runs the kept list (moving the simulated head: jumps,
-// marks, arcs, fly returns) and remembers it as the executed list; commands sent outside a list run at once.
+// marks, arcs, fly returns; a laser pin-out of 1 raises LaserPinOutPulse, the camera's hardware trigger) and remembers
+// it as the executed list; commands sent outside a list run at once.
 // GetXYPos answers the last position, GetBusyStatus/WaitForListTaskCompleted answer from the executed list, GetTime
 // the executed list's motion time from its distances and speeds. SaveRecord writes the executed list to a CSV file.
 using System;
@@ -105,6 +106,9 @@ namespace AuroraLaserScanner
         public double EncoderX { get; set; }
         public double EncoderY { get; set; }
 
+        /// <summary>A list's laser pin-out going to 1; on the machine that pulse is the camera's hardware trigger.</summary>
+        public static event Action LaserPinOutPulse;
+
         public List<ScannerCommand> GetList(eListNo list) => _lists.TryGetValue(list, out var l) ? l : new List<ScannerCommand>();
 
         protected override int DoActivate(IDeviceConfig config)
@@ -162,6 +166,7 @@ namespace AuroraLaserScanner
                     }
                 case nameof(SetJumpSpeed): case nameof(SetJumpSpeedCtrl): _jumpSpeed = D(a[0]); break;
                 case nameof(SetMarkSpeed): _markSpeed = D(a[0]); break;
+                case nameof(SetLaserPinOutList): if (Convert.ToInt32(a[0]) == 1) LaserPinOutPulse?.Invoke(); break;
             }
         }
 

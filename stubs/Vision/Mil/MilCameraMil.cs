@@ -1,11 +1,17 @@
 // Stand-in for the Matrox MIL digitizer and buffer calls the machine's camera makes (Matrox.MatroxImagingLibrary.MIL,
 // part): a simulated system and digitizer. A digitizer's frame size comes from its DCF file (lines "SIZE_X n",
-// "SIZE_Y n", "SIZE_BAND n") or is 1280x1024x1; it keeps the controls and features it is set, and while a
-// process runs, each software trigger fills the next buffer of the process with a new frame and calls the hook.
+// "SIZE_Y n", "SIZE_BAND n") or is 1280x1024x1; a line "IMAGE_FILE f" (f beside the DCF file or a full path) makes
+// every frame that image, at its size (gray, or red, green, blue for 3 bands); without it a frame is a ramp. It keeps
+// the controls and features it is set, and while a process runs, each software trigger (or, when its trigger source
+// is not software, each laser pin-out pulse of the scanner stand-in) fills the next buffer of the process with a
+// frame and calls the hook.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 
 namespace Matrox.MatroxImagingLibrary
 {
@@ -43,6 +49,9 @@ namespace Matrox.MatroxImagingLibrary
         private const long EXPOSURE_TIME = 6652;
         private const long EXPOSURE_MIN = (1L << 40) + EXPOSURE_TIME;
         private const long EXPOSURE_MAX = (1L << 41) + EXPOSURE_TIME;
+        private const long TRIGGER_SOURCE_GEV = 4053;
+        private const long TRIGGER_SOURCE_GENTL = 131173;
+        private const long TRIGGER_SOURCE_SOFTWARE = 65536;
 
         private class SimDigitizer
         {
@@ -55,6 +64,18 @@ namespace Matrox.MatroxImagingLibrary
             public MIL_DIG_HOOK_FUNCTION_PTR Hook;
             public IntPtr HookUserData;
             public int NextIndex, LastIndex = -1, FrameCount;
+            public bool HwTrigger;
+            public byte[] Frame;
+        }
+
+        static MIL() { AuroraLaserScanner.Scanner.LaserPinOutPulse += HardwareTrigger; }
+
+        /// <summary>The scanner's laser pin-out pulse: each digitizer with a hardware trigger source grabs a frame.</summary>
+        private static void HardwareTrigger()
+        {
+            KeyValuePair<long, SimDigitizer>[] digitizers;
+            lock (Digitizers) digitizers = Digitizers.Where(d => d.Value.HwTrigger).ToArray();
+            foreach (var d in digitizers) Grab(d.Key, d.Value);
         }
 
         private static readonly Dictionary<long, SimDigitizer> Digitizers = new Dictionary<long, SimDigitizer>();
@@ -124,11 +145,31 @@ namespace Matrox.MatroxImagingLibrary
                     if (kv[0] == "SIZE_X") dig.Width = int.Parse(kv[1]);
                     else if (kv[0] == "SIZE_Y") dig.Height = int.Parse(kv[1]);
                     else if (kv[0] == "SIZE_BAND") dig.Bands = int.Parse(kv[1]);
+                    else if (kv[0] == "IMAGE_FILE") LoadFrame(dig, Path.Combine(Path.GetDirectoryName(Path.GetFullPath(dataFormat)), kv[1]));
                 }
             }
             digitizerId = NewId();
             lock (Digitizers) Digitizers[digitizerId.Value] = dig;
             return digitizerId;
+        }
+
+        /// <summary>The image file as the digitizer's frame (band planes), at the image's size.</summary>
+        private static void LoadFrame(SimDigitizer dig, string imageFile)
+        {
+            using (var image = new Bitmap(imageFile))
+            {
+                dig.Width = image.Width;
+                dig.Height = image.Height;
+                BitmapData locked = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+                byte[] bgr = new byte[locked.Stride * image.Height];
+                Marshal.Copy(locked.Scan0, bgr, 0, bgr.Length);
+                image.UnlockBits(locked);
+                dig.Frame = new byte[dig.Width * dig.Height * 3];
+                for (int band = 0; band < 3; band++)
+                    for (int y = 0; y < dig.Height; y++)
+                        for (int x = 0; x < dig.Width; x++)
+                            dig.Frame[(band * dig.Height + y) * dig.Width + x] = bgr[y * locked.Stride + x * 3 + 2 - band];
+            }
         }
 
         public static void MdigFree(MIL_ID digitizerId) { lock (Digitizers) Digitizers.Remove(digitizerId.Value); }
@@ -141,7 +182,12 @@ namespace Matrox.MatroxImagingLibrary
             if (controlType == SW_TRIGGER_GEV || controlType == SW_TRIGGER_GENTL)
                 Grab(digitizerId, dig);
             else
-                lock (dig) dig.Controls[controlType] = (long)controlValue;
+                lock (dig)
+                {
+                    dig.Controls[controlType] = (long)controlValue;
+                    if (controlType == TRIGGER_SOURCE_GEV || controlType == TRIGGER_SOURCE_GENTL)
+                        dig.HwTrigger = (long)controlValue != TRIGGER_SOURCE_SOFTWARE;
+                }
         }
 
         public static void MdigControlFeature(MIL_ID digitizerId, long controlType, string featureName, long featureType, string value)
@@ -205,7 +251,7 @@ namespace Matrox.MatroxImagingLibrary
             }
         }
 
-        /// <summary>Fills the next process buffer with a frame (a ramp shifted by the frame count) and calls the hook.</summary>
+        /// <summary>Fills the next process buffer with a frame (the image file's, or a ramp shifted by the frame count) and calls the hook.</summary>
         private static void Grab(MIL_ID digitizerId, SimDigitizer dig)
         {
             MIL_DIG_HOOK_FUNCTION_PTR hook;
@@ -220,11 +266,18 @@ namespace Matrox.MatroxImagingLibrary
                 for (int band = 0; band < buffer.Bands; band++)
                     for (int y = 0; y < Math.Min(buffer.Height, dig.Height); y++)
                         for (int x = 0; x < Math.Min(buffer.Width, dig.Width); x++)
-                            buffer.SetPixel(band, x, y, (byte)(x + y + dig.FrameCount));
+                            buffer.SetPixel(band, x, y, dig.Frame != null ? Pixel(dig, band, x, y) : (byte)(x + y + dig.FrameCount));
                 hook = dig.Hook;
                 userData = dig.HookUserData;
             }
             hook(M_MODIFIED_BUFFER, digitizerId, userData);
+        }
+
+        /// <summary>A frame pixel of the image file: red, green, blue for 3 bands, else their mean.</summary>
+        private static byte Pixel(SimDigitizer dig, int band, int x, int y)
+        {
+            int plane = dig.Width * dig.Height, p = y * dig.Width + x;
+            return dig.Bands == 3 ? dig.Frame[band * plane + p] : (byte)((dig.Frame[p] + dig.Frame[plane + p] + dig.Frame[2 * plane + p]) / 3);
         }
 
         public static MIL_ID MbufAlloc2d(MIL_ID systemId, MIL_INT sizeX, MIL_INT sizeY, MIL_INT type, long attribute, ref MIL_ID bufferId)
