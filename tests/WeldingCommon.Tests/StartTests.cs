@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Aurora;
 using Aurora.Api;
+using VisionCommon;
 using WeldingCommon.Alarm;
 using WeldingCommon.Settings;
 using Xunit;
@@ -19,47 +20,15 @@ namespace WeldingCommon.Tests
     /// </summary>
     public class StartTests
     {
-        /// <summary>The start binds process-wide statics to its environment; the other tests bind their own.</summary>
-        private static readonly FieldInfo[] StartStatics =
-        {
-            typeof(AlarmManager).GetField("_Instance", BindingFlags.NonPublic | BindingFlags.Static),
-            typeof(SystemParameterManager).GetField("_IsInitialized", BindingFlags.NonPublic | BindingFlags.Static),
-        };
-
         [Fact]
         public void Start_RegistersWhatTheModuleLooksUp_ActivatesStartsMonitorsAndShutsDown()
         {
-            object[] before = StartStatics.Select(f => f.GetValue(null)).ToArray();
-            StartStatics[0].SetValue(null, null);
-            StartStatics[1].SetValue(null, false);
-            try
-            {
-                Start();
-            }
-            finally
-            {
-                for (int i = 0; i < StartStatics.Length; i++)
-                    StartStatics[i].SetValue(null, before[i]);
-            }
+            using (var start = new HostStart())
+                Start(start.Env, start.Setup);
         }
 
-        private static void Start()
+        private static void Start(AuroraEnvironment env, MachineEquipmentSetup setup)
         {
-            string dir = Path.Combine(Path.GetTempPath(), "StartTests_" + Guid.NewGuid().ToString("N"));
-            AuroraEnvironment env = new AuroraEnvironment(dir);
-            MachineEquipmentSetup setup = new MachineEquipmentSetup { AuroraEnv = env };
-            env.Settings.Register("Equipment", new EquipmentInfo { Name = setup.GetEquipmentName() }, null);
-
-            setup.RegisterSettings(env.Settings.Registrar);
-            setup.RegisterDevices(env.Devices);
-            setup.RegisterModels(env.Registrations.ModelRegister);
-            setup.RegisterRecipes(env.Registrations.RecipeRegister);
-            setup.RegisterIngredients(env.Registrations.IngredientsRegister);
-            setup.RegisterSequences(env.Sequences.Registrar);
-            setup.RegisterServices(env.Services);
-            setup.RegisterLanguageResource(env.Registrations.LangResourceRegister);
-            setup.RegisterShortcuts(env.Registrations.ShortcutRegister);
-
             Assert.Subset(env.Settings.Ids.ToHashSet(), new[] { CommonSettingIds.SystemParameter, CommonSettingIds.LaserPowerCalParam,
                 CommonSettingIds.Sequence, CommonSettingIds.DoorInterlock, CommonSettingIds.RmsDatas, CommonSettingIds.UploadDatas }.ToHashSet());
             string[] deviceIds = { CommonDeviceIds.PLCDevice, CommonDeviceIds.IODevice, CommonDeviceIds.Laser, CommonDeviceIds.LBAD,
@@ -70,9 +39,6 @@ namespace WeldingCommon.Tests
                 CommonSequenceIds.SeqScoutFlyingVision, CommonSequenceIds.SeqReceiveCellInfo, CommonSequenceIds.SeqReportCellResult,
                 CommonSequenceIds.SeqCheckWeldingComplete, CommonSequenceIds.PLCMonitor, CommonSequenceIds.AlarmMonitor }.ToHashSet());
 
-            // Awaited from the thread pool, as the host does off its UI thread: under Mono, a continuation posted to
-            // the test framework's context after the devices' worker thread is at times never run.
-            Assert.True(Task.Run(() => setup.ActivateDevices()).Wait(30000));
             // The vision camera stops at its MIL licence check, which no key passes here.
             Assert.All(deviceIds, id => Assert.True(env.DeviceManager[id].IsActivated, id));
 
@@ -117,6 +83,65 @@ namespace WeldingCommon.Tests
                     Thrown.Add(e);
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// The start on a setting folder of its own, up to the devices' activation. Dispose deactivates the devices and
+    /// gives back the process-wide state the start binds (the alarm manager, the system parameter, the vision
+    /// environment and recipe); the other tests bind their own.
+    /// </summary>
+    internal sealed class HostStart : IDisposable
+    {
+        private static readonly FieldInfo[] Statics =
+        {
+            typeof(AlarmManager).GetField("_Instance", BindingFlags.NonPublic | BindingFlags.Static),
+            typeof(SystemParameterManager).GetField("_IsInitialized", BindingFlags.NonPublic | BindingFlags.Static),
+            typeof(VisionEnv).GetField("_auroraEnv", BindingFlags.NonPublic | BindingFlags.Static),
+            typeof(RecipeFileManager).GetField("<Recipe>k__BackingField", BindingFlags.NonPublic | BindingFlags.Static),
+            typeof(VisionRecipeManager).GetField("_loaded", BindingFlags.NonPublic | BindingFlags.Static),
+            typeof(VisionRecipeManager).GetField("_loadedFrom", BindingFlags.NonPublic | BindingFlags.Static),
+        };
+
+        private readonly object[] _Before = Statics.Select(f => f.GetValue(null)).ToArray();
+
+        public string Dir { get; } = Path.Combine(Path.GetTempPath(), "StartTests_" + Guid.NewGuid().ToString("N"));
+        public AuroraEnvironment Env { get; }
+        public MachineEquipmentSetup Setup { get; }
+
+        /// <param name="settings">Writes into the setting folder before the start reads it.</param>
+        public HostStart(Action<string> settings = null)
+        {
+            Statics[0].SetValue(null, null);
+            Statics[1].SetValue(null, false);
+            Directory.CreateDirectory(Dir);
+            settings?.Invoke(Dir);
+            Env = new AuroraEnvironment(Dir);
+            Setup = new MachineEquipmentSetup { AuroraEnv = Env };
+            Env.Settings.Register("Equipment", new EquipmentInfo { Name = Setup.GetEquipmentName() }, null);
+
+            Setup.RegisterSettings(Env.Settings.Registrar);
+            Setup.RegisterDevices(Env.Devices);
+            Setup.RegisterModels(Env.Registrations.ModelRegister);
+            Setup.RegisterRecipes(Env.Registrations.RecipeRegister);
+            Setup.RegisterIngredients(Env.Registrations.IngredientsRegister);
+            Setup.RegisterSequences(Env.Sequences.Registrar);
+            Setup.RegisterServices(Env.Services);
+            Setup.RegisterLanguageResource(Env.Registrations.LangResourceRegister);
+            Setup.RegisterShortcuts(Env.Registrations.ShortcutRegister);
+
+            // Awaited from the thread pool, as the host does off its UI thread: under Mono, a continuation posted to
+            // the test framework's context after the devices' worker thread is at times never run.
+            Assert.True(Task.Run(() => Setup.ActivateDevices()).Wait(30000));
+        }
+
+        public void Dispose()
+        {
+            foreach (Device device in Env.DeviceManager.GetDevices())
+                device.Deactivate();
+            for (int i = 0; i < Statics.Length; i++)
+                Statics[i].SetValue(null, _Before[i]);
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
     }
 }
