@@ -6,9 +6,7 @@ using System.Collections.Generic;
 using Aurora;
 using Aurora.Api;
 using AuroraLaser;
-using AuroraLaserScanner;
 using CoreUnit.Control.UserControl.Canvas;
-using Matrox.MatroxImagingLibrary;
 using Newtonsoft.Json;
 using OpenCvSharp;
 using VisionCommon;
@@ -25,15 +23,13 @@ namespace WeldingCommon.Tests
 {
     /// <summary>
     /// The calibration screens where no WPF type is in the way: power profiles on the laser stand-in,
-    /// the power calibration table through LaserPowerCalParam, and the RCC manual run through the host's engine.
+    /// the power calibration table through LaserPowerCalParam, and the RCC manual run through the start,
+    /// on the machine's camera begun behind its licence check.
     /// </summary>
     public class CalibrationScreenTests : IDisposable
     {
         private readonly string _Dir;
         private readonly AuroraEnvironment _Env;
-        // The vision framework's state is static: the tests that set it give it back.
-        private readonly VisionRecipe _Recipe = RecipeFileManager.Recipe;
-        private readonly IAuroraEnvironment _VisionEnv = VisionEnv.AuroraEnv;
 
         public CalibrationScreenTests()
         {
@@ -43,29 +39,8 @@ namespace WeldingCommon.Tests
             Status.Init(_Env);
         }
 
-        /// <summary>A camera whose flying scout leaves a white disc (radius 200 px at (560, 450)) on black as its field image.</summary>
-        private class DiscCamera : CameraBase
-        {
-            public DiscCamera(string deviceId) : base(deviceId) { }
-
-            public override int StartFlying(FovInfo fovInfo, object param = null)
-            {
-                var image = new Mat(1000, 1000, MatType.CV_8UC3, Scalar.All(0));
-                Cv2.Circle(image, new Point(560, 450), 200, Scalar.All(255), -1);
-                byte[] bgr = new byte[1000 * 1000 * 3];
-                System.Runtime.InteropServices.Marshal.Copy(image.Data, bgr, 0, bgr.Length);
-                MIL.MbufAllocColor(MIL.M_DEFAULT, 3, 1000, 1000, 8, 0, ref _ParentImage);
-                MIL.MbufPutColor(_ParentImage, MIL.M_PACKED_BGR24, MIL.M_ALL_BANDS, bgr);
-                return 0;
-            }
-
-            public override int StopFlying(object param = null) => 0;
-        }
-
         public void Dispose()
         {
-            RecipeFileManager.Recipe = _Recipe;
-            VisionEnv.AuroraEnv = _VisionEnv;
             CommonHelper.SetMainPage(null);
             try { Directory.Delete(_Dir, true); } catch (IOException) { }
         }
@@ -144,30 +119,24 @@ namespace WeldingCommon.Tests
         [Fact]
         public void ManualRunRCC_ScoutsTheFieldAndPublishesItsImageWithTheWeldPathAroundTheRecipesRCCArc()
         {
-            SequenceTests.AlarmBinding.Bind(_Env);
-            VisionEnv.AuroraEnv = _Env;
+            // The scout's one tile (10 mm) is the camera's frame: a white disc (radius 200 px at (560, 450)) on black.
+            var disc = new Mat(1000, 1000, MatType.CV_8UC3, Scalar.All(0));
+            Cv2.Circle(disc, new Point(560, 450), 200, Scalar.All(255), -1);
             // 10 um pixels at magnification 1: 0.01 mm a pixel, the image centre at (0, 0) mm, Y up.
-            _Env.Settings.Register(CommonSettingIds.SystemParameter, new SystemParameter
+            var parameter = new SystemParameter
             {
                 CameraPixelSize = 10, LensMagnification = 1, Radius = 2, Margin = 20, PointNum = 360, CVThreshold = 50, DetectPointPercent = 80,
-                dMergeDist = 30, nMaxArcRadius = 1000, nLineTolerance = 1, nArcTolerance = 3,
-            }, null);
-            _Env.Settings.Register("UploadDatas", new SettingUploadDataList(), null);
-            AddDevice("Scanner", new Scanner("Scanner", true), new ScannerConfig());
-            var camConfig = new CamConfig();
-            camConfig.ChildImage.ChildBufRowCols.Add(new ChildBufRowCol());
-            AddDevice("Cam0", new DiscCamera("Cam0"), camConfig);
-            var fov = new FovInfo { Name = "FOV1", CamId = "Cam0" };
-            RecipeFileManager.Recipe = new VisionRecipe();
-            RecipeFileManager.Recipe.FovRecipes.Add(new FovRecipe { FovInfo = fov });
-            var mainPage = new global::GUI.MainPage();
-            CommonHelper.SetMainPage(mainPage);
-            mainPage.ScannerCanvasCtrlTeaching.Model.Layers[0].Objects.Add(new Arc { Center = new UnitPoint(0.6, 0.5), Radius = 2f, StartAngle = 0, SweepAngle = 360, RCCArc = true });
-            _Env.Sequences.Registrar.Invoke(nameof(SeqManualRunRCC), new SeqManualRunRCC().Builder(), null);
+                dMergeDist = 30, nMaxArcRadius = 1000, nLineTolerance = 1, nArcTolerance = 3, ScoutField = new TELVINIXSizeF(10, 10),
+            };
             var published = new List<UpdateManualRunResult>();
-            using (_Env.EventObservable.AsObservable("SeqManualRunRCC").Subscribe(m => published.Add(m.Param as UpdateManualRunResult)))
+            using (HostStart start = CameraTests.StartWithCamera(disc, parameter))
+            using (start.Env.EventObservable.AsObservable(CommonSequenceIds.SeqManualRunRCC).Subscribe(m => published.Add(m.Param as UpdateManualRunResult)))
             {
-                SequenceActionResult result = _Env.Sequences.Get(nameof(SeqManualRunRCC)).Run(new ScoutSeqParams(fov, eDisplayType.RCC));
+                var mainPage = new global::GUI.MainPage();
+                CommonHelper.SetMainPage(mainPage);
+                mainPage.ScannerCanvasCtrlTeaching.Model.Layers[0].Objects.Add(new Arc { Center = new UnitPoint(0.6, 0.5), Radius = 2f, StartAngle = 0, SweepAngle = 360, RCCArc = true });
+
+                SequenceActionResult result = start.Env.Sequences.Get(CommonSequenceIds.SeqManualRunRCC).Run(new ScoutSeqParams(VisionRecipeManager.GetFovInfos()[0], eDisplayType.RCC));
 
                 Assert.True(((SeqManualRunRCC_OutParam)result.Param).Success);
             }

@@ -42,7 +42,7 @@ namespace WeldingCommon.Tests
             return env;
         }
 
-        private static VisionRecipe Recipe(params AlignRecipe[] alignRecipes)
+        internal static VisionRecipe Recipe(params AlignRecipe[] alignRecipes)
         {
             var subSys = new SubSysRecipe { SubSysInfo = new SubSysInfo { UnitId = eUnitId.BOTTOM, SubSysId = eSubSysId.BOTTOM_CAM1 } };
             subSys.AlignRecipes.AddRange(alignRecipes);
