@@ -211,7 +211,6 @@ namespace WeldingCommon.Tests
         {
             using (var start = new HostStart())
             {
-                start.ActivateDevices();
                 CommonHelper.SetMainPage(new global::GUI.MainPage());
                 var vm = new UCTestSequenceViewModel(start.Env);
 

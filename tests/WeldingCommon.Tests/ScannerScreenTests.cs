@@ -212,7 +212,6 @@ namespace WeldingCommon.Tests
             // The test-sequence screen's upload, on the start's registrations, sends the page's objects to the scanner.
             using (var start = new HostStart())
             {
-                start.ActivateDevices();
                 string csv = Path.Combine(_Dir, "cal.csv");
                 File.WriteAllText(csv, "Index,DesiredPower,CalibratedPower,MeasuredVoltage\n0,0,0,0\n100,1000,1000,10\n");
                 var cal = (LaserPowerCalParam)start.Env.SettingEntry[CommonSettingIds.LaserPowerCalParam];

@@ -19,13 +19,11 @@ namespace WeldingCommon.Tests
         public void Start_RegistersWhatTheModuleLooksUp_ActivatesStartsMonitorsAndShutsDown()
         {
             using (var start = new HostStart())
-                Start(start);
+                Start(start.Env, start.Setup);
         }
 
-        private static void Start(HostStart start)
+        private static void Start(AuroraEnvironment env, MachineEquipmentSetup setup)
         {
-            AuroraEnvironment env = start.Env;
-            MachineEquipmentSetup setup = start.Setup;
             Assert.Subset(env.Settings.Ids.ToHashSet(), new[] { CommonSettingIds.SystemParameter, CommonSettingIds.LaserPowerCalParam,
                 CommonSettingIds.Sequence, CommonSettingIds.DoorInterlock, CommonSettingIds.RmsDatas, CommonSettingIds.UploadDatas }.ToHashSet());
             string[] deviceIds = { CommonDeviceIds.PLCDevice, CommonDeviceIds.IODevice, CommonDeviceIds.Laser, CommonDeviceIds.LBAD,
@@ -36,7 +34,6 @@ namespace WeldingCommon.Tests
                 CommonSequenceIds.SeqScoutFlyingVision, CommonSequenceIds.SeqReceiveCellInfo, CommonSequenceIds.SeqReportCellResult,
                 CommonSequenceIds.SeqCheckWeldingComplete, CommonSequenceIds.PLCMonitor, CommonSequenceIds.AlarmMonitor }.ToHashSet());
 
-            start.ActivateDevices();
             // The vision camera stops at its MIL licence check, which no key passes here.
             Assert.All(deviceIds, id => Assert.True(env.DeviceManager[id].IsActivated, id));
 
