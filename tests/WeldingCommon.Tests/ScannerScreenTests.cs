@@ -70,6 +70,14 @@ namespace WeldingCommon.Tests
             Dispatcher.PushFrame(frame);
         }
 
+        /// <summary>A power calibration table of one beam, 0 to 1000 W over 0 to 10 V.</summary>
+        private string FullPowerCalibration()
+        {
+            string csv = Path.Combine(_Dir, "cal.csv");
+            File.WriteAllText(csv, "Index,DesiredPower,CalibratedPower,MeasuredVoltage\n0,0,0,0\n100,1000,1000,10\n");
+            return csv;
+        }
+
         private static List<(string Name, object[] Args)> Sent(Scanner scanner, int from) => scanner.Immediate.Skip(from).Select(c => (c.Name, c.Args)).ToList();
 
         [Fact]
@@ -149,8 +157,7 @@ namespace WeldingCommon.Tests
         public void LaserControl_AutoOffShotFiresOneTimedDotAtTheHeadThroughTheTeachingRun()
         {
             Scanner scanner = AddScanner();
-            string csv = Path.Combine(_Dir, "cal.csv");
-            File.WriteAllText(csv, "Index,DesiredPower,CalibratedPower,MeasuredVoltage\n0,0,0,0\n100,1000,1000,10\n");
+            string csv = FullPowerCalibration();
             var cal = new LaserPowerCalParam { PowerCalibrationCenterBeamCSVFile = csv, PowerCalibrationRingBeamCSVFile = csv };
             cal.Initialize(csv, csv);
             _Env.Settings.Register(CommonSettingIds.LaserPowerCalParam, cal, null);
@@ -212,8 +219,7 @@ namespace WeldingCommon.Tests
             // The test-sequence screen's upload, on the start's registrations, sends the page's objects to the scanner.
             using (var start = new HostStart())
             {
-                string csv = Path.Combine(_Dir, "cal.csv");
-                File.WriteAllText(csv, "Index,DesiredPower,CalibratedPower,MeasuredVoltage\n0,0,0,0\n100,1000,1000,10\n");
+                string csv = FullPowerCalibration();
                 var cal = (LaserPowerCalParam)start.Env.SettingEntry[CommonSettingIds.LaserPowerCalParam];
                 cal.PowerCalibrationCenterBeamCSVFile = cal.PowerCalibrationRingBeamCSVFile = csv;
                 var vm = new UCTestSequenceViewModel(start.Env);
