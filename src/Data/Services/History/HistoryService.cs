@@ -60,20 +60,22 @@ namespace WeldingCommon.Data.Services.History
 
         public virtual void Append(TKey key, T snapshot)
         {
-            lock (_lock) { EnsureKey(key); }
-            _queues[key].Enqueue(snapshot);
+            lock (_lock) { EnsureKey(key); _queues[key].Enqueue(snapshot); }
         }
 
         public virtual void Clear(TKey key)
         {
-            lock (_lock)
+            _pump.Dispatcher.Invoke(new Action(() =>
             {
-                EnsureKey(key);
-                _collections[key].Clear();
+                lock (_lock)
+                {
+                    EnsureKey(key);
+                    _collections[key].Clear();
 
-                // 펌프에서 UI 접근하니까 queue도 비워야 재등장 방지
-                while (_queues[key].TryDequeue(out _)) { }
-            }
+                    // 펌프에서 UI 접근하니까 queue도 비워야 재등장 방지
+                    while (_queues[key].TryDequeue(out _)) { }
+                }
+            }));
         }
 
         /// <summary>
@@ -115,7 +117,10 @@ namespace WeldingCommon.Data.Services.History
             {
                 // At most 30 items per key per tick, so a burst cannot stall the UI thread; the
                 // rest wait for the next tick.
-                anyChanged |= Drain(_queues[key], _collections[key], 30);
+                ConcurrentQueue<T> q;
+                RollingCollection<T> col;
+                lock (_lock) { q = _queues[key]; col = _collections[key]; }
+                anyChanged |= Drain(q, col, 30);
             }
 
             if (anyChanged)
