@@ -33,6 +33,7 @@ namespace WeldingCommon.Sequences
         {
             public const string KEY_SEQUENCE_RESULT = "KEY_SEQUENCE_RESULT_" + nameof(SeqReportCellResult);
             public const string KEY_SEQUENCE_START_TIME = "KEY_SEQUENCE_START_TIME_" + nameof(SeqReportCellResult);
+            public const string KEY_CELL_DATA = "KEY_CELL_DATA_" + nameof(SeqReportCellResult);
         }
 
         private SeqReportCellResult_InitParam _InitParam = null;
@@ -230,12 +231,6 @@ namespace WeldingCommon.Sequences
         }
 
 
-        /// <summary>
-        /// Instance state carried from ReadCellResult to ReportCellResult; because the sequence is
-        /// built with concurrency, overlapping runs on one instance share it.
-        /// </summary>
-        string _StrCellData = "";
-
         SequenceActionResult ReadCellResult(SequenceContext context, string id, SequenceActionResult param)
         {
             if( null == _EDC)
@@ -246,7 +241,7 @@ namespace WeldingCommon.Sequences
 
             // A null result from the EDC becomes an empty string, so ReportCellResult always gets
             // a non-null value.
-            _StrCellData = _EDC?.ReadCellResult(context) ?? string.Empty;
+            context.PutValue(ContextKey.KEY_CELL_DATA, _EDC?.ReadCellResult(context) ?? string.Empty);
 
             return SequenceAction.Ok(null);
         }
@@ -264,9 +259,11 @@ namespace WeldingCommon.Sequences
             // SendData fills this through ref, and the CSV append below writes to whatever path it
             // leaves.
             string path = "";
-            Log.I($"Cell Data {_StrCellData}", nameof(ReportCellResult));
+            context.TryGetValue(ContextKey.KEY_CELL_DATA, out string cellData);
+            cellData = cellData ?? string.Empty;
+            Log.I($"Cell Data {cellData}", nameof(ReportCellResult));
             // A null list from SendData becomes an empty list before GetSaveDataStr formats it.
-            var strData = _EDC?.SendData(context, _StrCellData, ref path) ?? new List<string>();
+            var strData = _EDC?.SendData(context, cellData, ref path) ?? new List<string>();
 
             string header;
             string body;
