@@ -345,12 +345,13 @@ public class SeqScannerCalibration
         try
         {
             _GrabImage = DoGrab();
-            // A grab or find exception is only logged, and the previous _PatternResult is kept for
-            // the decision that follows.
+            // A grab or find exception is logged and clears _PatternResult, so the decision that
+            // follows treats the point as not found.
             _PatternResult = _PatternAgent.Find(_PatternInfo, _GrabImage, _CameraDisplay);
         }
         catch (Exception ex)
         {
+            _PatternResult = null;
             Log.E(ex.Message, nameof(FindPattern));
         }
 
@@ -371,7 +372,7 @@ public class SeqScannerCalibration
     {
         double posX = 0.0;
         double posY = 0.0;
-        if (_PatternResult.Status == eFoundStatus.Found)
+        if (_PatternResult != null && _PatternResult.Status == eFoundStatus.Found)
         {
             Log.I(string.Format("PatternResult : {0}", _PatternResult), nameof(DecisionFindResult));
             _PatternAgent.Draw(_PatternInfo, _PatternResult, _CameraDisplay, false);
