@@ -381,9 +381,14 @@ namespace WeldingCommon.Sequences
             _StopWatchExecute.Start();
 
             _Scanner.ExecuteList(_InitParam.WeldingScannerListNo);
-            // Blocks until the list finishes or WeldLinesTaskTimeOut runs out. The result is not
-            // checked, so on a timeout the flow still goes on to stop capture and save the image.
-            _Scanner.WaitForListTaskCompleted(_SystemParameter.WeldLinesTaskTimeOut);
+            // Blocks until the list finishes or WeldLinesTaskTimeOut runs out. On a timeout,
+            // capture is stopped and the step fails without saving the image.
+            if (_Scanner.WaitForListTaskCompleted(_SystemParameter.WeldLinesTaskTimeOut) != 0)
+            {
+                _CameraAgent.StopFlying();
+                Log.E($"Scanner list did not complete within timeout", nameof(ExecuteScannerList));
+                return null;
+            }
 
             _StopWatchExecute.Stop();
             Log.D($"[SeqFlyingVisionScout] Execute List Complete Time : {_StopWatchExecute.ElapsedMilliseconds}", nameof(ExecuteScannerList));
