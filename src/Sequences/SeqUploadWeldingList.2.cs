@@ -445,28 +445,46 @@ namespace WeldingCommon.Sequences
             // 2. LBAD Ready 상태 확인
             if (!_StreamLBADClient.CheckReadyStatus())
             {
+                ClearBlowBits();
                 return null;
             }
 
             // 3. Welding 작업을 위한 CELL_ID 전송
             if (!_StreamLBADClient.SendCellID(1))
             {
+                ClearBlowBits();
                 return null;
             }
 
             // 4. Welding 작업을 위한 LOT_ID 전송
             if (!_StreamLBADClient.SendLotID(2))
             {
+                ClearBlowBits();
                 return null;
             }
 
             // 5. Welding Trigger Signal(On)
             if (!_StreamLBADClient.SetWeldTriggerOn())
             {
+                ClearBlowBits();
                 return null;
             }
 
             return SequenceAction.Ok();
+        }
+
+        /// <summary>
+        /// Turns both gas outputs off when Blow is in use.
+        /// </summary>
+        private void ClearBlowBits()
+        {
+            if (!_InitParam.UseBlow)
+            {
+                return;
+            }
+
+            _IO._iOUnit.WriteDoBit(Convert.ToInt32(AuroraIO.Vendor.PAIX.PAIXIO.ePDOAddress.GasPin36), false);
+            _IO._iOUnit.WriteDoBit(Convert.ToInt32(AuroraIO.Vendor.PAIX.PAIXIO.ePDOAddress.GasPin35), false);
         }
 
         private SequenceActionResult StreamLBADAfterWeldlines(SequenceContext context, string id, SequenceActionResult param)
@@ -506,8 +524,15 @@ namespace WeldingCommon.Sequences
             var startTime = DateTime.Now;
             _Scanner.ExecuteList(_WeldingScannerListNo);
             // The blocking wait is bounded by WeldLinesTaskTimeOut from the system parameters; the
-            // measured span below covers both list execution and this wait.
-            _Scanner.WaitForListTaskCompleted(_SystemParameter.WeldLinesTaskTimeOut, null);
+            // measured span below covers both list execution and this wait. On a timeout the list
+            // is stopped and the step fails.
+            if (_Scanner.WaitForListTaskCompleted(_SystemParameter.WeldLinesTaskTimeOut, null) != 0)
+            {
+                _Scanner.StopExecution();
+                ClearBlowBits();
+                Log.E($"[TeachingRun] Scanner list did not complete within timeout");
+                return null;
+            }
             _WeldingSpanTime = DateTime.Now.Subtract(startTime);
             Log.D($"[TeachingRun] Welding Complete Time : {_WeldingSpanTime.TotalMilliseconds}");
 
@@ -521,6 +546,7 @@ namespace WeldingCommon.Sequences
                 // Welding Trigger Signal(Off)
                 if (!_StreamLBADClient.SendWeldingStop())
                 {
+                    ClearBlowBits();
                     return null;
                 }
             }

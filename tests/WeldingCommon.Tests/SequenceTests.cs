@@ -11,6 +11,7 @@ using AuroraCellTracker;
 using AuroraIO;
 using AuroraLaser;
 using AuroraLaserScanner;
+using AuroraLBAD.Services;
 using AuroraOCT;
 using CoreUnit.Control.UserControl.Canvas;
 using CoreUnit.Scanner.UserControl.ScannerCanvas;
@@ -189,6 +190,25 @@ namespace WeldingCommon.Tests
             ScannerCommand home = scanner.Immediate.Last(c => c.Name == "JumpAbs");
             Assert.Equal((0.0, 0.0), XY(home));
             Assert.Equal(1, scanner.CorrectionTable);
+        }
+
+        [Fact]
+        public void TeachingRun_TurnsTheGasOffWhenTheStreamDeviceIsNotReady()
+        {
+            Scanner scanner = AddScanner();
+            AddLaserAndPower();
+            IODevice io = AddDevice("IO_Board", new IODevice(_Env, "IO_Board", true), new IOConfig());
+            _Env.Services.Register(CommonServiceIds.StreamLBADClient, new StreamLBADClient { Connected = false });
+            var page = new global::GUI.MainPage();
+            page.ScannerCanvasCtrlTeaching.Model.ActiveLayer.Objects = LineArcDot();
+            WeldingCommon.Utils.CommonHelper.SetMainPage(page);
+
+            var result = Run(CommonSequenceIds.SeqTeachingRun, new SeqTeachingRun_InitParam { IsObjectSelectAll = true, UseBlow = true, UseStream = true });
+
+            Assert.Null(result);
+            Assert.Null(scanner.ExecutedList);
+            Assert.False(io._iOUnit.ReadDoBit((int)AuroraIO.Vendor.PAIX.PAIXIO.ePDOAddress.GasPin36));
+            Assert.False(io._iOUnit.ReadDoBit((int)AuroraIO.Vendor.PAIX.PAIXIO.ePDOAddress.GasPin35));
         }
 
         [Fact]
