@@ -796,7 +796,6 @@ namespace WeldingCommon.Sequences
                     wobbleY = (int)(Math.Sin(angleRad) * 100);
 
                     _Scanner.SetWobbelDirection(wobbleX, wobbleY);
-                    _Scanner.SetWobbelDirection(0, 0);
                     _Scanner.SetWobbelMode(true, 1, 1, 1, 2);
                     _Scanner.SetWobbelVector(0, 0, 0, 0);
 
@@ -1216,7 +1215,7 @@ namespace WeldingCommon.Sequences
                 $"MarkSpeed:{param.MarkSpeed})"));
 
             // Both direction arguments are derived from the tilt angle, with values in hundredths.
-            _Scanner.SetWobbelDirection((int)(Math.Cos(obj.TiltingAngle * Math.PI / 180.0) * 100), (int)(Math.Cos(obj.TiltingAngle * Math.PI / 180.0) * 100));
+            _Scanner.SetWobbelDirection((int)(Math.Cos(obj.TiltingAngle * Math.PI / 180.0) * 100), (int)(Math.Sin(obj.TiltingAngle * Math.PI / 180.0) * 100));
             _Scanner.SetWobbelMode(true, 1, 1, 1, 2);
             _Scanner.SetWobbelVector(0, 0, 0, 0);
 
@@ -1367,7 +1366,7 @@ namespace WeldingCommon.Sequences
                 // calibrated value.
                 _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, obj.SweepAngle);
             }
-            else if ((param.RampingStartDist > 0 || param.RampingEndDist > 0) && (param.RampingStartDist + param.RampingEndDist) < radius * Math.Abs(obj.SweepAngle))
+            else if ((param.RampingStartDist > 0 || param.RampingEndDist > 0) && (param.RampingStartDist + param.RampingEndDist) < radius * Math.Abs(obj.SweepAngle) * Math.PI / 180.0)
             {
                 // The ramp lengths are converted into whole arc steps, truncated. For example, 1.3
                 // / 0.5 gives 2 steps, and the remaining 0.3 is marked at steady power.
@@ -1553,7 +1552,7 @@ namespace WeldingCommon.Sequences
 
             // Here the RCC check is nested inside the length check. An RCC subpath that is too
             // short for its ramps is therefore marked at steady power.
-            if ((param.RampingStartDist > 0 || param.RampingEndDist > 0) && (param.RampingStartDist + param.RampingEndDist) < radius * Math.Abs(obj.SweepAngle))
+            if ((param.RampingStartDist > 0 || param.RampingEndDist > 0) && (param.RampingStartDist + param.RampingEndDist) < radius * Math.Abs(obj.SweepAngle) * Math.PI / 180.0)
             {
                 if (obj.MadebyRCC) // RCC Subpath를 이용할 경우(Dummy부 Front/Back Ramping True 포함)
                 {

@@ -155,6 +155,35 @@ namespace WeldingCommon.Tests
             Assert.Equal(0f, Convert.ToSingle(list.Last(c => c.Name == "WriteDA").Args[1]));
         }
 
+        [Fact]
+        public void UploadWeldingList_AimsTheSnowManWobbleAtItsTiltAndRampsOnlyArcsLongerThanTheirRamps()
+        {
+            Scanner scanner = AddScanner();
+            AddLaserAndPower();
+            ScannerCanvasUserCtrl.ScannerParams[2] = new ScannerParam { LaserPower1 = 250, LaserPower2 = 500, MarkSpeed = 300, WobbelEnable = true, SnowManEnable = true, TiltingAngle = 0 };
+            ScannerCanvasUserCtrl.ScannerParams[3] = new ScannerParam { LaserPower1 = 250, LaserPower2 = 500, MarkSpeed = 300, ArcRampingInterval = 0.5, RampingStartDist = 2, RampingEndDist = 2 };
+            var objects = new List<IDrawObject>
+            {
+                new Line(new UnitPoint(1, 1), new UnitPoint(5, 1), 0.1f, System.Drawing.Color.Red) { ScannerParamNo = 2 },
+                new SnowMan { P1 = new UnitPoint(0, 0), P2 = new UnitPoint(0, 4), TiltingAngle = 90, ScannerParamNo = 1 },
+                // A quarter circle of radius 2 is 3.14 long, shorter than its 4 of ramps.
+                new Arc { Center = new UnitPoint(0, 0), Radius = 2, StartAngle = 0, SweepAngle = 90, ScannerParamNo = 3 },
+            };
+
+            var result = Run(CommonSequenceIds.SeqUploadWeldingList, new SeqUploadWeldingList_InitParam
+            {
+                IncludeListStartEnd = true, SelectedDrawObjectList = objects, WeldingScannerListNo = eListNo.USER_LIST_1,
+            });
+
+            Assert.True(((SeqUploadWeldingList_OutParam)result.Param).Success);
+            List<ScannerCommand> list = scanner.GetList(eListNo.USER_LIST_1);
+            // A tilt of 0 on the line's parameter aims at (0, -100); the SnowMan's 90 degrees at (0, 100).
+            Assert.Equal(new[] { (0.0, -100.0), (0.0, 100.0) }, list.Where(c => c.Name == "SetWobbelDirection").Select(XY).Take(2));
+            List<ScannerCommand> arcs = list.Where(c => c.Name == "ArcAbs").ToList();
+            Assert.Single(arcs);
+            Assert.Equal(90.0, Convert.ToDouble(arcs[0].Args[2]), 3);
+        }
+
         private class ToleranceComparer : IEqualityComparer<(double X, double Y)>
         {
             public bool Equals((double X, double Y) a, (double X, double Y) b) => Math.Abs(a.X - b.X) < 1e-4 && Math.Abs(a.Y - b.Y) < 1e-4;

@@ -2100,7 +2100,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
 
             // Hatching, SnowMan 등을 plan되 않기 때문에 스캔 파라미터에 대해서 비허용 처리를 해준다.
             if ((param.RampingStartDist > 0 || param.RampingEndDist > 0)
-                    && param.RampingStartDist + param.RampingEndDist < CircumFerence * Math.Abs(m_OriginArc.SweepAngle) 
+                    && param.RampingStartDist + param.RampingEndDist < CircumFerence * Math.Abs(m_OriginArc.SweepAngle) * Math.PI / 180.0
                     && param.WobbelEnable == false && param.SnowManEnable == false)
             {
                 bArcHasRamping = true;
