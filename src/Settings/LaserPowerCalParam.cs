@@ -126,17 +126,19 @@ namespace WeldingCommon.Settings
             // 새로운 DataTable 객체 생성
             m_centerCalibrationTable = new DataTable("CenterCalibration");
             // Fresh tables are made here, but LoadTable replaces both outright when the extensions
-            // match; if either path is not a CSV, these empty tables stay and the Rows[Count - 1]
-            // reads below throw.
+            // match; if either path is not a CSV, these empty tables stay and the max power
+            // reads below are skipped.
             m_ringCalibrationTable = new DataTable("RingCalibration");
 
             // CSV 파일 로드
             LoadTable(centerBeamPath, ringBeamPath);
 
             // Center 보정 테이블의 마지막 행(두 번째 열)을 최대 전력으로 지정
-            MaxCenterPower = (double)CenterCalibrationTable.Rows[CenterCalibrationTable.Rows.Count - 1][1];
+            if (CenterCalibrationTable.Rows.Count > 0)
+                MaxCenterPower = (double)CenterCalibrationTable.Rows[CenterCalibrationTable.Rows.Count - 1][1];
             // Ring 보정 테이블의 마지막 행(두 번째 열)을 최대 전력으로 지정
-            MaxRingPower = (double)RingCalibrationTable.Rows[RingCalibrationTable.Rows.Count - 1][1];
+            if (RingCalibrationTable.Rows.Count > 0)
+                MaxRingPower = (double)RingCalibrationTable.Rows[RingCalibrationTable.Rows.Count - 1][1];
         }
 
         /// <summary>
