@@ -372,7 +372,7 @@ namespace WeldingCommon.Views
         }
 
         /// <summary>
-        /// index is a zero-based row, compared against the 1-based Index. That row is drawn as a
+        /// index is a zero-based row, compared against each item's row position. That row is drawn as a
         /// large blue dot (BGR 255,0,0) and every other row as a small red dot.
         /// </summary>
         public void ReDrawIntersections(int index)
@@ -385,7 +385,7 @@ namespace WeldingCommon.Views
             {
 
                 OpenCvSharp.Point point = new OpenCvSharp.Point(itemMain.VisionX, itemMain.VisionY);
-                if (itemMain.Index == index +1)
+                if (VisionCrossLineCoordinateList.IndexOf(itemMain) == index)
                 {
                     Cv2.Circle(imageWithLines, point, 10, new Scalar(255, 0, 0), -1);
                 }
