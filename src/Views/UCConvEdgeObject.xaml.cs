@@ -70,8 +70,8 @@ namespace WeldingCommon.Views
 			var relativeX = position.X / ImageControl.ActualWidth;
 			var relativeY = position.Y / ImageControl.ActualHeight;
 
-			var offsetX = position.X - translateTransform.X;
-			var offsetY = position.Y - translateTransform.Y;
+			var offsetX = position.X * scaleTransform.ScaleX + translateTransform.X;
+			var offsetY = position.Y * scaleTransform.ScaleY + translateTransform.Y;
 
 			scaleTransform.ScaleX = newScaleX;
 			scaleTransform.ScaleY = newScaleY;
