@@ -717,7 +717,7 @@ namespace WeldingCommon.Views
         /// </summary>
         private void TestClear(object obj)
         {
-            _LBAD.ClearResultDataList();
+            _LBAD?.ClearResultDataList();
 
             LBAD_ReceivedList.Clear();
         }
@@ -772,9 +772,9 @@ namespace WeldingCommon.Views
         /// </summary>
         public void SetBit()
         {
-            if (LBADDigitalOutputsView.Count > 0)
+            if (SelectedDOutputIndex >= 0 && SelectedDOutputIndex < LBADDigitalOutputsView.Count)
             {
-                // SelectedDOutputIndex comes from the binding and is not range-checked here.
+                // SelectedDOutputIndex comes from the binding and is range-checked above.
                 bool bStatus = (LBADDigitalOutputsView[SelectedDOutputIndex].DOStatus ? false : true);
                 string strBit = LBADDigitalOutputsView[SelectedDOutputIndex].Address;
                 string strName = LBADDigitalOutputsView[SelectedDOutputIndex].Description;
