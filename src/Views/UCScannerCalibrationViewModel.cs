@@ -48,6 +48,8 @@ namespace WeldingCommon.Views
 
       private int    _GridRowCount;
       private int    _GridColumnCount;
+      private int    _AppliedRowCount;
+      private int    _AppliedColumnCount;
       private float  _UnitLength;
       private float  _TiltingDegree;
       private double _CurrentX;
@@ -333,6 +335,8 @@ namespace WeldingCommon.Views
          try
          {
             InitializeDataGridViewItem(GridColumnCount, GridRowCount, UnitLength, TiltingDegree);
+            _AppliedColumnCount = GridColumnCount;
+            _AppliedRowCount = GridRowCount;
          }
          catch (Exception e)
          {
@@ -552,8 +556,8 @@ namespace WeldingCommon.Views
         {
            FovInfo = _FovInfo,
            IsVisionCalibration = IsVisionCalibration,
-           ColumnCount = GridColumnCount,
-           RowCount = GridRowCount,
+           ColumnCount = _AppliedColumnCount,
+           RowCount = _AppliedRowCount,
            UnitLength = UnitLength,
            TiltingDegree = TiltingDegree,
            CheckOffset = OffsetThreshold,
@@ -683,7 +687,8 @@ namespace WeldingCommon.Views
             for (int j = 0; j < GridRowCount; j++)
             {
                ptY = UnitLength * (j % GridRowCount - (GridRowCount - 1) / 2.0f);
-               pointF.Add(new System.Drawing.PointF(ptX, ptY));
+               var rad = TiltingDegree * Math.PI / 180;
+               pointF.Add(new System.Drawing.PointF(ptX * (float)Math.Cos(rad) - ptY * (float)Math.Sin(rad), ptX * (float)Math.Sin(rad) + ptY * (float)Math.Cos(rad)));
             }
          }
          List<CoreUnit.Control.UserControl.Canvas.IDrawObject> lineAddedToCanvas = new List<CoreUnit.Control.UserControl.Canvas.IDrawObject>();
