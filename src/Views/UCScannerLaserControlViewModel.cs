@@ -392,7 +392,7 @@ namespace WeldingCommon.Views
 
         /// <summary>
         /// Same flow as the percent shot, with watt calibration. In auto-off mode the dot's power
-        /// is still taken from the percent fields in CreateDotForLaserOn.
+        /// is taken from the watt fields.
         /// </summary>
         private void PerformCmdLaserShotOnWatt(object obj)
         {
@@ -440,6 +440,11 @@ namespace WeldingCommon.Views
                     NeedSetLaserTiming = true,
                 };
 
+                var wattParam = ScannerCanvasUserCtrl.ScannerParams[127];
+                wattParam.LaserPower1 = (uint)LaserPower1Watt;
+                wattParam.LaserPower2 = (uint)LaserPower2Watt;
+                ScannerCanvasUserCtrl.ScannerParams[127] = wattParam;
+
                 _SeqTeachingRun.Start(para, OnCompleteMarkGrid, isShowTaskDialog: true);
             }
             else
@@ -465,10 +470,9 @@ namespace WeldingCommon.Views
                 }
                 else
                 {
-                    // For laser types not matched above, this path uses the percent values, not
-                    // the watt values.
-                    wp1 = (float)powerCalParam.CalibratePercentToMeasuredVoltage(LaserPower1Percent, 1) * 10;
-                    wp2 = (float)powerCalParam.CalibratePercentToMeasuredVoltage(LaserPower2Percent, 2) * 10;
+                    // For laser types not matched above, this path also uses the watt values.
+                    wp1 = (float)powerCalParam.CalibrateWattToMeasuredVoltage(LaserPower1Watt, 1) * 10;
+                    wp2 = (float)powerCalParam.CalibrateWattToMeasuredVoltage(LaserPower2Watt, 2) * 10;
                 }
                 System.Threading.Thread.Sleep(50);
                 _Scanner.WriteDA(1, wp1, eFunctionType._AO);

@@ -178,6 +178,13 @@ namespace WeldingCommon.Tests
             Assert.Equal(50.0, Convert.ToDouble(list.Single(c => c.Name == "LaserOnList").Args[0]));
             // Slot 127 carries the shot: 20 % of the 1000 W centre beam.
             Assert.Equal(200.0, ScannerCanvasUserCtrl.ScannerParams[127].LaserPower1);
+
+            // The watt shot carries the watts entered.
+            vm.LaserPower1Watt = 300;
+            shown = MessageUtil.Shown.Count;
+            vm.CMD_LaserShotOnWatt.Execute(null);
+            Assert.True(SpinWait.SpinUntil(() => MessageUtil.Shown.Skip(shown).Any(m => m.Kind == "Success" || m.Kind == "Warning"), 5000));
+            Assert.Equal(300.0, ScannerCanvasUserCtrl.ScannerParams[127].LaserPower1);
         }
 
         [Fact]
