@@ -352,6 +352,9 @@ namespace WeldingCommon.Views
 
         private void PerformCmdCommandPosMove(object commandParameter)
         {
+            SequenceRunState? seqAutoRunState = _Aurora.SequenceEntry["SeqAutoRun"]?.RunState;
+            if (seqAutoRunState == SequenceRunState.Busy) return;
+
             string strCommandPosMove = (string)commandParameter;
             switch(strCommandPosMove)
             {

@@ -114,7 +114,7 @@ namespace WeldingCommon.Tests
             vm.CMD_JogMove.Execute("Right");
             Assert.Empty(Sent(scanner, n));
 
-            // While the machine's auto run runs, no jog, not even home.
+            // While the machine's auto run runs, no jog, not even home, and no command move.
             var gate = new ManualResetEventSlim();
             var autoRun = new SequenceBuilder();
             autoRun.AddAction("wait", (c, id, r) => { gate.Wait(); return SequenceAction.Ok(); });
@@ -122,6 +122,7 @@ namespace WeldingCommon.Tests
             _Env.Sequences.Register(CommonSequenceIds.SeqAutoRun, autoRun, null);
             _Env.SequenceEntry[CommonSequenceIds.SeqAutoRun].Start(null);
             vm.CMD_JogMove.Execute("Home");
+            vm.CMD_CommandPosMove.Execute("X");
             Assert.Empty(Sent(scanner, n));
             gate.Set();
             SpinWait.SpinUntil(() => _Env.SequenceEntry[CommonSequenceIds.SeqAutoRun].RunState == SequenceRunState.Idle, 2000);
