@@ -54,6 +54,7 @@ namespace WeldingCommon.Views
         }
         private readonly IDeviceManager _DeviceManager;
         private readonly DispatcherTimer _MonitorTimer;
+        private bool _MonitorErrorShown;
 
         public ICommand CMD_VisibleChanged { get; }
         public ICommand CMD_IncreaseComboMotorID { get; }
@@ -171,11 +172,16 @@ namespace WeldingCommon.Views
                 {
                     strMotorServoOnOffStatus = "Servo Off";
                 }
+                _MonitorErrorShown = false;
             }
             catch (Exception ex)
             {
-                // Runs every 100 ms, so a persistent error raises a message box on every tick.
-                MessageBox.Show(ex.Message);
+                // Runs every 100 ms, so a persistent error is shown once until a poll succeeds again.
+                if (!_MonitorErrorShown)
+                {
+                    _MonitorErrorShown = true;
+                    MessageBox.Show(ex.Message);
+                }
             }
         }
 
