@@ -132,7 +132,10 @@ namespace WeldingCommon.Views
                     baseMotor.Stop();
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         private void VisibleChanged(object obj)
