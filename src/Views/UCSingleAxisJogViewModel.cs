@@ -19,6 +19,7 @@ namespace WeldingCommon.Views
     {
         private readonly IDeviceManager _DeviceManager;
         private readonly DispatcherTimer _MonitorTimer;
+        private bool _MonitorErrorShown;
         public JogUnitPanel JogUnitPanel;
 
         private List<string> _MotorIDList;
@@ -71,9 +72,13 @@ namespace WeldingCommon.Views
                 {
 
                 }
+                _MonitorErrorShown = false;
             }
             catch (Exception ex)
             {
+                // Runs every 100 ms, so a persistent error is shown once until a poll succeeds again.
+                if (_MonitorErrorShown) return;
+                _MonitorErrorShown = true;
                 MessageBox.Show(ex.Message);
             }
         }

@@ -14,6 +14,7 @@ namespace WeldingCommon.Views
     {
         IDeviceManager DeviceManager;
         DispatcherTimer MonitorTimer;
+        bool _MonitorErrorShown;
 
         /// <summary>
         /// Motor ID 리스트
@@ -245,11 +246,14 @@ namespace WeldingCommon.Views
                     Velocity = motor.GetVelocity();
                 }
                 else AlarmCode = "No Alarm";
+                _MonitorErrorShown = false;
             }
             catch (Exception ex)
             {
-                // Runs on the UI thread every 100 ms, so an error that keeps recurring opens a new
-                // message box on each tick while the view stays visible.
+                // Runs on the UI thread every 100 ms, so an error that keeps recurring shows one
+                // message box until a later tick succeeds.
+                if (_MonitorErrorShown) return;
+                _MonitorErrorShown = true;
                 System.Windows.MessageBox.Show(ex.Message);
             }
         }
