@@ -140,6 +140,7 @@ namespace WeldingCommon.Views
                     workingPosition.Value.IsActivated = false;
                     workingPosition.Value.IsRunning = false;
                 }
+                this.PrevPosition = eWorkingPosition.NONE;
             }));
         }
         /// <summary>
