@@ -136,8 +136,8 @@ namespace WeldingCommon.Views
             if (_DragStart.HasValue)
             {
                 Point dragEnd = e.GetPosition(listBox);
-                // A plain click gives a zero-size rectangle at the start point, so the cell under
-                // it is toggled a second time here.
+                // A plain click gives a zero-size rectangle at the start point; the cell under
+                // it was already toggled on press, so it is skipped here.
                 Rect selectionRect = new Rect(_DragStart.Value, dragEnd);
 
                 foreach (object item in listBox.Items)
@@ -145,7 +145,7 @@ namespace WeldingCommon.Views
                     ListBoxItem listBoxItem = (ListBoxItem)listBox.ItemContainerGenerator.ContainerFromItem(item);
                     Rect itemRect = VisualTreeHelper.GetDescendantBounds(listBoxItem);
                     Rect itemBounds = listBoxItem.TransformToAncestor(listBox).TransformBounds(itemRect);
-                    if (selectionRect.IntersectsWith(itemBounds))
+                    if (selectionRect.IntersectsWith(itemBounds) && !itemBounds.Contains(_DragStart.Value))
                     {
                         listBoxItem.IsSelected = !listBoxItem.IsSelected;
                     }
