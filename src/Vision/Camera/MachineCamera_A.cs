@@ -79,6 +79,10 @@ namespace WeldingCommon.Vision.Camera
             {
                 CheckImageBufferRotationChanged();
             }
+            else
+            {
+                Dispose();
+            }
 
             return isInit;
         }
@@ -628,11 +632,13 @@ namespace WeldingCommon.Vision.Camera
 
         private int SetInitialExposure()
         {
-            if (!IsActivated)
+            if (!IsConnected())
             {
                 return (int)eCameraErrorCode.Exception;
             }
-            _InitialExposureTime_Ms = GetExposure();
+            double t = 0;
+            MIL.MdigInquire(_Digitizer, 6652, ref t);
+            _InitialExposureTime_Ms = (int)(t / 1000.0);
             return (int)eCameraErrorCode.Success;
         }
 
@@ -849,12 +855,13 @@ namespace WeldingCommon.Vision.Camera
                 //Get Current Mil Buffer Index
                 PrintHookLog(HookId);
 
-                // The hook overwrites _OriginalImage with the buffer the digitizer just filled, so
-                // after this call it refers to one of MilProcImages and not the buffer allocated
-                // in AllocImages.
-                MIL.MdigGetHookInfo(HookId, MIL.M_MODIFIED_BUFFER + MIL.M_BUFFER_ID, ref _OriginalImage);
+                // The hook copies the buffer the digitizer just filled into _OriginalImage, which
+                // stays the buffer allocated in AllocImages.
+                MIL_ID modifiedImage = MIL.M_NULL;
+                MIL.MdigGetHookInfo(HookId, MIL.M_MODIFIED_BUFFER + MIL.M_BUFFER_ID, ref modifiedImage);
+                MilEnvironment.CopyImage(modifiedImage, _OriginalImage);
                 // Setting the flag last means a waiting GetGrabImage only sees completion once
-                // _OriginalImage already points at the new frame.
+                // _OriginalImage already holds the new frame.
                 SetHookCompleted(true);
             }
             catch (Exception ex)
