@@ -90,12 +90,11 @@ namespace WeldingCommon.Vision.Pattern
         }
 
         /// <summary>
-        /// An empty path is not a valid image file, so this call throws instead of returning a
-        /// thumbnail.
+        /// Returns null, so callers must handle having no thumbnail.
         /// </summary>
         public Bitmap GetThumbnail()
         {
-            return new Bitmap("");
+            return null;
         }
 
         public void Dispose()
