@@ -233,8 +233,8 @@ TPoint RB, TPoint LT, TPoint RT, ref double xOrg, ref double yOrg, ref double xN
         }
         public double GetAngle()
         {
-            // Any vector with x exactly 0 returns 0, including (0,5), where Atan2 would give pi/2.
-            if (this.x == 0.0) return 0.0;
+            // The zero vector returns 0.
+            if (this.x == 0.0 && this.y == 0.0) return 0.0;
             else return Math.Atan2(this.y, this.x);
         }
         public double Length()
@@ -442,8 +442,9 @@ TPoint RB, TPoint LT, TPoint RT, ref double xOrg, ref double yOrg, ref double xN
             double mx = (P1.x + P2.x) / 2, my = (P1.y + P2.y) / 2;
             double dis = Math.Sqrt(A * A + B * B);
             double half = dis / 2;
-            // When R < d/2 this is NaN, and coincident points give division by zero below, but the
-            // method still returns true.
+            // When R < d/2, or the points coincide, there is no centre and the method returns
+            // false.
+            if (dis == 0.0 || R * R < half * half) return false;
             double len = Math.Sqrt(R * R - half * half);
             double addx = len * B / dis, addy = len * A / dis;
             C1.x = mx + addx;
