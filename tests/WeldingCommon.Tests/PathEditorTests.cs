@@ -52,6 +52,12 @@ namespace WeldingCommon.Tests
             line.GetStartEndIndex(out int start, out int end);
             Assert.Equal(0, start);
             Assert.Equal(6, end);
+
+            // Three points, the shortest run, give one line too.
+            editor.GenerateAutoPath(Pts(0, 0, 1000, 3, 2000, 0), 100, 50, 200, 3000, 50000);
+            line = Assert.Single(editor.GetAutoPathItem());
+            line.GetStartEndIndex(out start, out end);
+            Assert.Equal((0, 2), (start, end));
         }
 
         [Fact]

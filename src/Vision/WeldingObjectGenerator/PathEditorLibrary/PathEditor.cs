@@ -135,9 +135,9 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                 TPoint pointS = master[start_point_index];
                 TPoint pointE = master[end_point_index];
                 double mindistance = 10000000000;
-                // Stays 0 when the range has no inner point to try, and then master[0] becomes the
-                // middle point.
-                int end_point_index2 = 0;
+                // Starts at the range's middle index, which is used when the range has no inner
+                // point to try.
+                int end_point_index2 = (start_point_index + end_point_index) / 2;
                 // Tries each inner point as the arc's middle point and keeps the one whose circle
                 // puts the other inner points closest to the radius (summed absolute error).
                 for (int cx = start_point_index + 1; cx < end_point_index - 1; cx++)
@@ -173,7 +173,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
             TPoint pointS2 = master[start_point_index3];
             TPoint pointE2 = master[master.Count - 1];
             double mindistance2 = 10000000000;
-            int end_point_index2_last = 0;
+            int end_point_index2_last = (start_point_index3 + master.Count - 1) / 2;
             for (int cx = start_point_index3 + 1; cx < master.Count - 1; cx++)
             {
                 geometry.GetCenterOfCircle(pointS2, master[cx], pointE2, ref center);
@@ -239,14 +239,14 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                 if (geometry.GetCenterOfCircle(p0, p1, p2, ref center) == false ||
                     geometry.SegmentDistance(new Vector2(p0.x, p0.y), new Vector2(p2.x, p2.y), new Vector2(p1.x, p1.y)) < iSingleLineTolerance)
                 {
-                    // Only two or three points remain: emits one line to i+2, then the loop below
-                    // still adds a line for the same span.
+                    // Only three points remain: emits one line to i+2 and ends the walk.
                     if (end < i + 3)
                     {
                         PathItem pathItem = new PathItem(PathItem._PathType.Line, start: i, end: i + 2);
                         pathItem.SetStart(master[i].x, master[i].y);
                         pathItem.SetEnd(master[i + 2].x, master[i + 2].y);
                         m_vAutoPathItem.Add(pathItem);
+                        break;
                     }
 
                     int cx = i + 3;
@@ -578,7 +578,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                 pathItemArc.SetCenter(center.x, center.y);
                 m_vAutoPathItem.Add(pathItemArc);
                 // Travel along an arc uses the arc length, not the chord.
-                movement += GetArcLength(center, p0, master[j - 1]);
+                movement += GetArcLength(center, p0, master[(i + j - 1) / 2]) + GetArcLength(center, master[(i + j - 1) / 2], master[j - 1]);
 
                 i = j - 1;
 
