@@ -413,7 +413,6 @@ namespace WeldingCommon.Sequences
             // The stitched overview from the camera agent is stored in the processing welding data
             // whether or not the run is live.
             _FlyingImage = (MIL_ID)_CameraAgent.GetParentImage();
-            _ = _FlyingImage;
             Status.GetProcessingWeldingData().ScannerFiledImage = _FlyingImage;
             _StopWatchFlyScout.Stop();
             Log.D($"[SeqFlyingVisionScout] Scout Complete Time : {_StopWatchFlyScout.ElapsedMilliseconds}", nameof(SaveImageFile));
