@@ -1587,8 +1587,8 @@ namespace WeldingCommon.Sequences
                         _Scanner.WriteDA(2, l2_laser_temp, eFunctionType.UICSET);
                         _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, ArcAngleUnitRad);
                     }
-                    _Scanner.WriteDA(1, (float)laser1Val, eFunctionType.UICSET);
-                    _Scanner.WriteDA(2, (float)laser2Val, eFunctionType.UICSET);
+                    _Scanner.WriteDA(1, laser1Val, eFunctionType.UICSET);
+                    _Scanner.WriteDA(2, laser2Val, eFunctionType.UICSET);
 
                     for (int i = rampingStartPoints; i < (totalPoints - rampingEndPoints); i++)
                     {
