@@ -128,15 +128,15 @@ namespace WeldingCommon.Sequences
         private bool CheckDeviceReady(SequenceContext context)
         {
 
-            List<string> ilTStates = new List<string>()
+            List<string> deviceNames = new List<string>()
             {
                 "Scanner"
             };
 
             bool isReady = true;
-            foreach (var state in ilTStates)
+            foreach (var deviceName in deviceNames)
             {
-                if (context.Devices[state].IsActivated == false)
+                if (context.Devices[deviceName].IsActivated == false)
                     isReady = isReady ? false : false;
             }
 
