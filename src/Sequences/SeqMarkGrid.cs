@@ -108,12 +108,12 @@ namespace WeldingCommon.Sequences
             // The outer loop runs over ColumnCount and fills X, the inner runs over RowCount and
             // fills Y, so the grid is centered on (0,0). Example: 3 columns, UnitLength 2 gives X
             // = -2, 0, 2. Zero counts give an empty list.
-            for (int rowID = 0; rowID < _InitParam.ColumnCount; rowID++)
+            for (int columnIndex = 0; columnIndex < _InitParam.ColumnCount; columnIndex++)
             {
-                xPos = _InitParam.UnitLength * (rowID % _InitParam.ColumnCount - (_InitParam.ColumnCount - 1) / 2f);
-                for (int columnID = 0; columnID < _InitParam.RowCount; columnID++)
+                xPos = _InitParam.UnitLength * (columnIndex % _InitParam.ColumnCount - (_InitParam.ColumnCount - 1) / 2f);
+                for (int rowIndex = 0; rowIndex < _InitParam.RowCount; rowIndex++)
                 {    
-                    yPos = _InitParam.UnitLength * (columnID % _InitParam.RowCount - (_InitParam.RowCount - 1) / 2f);
+                    yPos = _InitParam.UnitLength * (rowIndex % _InitParam.RowCount - (_InitParam.RowCount - 1) / 2f);
 
                     _MarkingPositionList_MM.Add(new PointF(xPos, yPos));
                 }
