@@ -329,9 +329,9 @@ namespace WeldingCommon.Sequences.Main
 
         SequenceActionResult SetPcPageChangeCompleteOff(SequenceContext context, string id, SequenceActionResult param)
         {
-            int needPageSelAddress = _InitParam.PageChangeCompleteAddress;
+            int writeAddress = _InitParam.PageChangeCompleteAddress;
 
-            _PLC.WriteBit((PLCController.eCommonBitOutput)needPageSelAddress, false);
+            _PLC.WriteBit((PLCController.eCommonBitOutput)writeAddress, false);
 
             Log.I($"Set PC Page Change Complete Off", nameof(SetPcPageChangeCompleteOff));
 
