@@ -1334,19 +1334,19 @@ namespace WeldingCommon.Sequences
 
             double radius = Math.Sqrt((obj.CenterPointF.X - obj.PF1.X) * (obj.CenterPointF.X - obj.PF1.X) + (obj.CenterPointF.Y - obj.PF1.Y) * (obj.CenterPointF.Y - obj.PF1.Y));
             double arcInterval = param.ArcRampingInterval;
-            double ArcAngleUnitRad = 0;
+            double ArcAngleUnitDeg = 0;
             // If the direction is neither value, the step stays 0. Neither ramp uses it in that
             // case, because the ramp conditions depend only on distances.
             if (obj.Direction == Arc.eDirection.COUNTER_CLOCK_WISE)
             {
-                // Despite its name, this value is in degrees. It is the sweep that covers one
+                // This value is in degrees. It is the sweep that covers one
                 // arcInterval of arc length. For example, an interval of 0.5 on radius 5 gives 0.1
                 // rad, which is about 5.73 degrees.
-                ArcAngleUnitRad = (arcInterval / radius) * (180 / Math.PI);
+                ArcAngleUnitDeg = (arcInterval / radius) * (180 / Math.PI);
             }
             if (obj.Direction == Arc.eDirection.CLOCK_WISE)
             {
-                ArcAngleUnitRad = -((arcInterval / radius) * (180 / Math.PI));
+                ArcAngleUnitDeg = -((arcInterval / radius) * (180 / Math.PI));
             }
 
             // Subpaths made by RCC carry their own power ratio. The whole arc is marked at that
@@ -1374,7 +1374,7 @@ namespace WeldingCommon.Sequences
                 int rampingEndIndex = (int)(param.RampingEndDist / arcInterval);
                 // The total number of whole steps in the sweep. The fractional leftover is marked
                 // after the loops.
-                int totalIndex = (int)Math.Abs((obj.SweepAngle / ArcAngleUnitRad));
+                int totalIndex = (int)Math.Abs((obj.SweepAngle / ArcAngleUnitDeg));
 
                 // Ramp endpoint powers are capped at 100, so a ramp percentage above 100 cannot
                 // command more than full scale.
@@ -1394,14 +1394,14 @@ namespace WeldingCommon.Sequences
 
                     _Scanner.WriteDA(1, l1_laser_temp, eFunctionType.UICSET);
                     _Scanner.WriteDA(2, l2_laser_temp, eFunctionType.UICSET);
-                    _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, ArcAngleUnitRad);
+                    _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, ArcAngleUnitDeg);
                 }
                 _Scanner.WriteDA(1, laser1Val, eFunctionType.UICSET);
                 _Scanner.WriteDA(2, laser2Val, eFunctionType.UICSET);
 
                 for (int i = rampingStartIndex; i < (totalIndex - rampingEndIndex); i++)
                 {
-                    _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, ArcAngleUnitRad);
+                    _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, ArcAngleUnitDeg);
                 }
 
                 float l3_laser = (laser1Val * (float)param.RampingEndPower / (float)100.0) <= 100.0f ? (laser1Val * (float)param.RampingEndPower / (float)100.0f) : 100.0f;
@@ -1419,11 +1419,11 @@ namespace WeldingCommon.Sequences
                     l4_laser_temp = ((l4_laser - laser2Val) / (float)rampingEndIndex) * (float)(i - ((totalIndex - rampingEndIndex) - 1)) + laser2Val;
                     _Scanner.WriteDA(1, l3_laser_temp, eFunctionType.UICSET);
                     _Scanner.WriteDA(2, l4_laser_temp, eFunctionType.UICSET);
-                    _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, ArcAngleUnitRad);
+                    _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, ArcAngleUnitDeg);
                 }
                 // The fractional sweep that whole steps could not cover. It is marked last at the
                 // final ramp power, so the arc still ends at PF2.
-                double remainSweepAngle = obj.SweepAngle - ((double)totalIndex * ArcAngleUnitRad);
+                double remainSweepAngle = obj.SweepAngle - ((double)totalIndex * ArcAngleUnitDeg);
                 _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, remainSweepAngle);
             }
             else
@@ -1539,15 +1539,15 @@ namespace WeldingCommon.Sequences
 
             double radius = Math.Sqrt((obj.CenterPointF.X - obj.PF1.X) * (obj.CenterPointF.X - obj.PF1.X) + (obj.CenterPointF.Y - obj.PF1.Y) * (obj.CenterPointF.Y - obj.PF1.Y));
             double arcInterval = param.ArcRampingInterval;
-            double ArcAngleUnitRad = 0;
+            double ArcAngleUnitDeg = 0;
 
             if (obj.Direction == Arc3Point.eDirection.COUNTER_CLOCK_WISE)
             {
-                ArcAngleUnitRad = (arcInterval / radius) * (180 / Math.PI);
+                ArcAngleUnitDeg = (arcInterval / radius) * (180 / Math.PI);
             }
             if (obj.Direction == Arc3Point.eDirection.CLOCK_WISE)
             {
-                ArcAngleUnitRad = -((arcInterval / radius) * (180 / Math.PI));
+                ArcAngleUnitDeg = -((arcInterval / radius) * (180 / Math.PI));
             }
 
             // Here the RCC check is nested inside the length check. An RCC subpath that is too
@@ -1571,7 +1571,7 @@ namespace WeldingCommon.Sequences
                 {
                     int rampingStartPoints = (int)(param.RampingStartDist / arcInterval);
                     int rampingEndPoints = (int)(param.RampingEndDist / arcInterval);
-                    int totalPoints = (int)Math.Abs((obj.SweepAngle / ArcAngleUnitRad));
+                    int totalPoints = (int)Math.Abs((obj.SweepAngle / ArcAngleUnitDeg));
 
                     float l1_laser = (laser1Val * (float)param.RampingStartPower / (float)100.0) <= 100.0f ? (laser1Val * (float)param.RampingStartPower / (float)100.0f) : 100.0f;
                     float l1_laser_temp = 0;
@@ -1585,14 +1585,14 @@ namespace WeldingCommon.Sequences
                         l2_laser_temp = (((laser2Val - l2_laser) / (float)rampingStartPoints) * (float)i) + l2_laser;
                         _Scanner.WriteDA(1, l1_laser_temp, eFunctionType.UICSET);
                         _Scanner.WriteDA(2, l2_laser_temp, eFunctionType.UICSET);
-                        _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, ArcAngleUnitRad);
+                        _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, ArcAngleUnitDeg);
                     }
                     _Scanner.WriteDA(1, laser1Val, eFunctionType.UICSET);
                     _Scanner.WriteDA(2, laser2Val, eFunctionType.UICSET);
 
                     for (int i = rampingStartPoints; i < (totalPoints - rampingEndPoints); i++)
                     {
-                        _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, ArcAngleUnitRad);
+                        _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, ArcAngleUnitDeg);
                     }
 
                     float l3_laser = (laser1Val * (float)param.RampingEndPower / (float)100.0) <= 100.0f ? (laser1Val * (float)param.RampingEndPower / (float)100.0f) : 100.0f;
@@ -1606,9 +1606,9 @@ namespace WeldingCommon.Sequences
                         l4_laser_temp = (((l4_laser - laser2Val) / (float)rampingEndPoints) * (float)(i - ((totalPoints - rampingEndPoints) - 1))) + laser2Val;
                         _Scanner.WriteDA(1, l3_laser_temp, eFunctionType.UICSET);
                         _Scanner.WriteDA(2, l4_laser_temp, eFunctionType.UICSET);
-                        _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, ArcAngleUnitRad);
+                        _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, ArcAngleUnitDeg);
                     }
-                    double remainSweepAngle = obj.SweepAngle - ((double)totalPoints * ArcAngleUnitRad);
+                    double remainSweepAngle = obj.SweepAngle - ((double)totalPoints * ArcAngleUnitDeg);
                     _Scanner.ArcAbs(obj.CenterPointF.X + offsetX, obj.CenterPointF.Y + offsetY, remainSweepAngle);
                 }
             }
