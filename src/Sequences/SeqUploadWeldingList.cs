@@ -398,18 +398,18 @@ namespace WeldingCommon.Sequences
                     if (arcObj.UseHatching)
                     {
                         var objs = arcObj.GetHatchObjects();
-                        Action work1 = () =>
+                        Action markEdge = () =>
                         {
                             LoadArcScannerParam(arcObj);
                             count++;
                         };
-                        Action work2 = () =>
+                        Action markHatch = () =>
                         {
-                            foreach (IDrawObject _obj in objs)
+                            foreach (IDrawObject hatchObj in objs)
                             {
                                 if (arcObj.HatchMarkType == Arc.eHatchMarkType.EDGE_LINE_FIRST)
                                 {
-                                    var arc = _obj as Arc;
+                                    var arc = hatchObj as Arc;
                                     // In EDGE_LINE_FIRST mode, hatch arcs carrying this
                                     // InnerArcFlag value are left out, and the outer edge arc
                                     // itself is never marked.
@@ -418,7 +418,7 @@ namespace WeldingCommon.Sequences
                                         continue;
                                     }
                                 }
-                                count += FuncLoadDrawObjectScannerParamSelected(_obj);
+                                count += FuncLoadDrawObjectScannerParamSelected(hatchObj);
                             }
                         };
 
@@ -427,15 +427,15 @@ namespace WeldingCommon.Sequences
                         switch (arcObj.HatchMarkType)
                         {
                             case Arc.eHatchMarkType.EDGE_FIRST:
-                                work1();
-                                work2();
+                                markEdge();
+                                markHatch();
                                 break;
                             case Arc.eHatchMarkType.EDGE_LAST:
-                                work2();
-                                work1();
+                                markHatch();
+                                markEdge();
                                 break;
                             case Arc.eHatchMarkType.EDGE_LINE_FIRST:
-                                work2();
+                                markHatch();
                                 break;
                         }
                     }
