@@ -208,12 +208,12 @@ namespace WeldingCommon.Sequences
             }
 
             //특정 작성아이템 Scanner 속성들 로딩
-            IDrawObject _Object = _InitParam.SelectedDrawObjectList[0];
+            IDrawObject firstObject = _InitParam.SelectedDrawObjectList[0];
 
             // ScannerParamID is treated as 1-based here, while the loaders index ScannerParams
             // with ScannerParamNo directly. Only the first selected object sets the laser timing,
             // and an empty selection throws at this point.
-            int paramIndex = _Object.ScannerParamID - 1;
+            int paramIndex = firstObject.ScannerParamID - 1;
             _ScannerParam = ScannerCanvasUserCtrl.ScannerParams[paramIndex];
 
             _Scanner.SetLaserTiming((uint)_ScannerParam.LaserFrequency, _ScannerParam.LaserPulseDuration, _ScannerParam.LaserPulseDuration);
