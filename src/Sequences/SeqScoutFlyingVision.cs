@@ -431,10 +431,10 @@ namespace WeldingCommon.Sequences
                 // Builds the path as
                 // DATA_PATH\_vision\FieldScanImage\Y_M_D\ManualFlyingVisionScout_HHmmss.PNG. Month
                 // and day are not zero-padded, so 5 March 2024 gives a folder named 2024_3_5.
-                string fieldScanFolderpath = System.IO.Path.Combine(ConfigurationManager.AppSettings.Get("DATA_PATH"),
+                string fieldScanImageFile = System.IO.Path.Combine(ConfigurationManager.AppSettings.Get("DATA_PATH"),
                     "_vision", "FieldScanImage",
                     $"{DateTime.Now.Year}_{DateTime.Now.Month}_{DateTime.Now.Day}\\ManualFlyingVisionScout_{DateTime.Now.ToString("HHmmss")}.PNG");
-                _SystemParameter.ScannerFieldImageFile = fieldScanFolderpath;
+                _SystemParameter.ScannerFieldImageFile = fieldScanImageFile;
 
                 // The image is saved through SaveFieldScanImageJPG with 10 as its last argument,
                 // even though the file name ends in .PNG.
