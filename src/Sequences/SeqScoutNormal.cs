@@ -300,13 +300,13 @@ namespace WeldingCommon.Sequences
                 Log.I($"Complete No.{scoutNo + 1} ScannerMove Position") ;
 
                 Log.I($"Start Grab No.{scoutNo + 1} Field Scan Image");
-                Stopwatch gsw = Stopwatch.StartNew();
+                Stopwatch grabStopwatch = Stopwatch.StartNew();
 
                 // 그랩해오기
-                object grabImaageFromCam = null;
-                _CameraAgent.GrabSync(_CameraDisplay, ref grabImaageFromCam);
-                gsw.Stop();
-                Log.I($"Complete Grab No.{scoutNo + 1} Field Scan Image. Grab Completed : {gsw.ElapsedMilliseconds} msec");
+                object grabImageFromCam = null;
+                _CameraAgent.GrabSync(_CameraDisplay, ref grabImageFromCam);
+                grabStopwatch.Stop();
+                Log.I($"Complete Grab No.{scoutNo + 1} Field Scan Image. Grab Completed : {grabStopwatch.ElapsedMilliseconds} msec");
 
                 MIL_INT X1 = _ChildBufRowCols[scoutNo].Rect.X;
                 MIL_INT Y1 = _ChildBufRowCols[scoutNo].Rect.Y;
@@ -314,7 +314,7 @@ namespace WeldingCommon.Sequences
                 // Each grabbed frame is copied into the field image with its top-left corner at
                 // this entry's Rect position. Entries whose rectangles overlap are overwritten by
                 // whichever is captured later in PosIdx order.
-                MIL.MbufCopyClip((MIL_ID)grabImaageFromCam, _ScannerFieldImage, X1, Y1);
+                MIL.MbufCopyClip((MIL_ID)grabImageFromCam, _ScannerFieldImage, X1, Y1);
                 captureStopwatch.Stop();
                 Log.I($"Complete No.{scoutNo + 1} Field Scan, Time: {captureStopwatch.ElapsedMilliseconds} msec");
             }
