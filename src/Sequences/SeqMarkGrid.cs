@@ -231,7 +231,7 @@ namespace WeldingCommon.Sequences
             // The timeout is converted from seconds to milliseconds, and the scanner is polled
             // every 100 ms. Only -4000 is treated as a timeout.
             int retValue = context.RetryUntilSuccess(CheckScannerTaskComplete, _SystemParameter.WeldLinesTaskTimeOut * 1000, 100, true);
-            if (retValue == -4000)
+            if (retValue == (int)SequenceErrorCode.RetryTimeout)
             {
                 AlarmManager.Alarm(200004, true, true);
                 Log.FuncE("Time Over excuteList");

@@ -59,7 +59,7 @@ namespace WeldingCommon.Sequences
         {
             int Result = context.RetryUntilSuccess(task, timeout, interval);
 
-            if(Result == -4000)
+            if(Result == (int)SequenceErrorCode.RetryTimeout)
             {
                 log.FuncE("Alarm Occured >> " + context.AlarmService.GetAlarmDescription(AlarmCode).Description);
                 context.PutValue("AlarmCode", AlarmCode);
