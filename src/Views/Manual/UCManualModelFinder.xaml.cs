@@ -32,10 +32,10 @@ namespace WeldingCommon.Views.Manual
         {
             if (gridScannerCameraView.Children.Count == 0)
             {
-                FovInfo f = VisionRecipeManager.GetFovInfos().FirstOrDefault();
-                if (f != null)
+                FovInfo fovInfo = VisionRecipeManager.GetFovInfos().FirstOrDefault();
+                if (fovInfo != null)
                 {
-                    _cameraView = IpViewManager.CreateCameraView(f, eDisplayType.FOV);
+                    _cameraView = IpViewManager.CreateCameraView(fovInfo, eDisplayType.FOV);
                     gridScannerCameraView.Children.Add(_cameraView);
                 }
             }
@@ -70,8 +70,8 @@ namespace WeldingCommon.Views.Manual
         /// </summary>
         private void TreeView_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            var cksViewModel = DataContext as UCManualModelFinderViewModel;
-            FileSystemItem oldItem = (FileSystemItem)cksViewModel.SelectedItem;
+            var viewModel = DataContext as UCManualModelFinderViewModel;
+            FileSystemItem oldItem = (FileSystemItem)viewModel.SelectedItem;
             if (oldItem != null) oldItem.IsSelected = false;
 
             FileSystemItem newItem = e.NewValue as FileSystemItem;
@@ -79,7 +79,7 @@ namespace WeldingCommon.Views.Manual
             if (newItem != null)
             {
                 newItem.IsSelected = true; 
-                cksViewModel.SelectedItem = newItem;
+                viewModel.SelectedItem = newItem;
             }
 
             FileSystemItem beforeItem = e.OldValue as FileSystemItem;
@@ -129,9 +129,9 @@ namespace WeldingCommon.Views.Manual
 
             foreach (var child in gridPatternListView.Children)
             {
-                if (child is PatternListView boardView)
+                if (child is PatternListView patternView)
                 {
-                    boardView = null;
+                    patternView = null;
                 }
             }
             gridPatternListView.Children.Clear(); 
