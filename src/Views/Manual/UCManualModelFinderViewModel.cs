@@ -228,9 +228,8 @@ namespace WeldingCommon.Views.Manual
            
         }
 
-        private void LoadRootItems(string str)
+        private void LoadRootItems(string path)
         {
-            string path = str;
             FileSystemItems.Add(new FileSystemItem(path));
         }
 
