@@ -20,14 +20,14 @@ namespace WeldingCommon.Views
 
 
         /// <summary>
-        /// deviceId1 must name the LBAD device and deviceId2 the IO device; a wrong type comes back
+        /// lbadDeviceId must name the LBAD device and ioDeviceId the IO device; a wrong type comes back
         /// as null from the view model's "as" casts.
         /// </summary>
-        public UCLBADDevice(IAuroraEnvironment aurora , string deviceId1 , string deviceId2)
+        public UCLBADDevice(IAuroraEnvironment aurora , string lbadDeviceId , string ioDeviceId)
         {
             InitializeComponent();
 
-            UCViewModel = new UCLBADDeviceViewModel(aurora, deviceId1 , deviceId2);
+            UCViewModel = new UCLBADDeviceViewModel(aurora, lbadDeviceId , ioDeviceId);
             
             DataContext = UCViewModel;
         }

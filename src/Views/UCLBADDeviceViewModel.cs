@@ -383,11 +383,11 @@ namespace WeldingCommon.Views
         /// _LBAD or _IO is null when the id is missing or names another device type; the LBAD paths
         /// check for null, the IO paths do not.
         /// </summary>
-        public UCLBADDeviceViewModel(IAuroraEnvironment aurora , string deviceId1 , string deviceId2)
+        public UCLBADDeviceViewModel(IAuroraEnvironment aurora , string lbadDeviceId , string ioDeviceId)
         {
             _deviceManger = aurora.DeviceManager;
-            _LBAD = _deviceManger[deviceId1] as LBAD;
-            _IO = _deviceManger[deviceId2] as IODevice;
+            _LBAD = _deviceManger[lbadDeviceId] as LBAD;
+            _IO = _deviceManger[ioDeviceId] as IODevice;
 
             CMD_Connect = new DelegateCommand(Connect);
             CMD_DisConnect = new DelegateCommand(DisConnect);
