@@ -469,17 +469,17 @@ namespace WeldingCommon.Views
                 // Series 0 holds desired power and series 1 holds calibrated power, both plotted
                 // against the index column. Both are cleared before they are refilled from the
                 // table.
-                var pp = Series[0].Values as ObservableCollection<LiveChartsCore.Defaults.ObservablePoint>;
-                var cp = Series[1].Values as ObservableCollection<LiveChartsCore.Defaults.ObservablePoint>;
-                pp.Clear();
-                cp.Clear();
+                var desiredPoints = Series[0].Values as ObservableCollection<LiveChartsCore.Defaults.ObservablePoint>;
+                var calibratedPoints = Series[1].Values as ObservableCollection<LiveChartsCore.Defaults.ObservablePoint>;
+                desiredPoints.Clear();
+                calibratedPoints.Clear();
 
                 foreach (DataRow dr in CalibrationDataTable.Rows)
                 {
                     var PowerPoint = new LiveChartsCore.Defaults.ObservablePoint() { X = Convert.ToDouble(dr[0]), Y = Convert.ToDouble(dr[1]) };
                     var CalibrationpPoint = new LiveChartsCore.Defaults.ObservablePoint() { X = Convert.ToDouble(dr[0]), Y = Convert.ToDouble(dr[2]) };
-                    pp.Add(PowerPoint);
-                    cp.Add(CalibrationpPoint);
+                    desiredPoints.Add(PowerPoint);
+                    calibratedPoints.Add(CalibrationpPoint);
                 }
 
                 // LaserPowerCalParam numbers the beams Center=1, Ring=2.
