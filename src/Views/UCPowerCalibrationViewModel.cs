@@ -419,10 +419,10 @@ namespace WeldingCommon.Views
                     return;
                 }
 
-                uint laserPeriod = (uint)1;
-                uint laser1PulseWidth = (uint)1000;
+                uint laserPeriod = 1;
+                uint laser1PulseWidth = 1000;
 
-                LaserOn((double)nPowerReadingTime, laserPeriod, laser1PulseWidth);
+                LaserOn(nPowerReadingTime, laserPeriod, laser1PulseWidth);
             }
             catch
             {
