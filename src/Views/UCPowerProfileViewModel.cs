@@ -252,7 +252,7 @@ namespace WeldingCommon.Views
                         // 0.1, a sample of 0.1 is drawn at 0.5 and a sample of 0.2 at 1.0.
                         double recordFirstValue = _UploadedRecord[i] / StabilizedValue / 2.0;
                         double recordSecondValue = _UploadedRecord[i + 1] / StabilizedValue / 2.0;
-                        var x = new ChartValues<ObservablePoint>
+                        var recordValues = new ChartValues<ObservablePoint>
                         {
                             new ObservablePoint(before / sum_time, recordFirstValue),
                             new ObservablePoint(after / sum_time, recordSecondValue)
@@ -260,7 +260,7 @@ namespace WeldingCommon.Views
                         ChartRecord.Add(new LineSeries
                         {
                             Title = string.Format("Line {0}", _UploadedRecord.Count + 1),
-                            Values = x
+                            Values = recordValues
                         });
                     }
                     else
@@ -436,7 +436,7 @@ namespace WeldingCommon.Views
                         valueList.Add(linevalue);
                     }
 
-                    List<double> temp = new List<double>();
+                    List<double> currentGroup = new List<double>();
                     _GroupList = new List<List<double>>();
                     bool isFlowing = false;
                     RegionIDList = new ObservableCollection<string>();
@@ -452,14 +452,14 @@ namespace WeldingCommon.Views
                             if (isFlowing == false)
                             {
                                 isFlowing = true;
-                                temp = new List<double>();
+                                currentGroup = new List<double>();
                             }
-                            temp.Add(number);
+                            currentGroup.Add(number);
                         }
                         else if (number < Threshold && isFlowing == true)
                         {
                             isFlowing = false;
-                            _GroupList.Add(temp);
+                            _GroupList.Add(currentGroup);
                             RegionIDList.Add(string.Format("Group {0}", groupCounter));
                             ++groupCounter;
                         }
@@ -496,7 +496,7 @@ namespace WeldingCommon.Views
                     // sample of 0 is drawn at 1.
                     double recordFirstValue = (StabilizedValue * 2 - showRecord[i]) / StabilizedValue / 2.0;
                     double recordSecondValue = (StabilizedValue * 2 - showRecord[i + 1]) / StabilizedValue / 2.0;
-                    var x = new ChartValues<ObservablePoint>
+                    var recordValues = new ChartValues<ObservablePoint>
                     {
                         new ObservablePoint(before, recordFirstValue),
                         new ObservablePoint(after, recordSecondValue)
@@ -504,7 +504,7 @@ namespace WeldingCommon.Views
                     ChartRecord.Add(new LineSeries
                     {
                         Title = string.Format("Line {0}", ChartRecord.Count + 1),
-                        Values = x
+                        Values = recordValues
                     });
                 }
             }
