@@ -1047,12 +1047,12 @@ namespace WeldingCommon.Views
                     MIL.MedgeGetResult(Edge_Result, MIL.M_DEFAULT, 65L, _XCoordinates);
                     MIL.MedgeGetResult(Edge_Result, MIL.M_DEFAULT, 144L, _YCoordinates);
                     //Shrink contour fitting to pixel data (압착시킴)
-                    double minX = _XCoordinates.Average();
-                    double minY = _YCoordinates.Average();
+                    double meanX = _XCoordinates.Average();
+                    double meanY = _YCoordinates.Average();
                     for (int i = 0; i < NumberOfContour_contours; i++)
                     {
-                        double dx = _XCoordinates[i] - minX;
-                        double dy = _YCoordinates[i] - minY;
+                        double dx = _XCoordinates[i] - meanX;
+                        double dy = _YCoordinates[i] - meanY;
                         double distance = Math.Sqrt(dx * dx + dy * dy);
 
                         // Points closer than MILShrinkDist get a negative ratio and cross to the
@@ -1060,8 +1060,8 @@ namespace WeldingCommon.Views
                         double newDistance = distance - MILShrinkDist;
                         double ratio = newDistance / distance;
 
-                        _XCoordinates[i] = minX + dx * ratio;
-                        _YCoordinates[i] = minY + dy * ratio;
+                        _XCoordinates[i] = meanX + dx * ratio;
+                        _YCoordinates[i] = meanY + dy * ratio;
                     }
                     // Wrapped as a one-contour jagged array so it matches the OpenCV contour shape
                     // taken by SetPolygonFromList.
@@ -1189,7 +1189,7 @@ namespace WeldingCommon.Views
             double thresh = CVThreshold;
             int shrink_search_count = 20;
 
-            Func<double,double,double> m = (x, y) => Math.Sqrt(x * x + y * y);
+            Func<double,double,double> magnitude = (x, y) => Math.Sqrt(x * x + y * y);
             double threshold = CVThreshold;
             double TotalDistDiff = 9999;
             double distanceDiff = 9999;
@@ -1224,7 +1224,7 @@ namespace WeldingCommon.Views
                 {
                     // Distances are measured from _CenterPoint, which is only set by Check Radius;
                     // running this before that measures from the default point (0,0).
-                    radius = m(_MaxContour[0][j].X - _CenterPoint.X, _MaxContour[0][j].Y - _CenterPoint.Y);
+                    radius = magnitude(_MaxContour[0][j].X - _CenterPoint.X, _MaxContour[0][j].Y - _CenterPoint.Y);
                     double diff = Math.Abs(radiusPixel - radius);
                     // distanceDiff is never reset between thresholds, so it only holds the
                     // smallest gap seen so far; a later threshold is chosen only if it beats every
@@ -1283,15 +1283,15 @@ namespace WeldingCommon.Views
                 _ObjGenerator.CheckInterlockDrawingObjectPosition(_DestDrawObjectList);
 
                 shrinkdist = 0;
-                List<double> threshArray = new List<double>();
+                List<double> startPointDistances = new List<double>();
                 foreach (var item in _DestDrawObjectList)
                 {
-                    threshArray.Add(m(item.PF1.X - _ObjGenerator.DetectedContourCenter.X, item.PF1.Y - _ObjGenerator.DetectedContourCenter.Y));
+                    startPointDistances.Add(magnitude(item.PF1.X - _ObjGenerator.DetectedContourCenter.X, item.PF1.Y - _ObjGenerator.DetectedContourCenter.Y));
                 }
                 // Compares the mean start point distance from the detected centre with the radius
                 // of the arc set by GetArcInfoFromRecipe; this is why that call must succeed
                 // before the loop.
-                shrinkdist = Math.Abs(threshArray.Average() - _ObjGenerator.m_OriginArc.Radius);
+                shrinkdist = Math.Abs(startPointDistances.Average() - _ObjGenerator.m_OriginArc.Radius);
 
                 if (minShrinkdist > shrinkdist)
                 {
@@ -1608,7 +1608,7 @@ namespace WeldingCommon.Views
 
             int minWidthThreshold = 150;
             int minimumWidth = Int32.MaxValue;
-            int maxWidthIndex = 0;
+            int minWidthIndex = 0;
             for (int i = 0; i < contours.Length; i++)
             {
                 Rect boundingRect = Cv2.BoundingRect(contours[i]);
@@ -1619,14 +1619,14 @@ namespace WeldingCommon.Views
                 if (minimumWidth > boundingRect.Width)
                 {
                     minimumWidth = boundingRect.Width;
-                    maxWidthIndex = i;
+                    minWidthIndex = i;
                 }
 
 
             }
 
             Mat diameterContourImage = Mat.Zeros(oriImg.Size(), MatType.CV_8UC1);
-            Cv2.DrawContours(diameterContourImage, contours, maxWidthIndex, Scalar.White, thickness: -1);
+            Cv2.DrawContours(diameterContourImage, contours, minWidthIndex, Scalar.White, thickness: -1);
 
             OpenCvSharp.Point[][] newContours;
             Cv2.FindContours(diameterContourImage, out newContours, out hierarchy, RetrievalModes.External, ContourApproximationModes.ApproxSimple);
