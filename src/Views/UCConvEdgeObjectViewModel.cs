@@ -659,21 +659,21 @@ namespace WeldingCommon.Views
 
             // Sum of Line distances and Arc lengths generated for RCC; the total is not used
             // further in this method.
-            double _origindist = 0.0;
+            double originDist = 0.0;
             foreach (var item in _DestDrawObjectList)
             {
                 if (item is CoreUnit.Control.UserControl.Canvas.Line)
                 {
                     if (((CoreUnit.Control.UserControl.Canvas.Line)item).MadebyRCC)
                     {
-                        _origindist += ((CoreUnit.Control.UserControl.Canvas.Line)item).Distance;
+                        originDist += ((CoreUnit.Control.UserControl.Canvas.Line)item).Distance;
                     }
                 }
                 else if (item is CoreUnit.Control.UserControl.Canvas.Arc)
                 {
                     if (((CoreUnit.Control.UserControl.Canvas.Arc)item).MadebyRCC)
                     {
-                        _origindist += ((CoreUnit.Control.UserControl.Canvas.Arc)item).Length;
+                        originDist += ((CoreUnit.Control.UserControl.Canvas.Arc)item).Length;
                     }
                 }
             }
@@ -1393,20 +1393,20 @@ namespace WeldingCommon.Views
                 // path.
                 _ObjGenerator.FindEdge(_LoadImageMat, iMaxPixelCount, Margin, 3600, CVThreshold,
                     centerX, centerY, 0, 0, 0, 0,
-                    DetectPointPercent, out Point[][] _maxContour);
+                    DetectPointPercent, out Point[][] maxContour);
                 if (_SystemParam.OffsetType == eOffsetType.CSV)
                     _ObjGenerator.SetOffsetType("CSV");
 
                 // Any image that does not give exactly 3600 points aborts the whole save, and
                 // nothing is written, even for images already averaged.
-                if (_maxContour[0].Length != 3600)
+                if (maxContour[0].Length != 3600)
                 {
                     Log.E($"Failed to Find 3600 points in {files}", $"{nameof(PerformCmdOffsetSave)}");
                     MessageUtil.CreateAndShowMessageDialog("Error", $"Failed to Find 3600 points in {files}");
                     return;
                 }
 
-                Point2f contourCenter = _ObjGenerator.CalculateCentroid(_maxContour[0]);
+                Point2f contourCenter = _ObjGenerator.CalculateCentroid(maxContour[0]);
 
                 double distAB = Math.Sqrt((contourCenter.X - objCenter.X) * (contourCenter.X - objCenter.X) 
                                    + (contourCenter.Y - objCenter.Y) * (contourCenter.Y - objCenter.Y));
@@ -1446,7 +1446,7 @@ namespace WeldingCommon.Views
                     double newangle= 0.1 * i * Math.PI / 180; //new angle
                     offsetAngle[i] = 0.1 * i;
                     //attached condition use cos theorem
-                    if (_maxContour[0][i].X > contourCenter.X && _maxContour[0][i].Y >= contourCenter.Y)
+                    if (maxContour[0][i].X > contourCenter.X && maxContour[0][i].Y >= contourCenter.Y)
                     {
                         //1사분면
                         if (objCenter.X > contourCenter.X && objCenter.Y >= contourCenter.Y)
@@ -1475,7 +1475,7 @@ namespace WeldingCommon.Views
                             newTheta = theta + Math.PI / 2 - newangle;
                         }
                     }
-                    else if (_maxContour[0][i].X > contourCenter.X && _maxContour[0][i].Y <= contourCenter.Y)
+                    else if (maxContour[0][i].X > contourCenter.X && maxContour[0][i].Y <= contourCenter.Y)
                     {
                         //4사분면
                         if (objCenter.X > contourCenter.X && objCenter.Y >= contourCenter.Y)
@@ -1502,7 +1502,7 @@ namespace WeldingCommon.Views
 
                         }
                     }
-                    else if (_maxContour[0][i].X <= contourCenter.X && _maxContour[0][i].Y < contourCenter.Y)
+                    else if (maxContour[0][i].X <= contourCenter.X && maxContour[0][i].Y < contourCenter.Y)
                     {
                         //2사분면
                         if (objCenter.X > contourCenter.X && objCenter.Y >= contourCenter.Y)
@@ -1558,8 +1558,8 @@ namespace WeldingCommon.Views
                     }
                     
 
-                    double distXY = Math.Sqrt((_maxContour[0][i].X - contourCenter.X) * (_maxContour[0][i].X - contourCenter.X)
-                                   + (_maxContour[0][i].Y - contourCenter.Y) * (_maxContour[0][i].Y - contourCenter.Y));
+                    double distXY = Math.Sqrt((maxContour[0][i].X - contourCenter.X) * (maxContour[0][i].X - contourCenter.X)
+                                   + (maxContour[0][i].Y - contourCenter.Y) * (maxContour[0][i].Y - contourCenter.Y));
                     // Law of cosines: the distance from the contour centroid to the taught circle
                     // along the ray at newTheta, with distAB the centre gap and objDim the taught
                     // radius in pixels. When distAB is 0 this reduces to objDim, so the offset
@@ -1957,14 +1957,14 @@ namespace WeldingCommon.Views
 		{
 			try
 			{
-				UpdateManualRunResult _ManualRunResult = obj.Param as UpdateManualRunResult;
+				UpdateManualRunResult manualRunResult = obj.Param as UpdateManualRunResult;
 
-				if (_ManualRunResult != null)
+				if (manualRunResult != null)
 				{
 					// The sequence result replaces the working image, so later detections run on
 					// the sequence image rather than the loaded file.
-					_ConvImageMat = _ManualRunResult.ResultImage;
-					_PathList = _ManualRunResult.PathItemList;
+					_ConvImageMat = manualRunResult.ResultImage;
+					_PathList = manualRunResult.PathItemList;
 				}
 
 				// Runs even when the message has no result; DrawObject returns early if no path
