@@ -1716,19 +1716,14 @@ namespace WeldingCommon.Views
                 _Obejct_Center = new UnitPoint(radius_x * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification  / 1000,
                                                             radius_y * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000);
 
-                double degree_x = calc_x * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
-                double degree_y = calc_y * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
-                double degree_t = calc_t;
-                _Offset_x = degree_x;
-                _Offset_y = degree_y;
-                _Offset_t = degree_t;
+                _Offset_x = calc_x * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
+                _Offset_y = calc_y * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
+                _Offset_t = calc_t;
             }
             else
             {
                 
-                int px = circle_x ;
-                int py = circle_y ;
-                Cv2.Line(_DetectImageMat, new OpenCvSharp.Point(radius_x, radius_y), new OpenCvSharp.Point(px, py), new OpenCvSharp.Scalar(0, 255, 0), 2);
+                Cv2.Line(_DetectImageMat, new OpenCvSharp.Point(radius_x, radius_y), new OpenCvSharp.Point(circle_x, circle_y), new OpenCvSharp.Scalar(0, 255, 0), 2);
 
 
                 radius_x -= _ConvImageMat.Width / 2;
@@ -1737,12 +1732,9 @@ namespace WeldingCommon.Views
                 _Obejct_Center = new UnitPoint(radius_x * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000,
                                                         radius_y * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000);
 
-                double degree_x = calc_x * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
-                double degree_y = calc_y * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
-                double degree_t = (calc_t) ;
-                _Offset_x = degree_x;
-                _Offset_y = degree_y;
-                _Offset_t = degree_t;
+                _Offset_x = calc_x * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
+                _Offset_y = calc_y * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
+                _Offset_t = calc_t;
 
                 // Only the non-Vallerix branch converts theta to radians; the Vallerix theta is
                 // kept as returned, and the log and OffsetTh below treat both as radians.
@@ -1824,9 +1816,7 @@ namespace WeldingCommon.Views
             }
             else
             {
-                int px = circle_x;
-                int py = circle_y;
-                Cv2.Line(_DetectImageMat, new OpenCvSharp.Point(radius_x, radius_y), new OpenCvSharp.Point(px, py), new OpenCvSharp.Scalar(0, 255, 0), 2);
+                Cv2.Line(_DetectImageMat, new OpenCvSharp.Point(radius_x, radius_y), new OpenCvSharp.Point(circle_x, circle_y), new OpenCvSharp.Scalar(0, 255, 0), 2);
                 // Non-Vallerix theta comes back in degrees and is stored in radians; Vallerix
                 // keeps it as returned.
                 calc_t = (calc_t) * Math.PI / 180; //degree to radian
