@@ -42,8 +42,8 @@ namespace WeldingCommon.Views
             var info = VisionRecipeManager.GetFovInfos().FirstOrDefault();
             if (info != null)
             {
-                var uc = IpViewManager.CreateCameraView(info, eDisplayType.Manual);
-                this.gridScannerCameraView.Children.Add(uc);
+                var cameraView = IpViewManager.CreateCameraView(info, eDisplayType.Manual);
+                this.gridScannerCameraView.Children.Add(cameraView);
             }
         }
 
