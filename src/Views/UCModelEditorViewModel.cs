@@ -122,9 +122,9 @@ namespace WeldingCommon.Views
 
             // Only an item that really is an EquipmentSpecificModel replaces the current one; a
             // missing manager or wrong type leaves it unchanged.
-            if (_ModelManager?.ModelItem(EditingEquipmentSpecificModelName, "EquipmentSpecificModel") as EquipmentSpecificModel is { } e)
+            if (_ModelManager?.ModelItem(EditingEquipmentSpecificModelName, "EquipmentSpecificModel") as EquipmentSpecificModel is { } model)
             {
-                EditingEquipmentSpecificModel = e;
+                EditingEquipmentSpecificModel = model;
             }
         }
 
