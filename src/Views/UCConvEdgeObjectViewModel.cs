@@ -1380,9 +1380,9 @@ namespace WeldingCommon.Views
             int iOffsetCount = 0;
             double[] offsetAngle = new double[3600];
             double[] avgOffset = new double[3600];
-            foreach (var files in ofd.FileNames)
+            foreach (var file in ofd.FileNames)
             {
-                _LoadImageMat = Cv2.ImRead(files, ImreadModes.Color);
+                _LoadImageMat = Cv2.ImRead(file, ImreadModes.Color);
 
                 // Edge detection for the table must run without the CSV offsets applied, otherwise
                 // the measured offsets would already include the table being built; the type is
@@ -1401,8 +1401,8 @@ namespace WeldingCommon.Views
                 // nothing is written, even for images already averaged.
                 if (maxContour[0].Length != 3600)
                 {
-                    Log.E($"Failed to Find 3600 points in {files}", $"{nameof(PerformCmdOffsetSave)}");
-                    MessageUtil.CreateAndShowMessageDialog("Error", $"Failed to Find 3600 points in {files}");
+                    Log.E($"Failed to Find 3600 points in {file}", $"{nameof(PerformCmdOffsetSave)}");
+                    MessageUtil.CreateAndShowMessageDialog("Error", $"Failed to Find 3600 points in {file}");
                     return;
                 }
 
