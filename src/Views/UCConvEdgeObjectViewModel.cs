@@ -659,21 +659,21 @@ namespace WeldingCommon.Views
 
             // Sum of Line distances and Arc lengths generated for RCC; the total is not used
             // further in this method.
-            double _origindist = 0.0;
+            double originDist = 0.0;
             foreach (var item in _DestDrawObjectList)
             {
                 if (item is CoreUnit.Control.UserControl.Canvas.Line)
                 {
                     if (((CoreUnit.Control.UserControl.Canvas.Line)item).MadebyRCC)
                     {
-                        _origindist += ((CoreUnit.Control.UserControl.Canvas.Line)item).Distance;
+                        originDist += ((CoreUnit.Control.UserControl.Canvas.Line)item).Distance;
                     }
                 }
                 else if (item is CoreUnit.Control.UserControl.Canvas.Arc)
                 {
                     if (((CoreUnit.Control.UserControl.Canvas.Arc)item).MadebyRCC)
                     {
-                        _origindist += ((CoreUnit.Control.UserControl.Canvas.Arc)item).Length;
+                        originDist += ((CoreUnit.Control.UserControl.Canvas.Arc)item).Length;
                     }
                 }
             }
@@ -1047,12 +1047,12 @@ namespace WeldingCommon.Views
                     MIL.MedgeGetResult(Edge_Result, MIL.M_DEFAULT, 65L, _XCoordinates);
                     MIL.MedgeGetResult(Edge_Result, MIL.M_DEFAULT, 144L, _YCoordinates);
                     //Shrink contour fitting to pixel data (압착시킴)
-                    double minX = _XCoordinates.Average();
-                    double minY = _YCoordinates.Average();
+                    double meanX = _XCoordinates.Average();
+                    double meanY = _YCoordinates.Average();
                     for (int i = 0; i < NumberOfContour_contours; i++)
                     {
-                        double dx = _XCoordinates[i] - minX;
-                        double dy = _YCoordinates[i] - minY;
+                        double dx = _XCoordinates[i] - meanX;
+                        double dy = _YCoordinates[i] - meanY;
                         double distance = Math.Sqrt(dx * dx + dy * dy);
 
                         // Points closer than MILShrinkDist get a negative ratio and cross to the
@@ -1060,8 +1060,8 @@ namespace WeldingCommon.Views
                         double newDistance = distance - MILShrinkDist;
                         double ratio = newDistance / distance;
 
-                        _XCoordinates[i] = minX + dx * ratio;
-                        _YCoordinates[i] = minY + dy * ratio;
+                        _XCoordinates[i] = meanX + dx * ratio;
+                        _YCoordinates[i] = meanY + dy * ratio;
                     }
                     // Wrapped as a one-contour jagged array so it matches the OpenCV contour shape
                     // taken by SetPolygonFromList.
@@ -1189,7 +1189,7 @@ namespace WeldingCommon.Views
             double thresh = CVThreshold;
             int shrink_search_count = 20;
 
-            Func<double,double,double> m = (x, y) => Math.Sqrt(x * x + y * y);
+            Func<double,double,double> magnitude = (x, y) => Math.Sqrt(x * x + y * y);
             double threshold = CVThreshold;
             double TotalDistDiff = 9999;
             double distanceDiff = 9999;
@@ -1224,7 +1224,7 @@ namespace WeldingCommon.Views
                 {
                     // Distances are measured from _CenterPoint, which is only set by Check Radius;
                     // running this before that measures from the default point (0,0).
-                    radius = m(_MaxContour[0][j].X - _CenterPoint.X, _MaxContour[0][j].Y - _CenterPoint.Y);
+                    radius = magnitude(_MaxContour[0][j].X - _CenterPoint.X, _MaxContour[0][j].Y - _CenterPoint.Y);
                     double diff = Math.Abs(radiusPixel - radius);
                     // distanceDiff is never reset between thresholds, so it only holds the
                     // smallest gap seen so far; a later threshold is chosen only if it beats every
@@ -1283,15 +1283,15 @@ namespace WeldingCommon.Views
                 _ObjGenerator.CheckInterlockDrawingObjectPosition(_DestDrawObjectList);
 
                 shrinkdist = 0;
-                List<double> threshArray = new List<double>();
+                List<double> startPointDistances = new List<double>();
                 foreach (var item in _DestDrawObjectList)
                 {
-                    threshArray.Add(m(item.PF1.X - _ObjGenerator.DetectedContourCenter.X, item.PF1.Y - _ObjGenerator.DetectedContourCenter.Y));
+                    startPointDistances.Add(magnitude(item.PF1.X - _ObjGenerator.DetectedContourCenter.X, item.PF1.Y - _ObjGenerator.DetectedContourCenter.Y));
                 }
                 // Compares the mean start point distance from the detected centre with the radius
                 // of the arc set by GetArcInfoFromRecipe; this is why that call must succeed
                 // before the loop.
-                shrinkdist = Math.Abs(threshArray.Average() - _ObjGenerator.m_OriginArc.Radius);
+                shrinkdist = Math.Abs(startPointDistances.Average() - _ObjGenerator.m_OriginArc.Radius);
 
                 if (minShrinkdist > shrinkdist)
                 {
@@ -1380,9 +1380,9 @@ namespace WeldingCommon.Views
             int iOffsetCount = 0;
             double[] offsetAngle = new double[3600];
             double[] avgOffset = new double[3600];
-            foreach (var files in ofd.FileNames)
+            foreach (var file in ofd.FileNames)
             {
-                _LoadImageMat = Cv2.ImRead(files, ImreadModes.Color);
+                _LoadImageMat = Cv2.ImRead(file, ImreadModes.Color);
 
                 // Edge detection for the table must run without the CSV offsets applied, otherwise
                 // the measured offsets would already include the table being built; the type is
@@ -1393,20 +1393,20 @@ namespace WeldingCommon.Views
                 // path.
                 _ObjGenerator.FindEdge(_LoadImageMat, iMaxPixelCount, Margin, 3600, CVThreshold,
                     centerX, centerY, 0, 0, 0, 0,
-                    DetectPointPercent, out Point[][] _maxContour);
+                    DetectPointPercent, out Point[][] maxContour);
                 if (_SystemParam.OffsetType == eOffsetType.CSV)
                     _ObjGenerator.SetOffsetType("CSV");
 
                 // Any image that does not give exactly 3600 points aborts the whole save, and
                 // nothing is written, even for images already averaged.
-                if (_maxContour[0].Length != 3600)
+                if (maxContour[0].Length != 3600)
                 {
-                    Log.E($"Failed to Find 3600 points in {files}", $"{nameof(PerformCmdOffsetSave)}");
-                    MessageUtil.CreateAndShowMessageDialog("Error", $"Failed to Find 3600 points in {files}");
+                    Log.E($"Failed to Find 3600 points in {file}", $"{nameof(PerformCmdOffsetSave)}");
+                    MessageUtil.CreateAndShowMessageDialog("Error", $"Failed to Find 3600 points in {file}");
                     return;
                 }
 
-                Point2f contourCenter = _ObjGenerator.CalculateCentroid(_maxContour[0]);
+                Point2f contourCenter = _ObjGenerator.CalculateCentroid(maxContour[0]);
 
                 double distAB = Math.Sqrt((contourCenter.X - objCenter.X) * (contourCenter.X - objCenter.X) 
                                    + (contourCenter.Y - objCenter.Y) * (contourCenter.Y - objCenter.Y));
@@ -1446,7 +1446,7 @@ namespace WeldingCommon.Views
                     double newangle= 0.1 * i * Math.PI / 180; //new angle
                     offsetAngle[i] = 0.1 * i;
                     //attached condition use cos theorem
-                    if (_maxContour[0][i].X > contourCenter.X && _maxContour[0][i].Y >= contourCenter.Y)
+                    if (maxContour[0][i].X > contourCenter.X && maxContour[0][i].Y >= contourCenter.Y)
                     {
                         //1사분면
                         if (objCenter.X > contourCenter.X && objCenter.Y >= contourCenter.Y)
@@ -1475,7 +1475,7 @@ namespace WeldingCommon.Views
                             newTheta = theta + Math.PI / 2 - newangle;
                         }
                     }
-                    else if (_maxContour[0][i].X > contourCenter.X && _maxContour[0][i].Y <= contourCenter.Y)
+                    else if (maxContour[0][i].X > contourCenter.X && maxContour[0][i].Y <= contourCenter.Y)
                     {
                         //4사분면
                         if (objCenter.X > contourCenter.X && objCenter.Y >= contourCenter.Y)
@@ -1502,7 +1502,7 @@ namespace WeldingCommon.Views
 
                         }
                     }
-                    else if (_maxContour[0][i].X <= contourCenter.X && _maxContour[0][i].Y < contourCenter.Y)
+                    else if (maxContour[0][i].X <= contourCenter.X && maxContour[0][i].Y < contourCenter.Y)
                     {
                         //2사분면
                         if (objCenter.X > contourCenter.X && objCenter.Y >= contourCenter.Y)
@@ -1558,8 +1558,8 @@ namespace WeldingCommon.Views
                     }
                     
 
-                    double distXY = Math.Sqrt((_maxContour[0][i].X - contourCenter.X) * (_maxContour[0][i].X - contourCenter.X)
-                                   + (_maxContour[0][i].Y - contourCenter.Y) * (_maxContour[0][i].Y - contourCenter.Y));
+                    double distXY = Math.Sqrt((maxContour[0][i].X - contourCenter.X) * (maxContour[0][i].X - contourCenter.X)
+                                   + (maxContour[0][i].Y - contourCenter.Y) * (maxContour[0][i].Y - contourCenter.Y));
                     // Law of cosines: the distance from the contour centroid to the taught circle
                     // along the ray at newTheta, with distAB the centre gap and objDim the taught
                     // radius in pixels. When distAB is 0 this reduces to objDim, so the offset
@@ -1608,7 +1608,7 @@ namespace WeldingCommon.Views
 
             int minWidthThreshold = 150;
             int minimumWidth = Int32.MaxValue;
-            int maxWidthIndex = 0;
+            int minWidthIndex = 0;
             for (int i = 0; i < contours.Length; i++)
             {
                 Rect boundingRect = Cv2.BoundingRect(contours[i]);
@@ -1619,14 +1619,14 @@ namespace WeldingCommon.Views
                 if (minimumWidth > boundingRect.Width)
                 {
                     minimumWidth = boundingRect.Width;
-                    maxWidthIndex = i;
+                    minWidthIndex = i;
                 }
 
 
             }
 
             Mat diameterContourImage = Mat.Zeros(oriImg.Size(), MatType.CV_8UC1);
-            Cv2.DrawContours(diameterContourImage, contours, maxWidthIndex, Scalar.White, thickness: -1);
+            Cv2.DrawContours(diameterContourImage, contours, minWidthIndex, Scalar.White, thickness: -1);
 
             OpenCvSharp.Point[][] newContours;
             Cv2.FindContours(diameterContourImage, out newContours, out hierarchy, RetrievalModes.External, ContourApproximationModes.ApproxSimple);
@@ -1716,19 +1716,14 @@ namespace WeldingCommon.Views
                 _Obejct_Center = new UnitPoint(radius_x * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification  / 1000,
                                                             radius_y * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000);
 
-                double degree_x = calc_x * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
-                double degree_y = calc_y * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
-                double degree_t = calc_t;
-                _Offset_x = degree_x;
-                _Offset_y = degree_y;
-                _Offset_t = degree_t;
+                _Offset_x = calc_x * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
+                _Offset_y = calc_y * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
+                _Offset_t = calc_t;
             }
             else
             {
                 
-                int px = circle_x ;
-                int py = circle_y ;
-                Cv2.Line(_DetectImageMat, new OpenCvSharp.Point(radius_x, radius_y), new OpenCvSharp.Point(px, py), new OpenCvSharp.Scalar(0, 255, 0), 2);
+                Cv2.Line(_DetectImageMat, new OpenCvSharp.Point(radius_x, radius_y), new OpenCvSharp.Point(circle_x, circle_y), new OpenCvSharp.Scalar(0, 255, 0), 2);
 
 
                 radius_x -= _ConvImageMat.Width / 2;
@@ -1737,12 +1732,9 @@ namespace WeldingCommon.Views
                 _Obejct_Center = new UnitPoint(radius_x * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000,
                                                         radius_y * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000);
 
-                double degree_x = calc_x * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
-                double degree_y = calc_y * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
-                double degree_t = (calc_t) ;
-                _Offset_x = degree_x;
-                _Offset_y = degree_y;
-                _Offset_t = degree_t;
+                _Offset_x = calc_x * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
+                _Offset_y = calc_y * _SystemParam.CameraPixelSize / _SystemParam.LensMagnification / 1000;
+                _Offset_t = calc_t;
 
                 // Only the non-Vallerix branch converts theta to radians; the Vallerix theta is
                 // kept as returned, and the log and OffsetTh below treat both as radians.
@@ -1824,9 +1816,7 @@ namespace WeldingCommon.Views
             }
             else
             {
-                int px = circle_x;
-                int py = circle_y;
-                Cv2.Line(_DetectImageMat, new OpenCvSharp.Point(radius_x, radius_y), new OpenCvSharp.Point(px, py), new OpenCvSharp.Scalar(0, 255, 0), 2);
+                Cv2.Line(_DetectImageMat, new OpenCvSharp.Point(radius_x, radius_y), new OpenCvSharp.Point(circle_x, circle_y), new OpenCvSharp.Scalar(0, 255, 0), 2);
                 // Non-Vallerix theta comes back in degrees and is stored in radians; Vallerix
                 // keeps it as returned.
                 calc_t = (calc_t) * Math.PI / 180; //degree to radian
@@ -1957,14 +1947,14 @@ namespace WeldingCommon.Views
 		{
 			try
 			{
-				UpdateManualRunResult _ManualRunResult = obj.Param as UpdateManualRunResult;
+				UpdateManualRunResult manualRunResult = obj.Param as UpdateManualRunResult;
 
-				if (_ManualRunResult != null)
+				if (manualRunResult != null)
 				{
 					// The sequence result replaces the working image, so later detections run on
 					// the sequence image rather than the loaded file.
-					_ConvImageMat = _ManualRunResult.ResultImage;
-					_PathList = _ManualRunResult.PathItemList;
+					_ConvImageMat = manualRunResult.ResultImage;
+					_PathList = manualRunResult.PathItemList;
 				}
 
 				// Runs even when the message has no result; DrawObject returns early if no path
