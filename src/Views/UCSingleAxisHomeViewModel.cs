@@ -121,8 +121,8 @@ namespace WeldingCommon.Views
         /// </summary>
         private void VisibleChanged(object obj)
         {
-            bool isTabChanged = (bool)obj;
-            if (isTabChanged)
+            bool isVisible = (bool)obj;
+            if (isVisible)
             {
                 _MonitorTimer.Start();
             }

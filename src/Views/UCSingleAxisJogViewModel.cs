@@ -145,8 +145,8 @@ namespace WeldingCommon.Views
 
         private void VisibleChanged(object obj)
         {
-            bool isTabChanged = (bool)obj;
-            if (isTabChanged)
+            bool isVisible = (bool)obj;
+            if (isVisible)
             {
                 _MonitorTimer.Start();
             }
