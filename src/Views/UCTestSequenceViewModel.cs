@@ -264,8 +264,8 @@ namespace WeldingCommon.Views
         {
             // The parameter must be a string; any other type throws on this cast, while null or an
             // unmatched string falls through the switch and does nothing.
-            string passFail = (string)commandParameter;
-            switch (passFail)
+            string runOrStop = (string)commandParameter;
+            switch (runOrStop)
             {
                 case "Run":
 
@@ -345,8 +345,8 @@ namespace WeldingCommon.Views
         /// <param name="commandParameter"></param>
         private void PerformCmdRunSeqScannerCalibration(object commandParameter)
         {
-            string passFail = (string)commandParameter;
-            switch (passFail)
+            string runOrStop = (string)commandParameter;
+            switch (runOrStop)
             {
                 case "Run":
 
@@ -424,8 +424,8 @@ namespace WeldingCommon.Views
         private void PerformCmdRunSeqReceiveCellInfo(object commandParameter)
         {
             // A non-string parameter throws here, and an unknown string does nothing.
-            string passFail = (string)commandParameter;
-            switch (passFail)
+            string runOrStop = (string)commandParameter;
+            switch (runOrStop)
             {
                 case "Run":
 
@@ -490,8 +490,8 @@ namespace WeldingCommon.Views
         /// <param name="commandParameter"></param>
         private void PerformCmdRunSeqReportCellResult(object commandParameter)
         {
-            string passFail = (string)commandParameter;
-            switch (passFail)
+            string runOrStop = (string)commandParameter;
+            switch (runOrStop)
             {
                 case "Run":
 
@@ -557,8 +557,8 @@ namespace WeldingCommon.Views
         /// <param name="commandParameter"></param>
         private void PerformCmdRunSeqScoutFlyingVision(object commandParameter)
         {
-            string passFail = (string)commandParameter;
-            switch (passFail)
+            string runOrStop = (string)commandParameter;
+            switch (runOrStop)
             {
                 case "Run":
 
@@ -629,8 +629,8 @@ namespace WeldingCommon.Views
         /// <param name="commandParameter"></param>
         private void PerformCmdRunSeqScoutNormal(object commandParameter)
         {
-            string passFail = (string)commandParameter;
-            switch (passFail)
+            string runOrStop = (string)commandParameter;
+            switch (runOrStop)
             {
                 case "Run":
 
@@ -697,8 +697,8 @@ namespace WeldingCommon.Views
         /// <param name="commandParameter"></param>
         private void PerformCmdRunSeqUploadWeldingList(object commandParameter)
         {
-            string passFail = (string)commandParameter;
-            switch (passFail)
+            string runOrStop = (string)commandParameter;
+            switch (runOrStop)
             {
                 case "Run":
 
@@ -769,8 +769,8 @@ namespace WeldingCommon.Views
         /// <param name="commandParameter"></param>
         private void PerformCmdRunSeqTeachingRun(object commandParameter)
         {
-            string passFail = (string)commandParameter;
-            switch (passFail)
+            string runOrStop = (string)commandParameter;
+            switch (runOrStop)
             {
                 case "Run":
 
