@@ -218,8 +218,8 @@ namespace WeldingCommon.Views
 
             // The main page must already exist when this view model is built, because the teaching
             // canvas is taken from it once and kept.
-            global::GUI.MainPage mp = CommonHelper.GetMainPage();
-            _ScannerCanvasUserCtrl = mp.ScannerCanvasCtrlTeaching;
+            global::GUI.MainPage mainPage = CommonHelper.GetMainPage();
+            _ScannerCanvasUserCtrl = mainPage.ScannerCanvasCtrlTeaching;
             #endregion
 
             #region 시퀀스 선언
