@@ -326,14 +326,14 @@ namespace WeldingCommon.Views
                     return;
                 }
 
-                int nInterval1 = 0;
-                int nInterval2 = 0;
+                int intervalTimeBlowOn = 0;
+                int intervalTimeBlowOff = 0;
 
                 // Blow intervals stay 0 unless the model uses blow.
                 if (m.model.UseBlow)
                 {
-                    nInterval1 = m.model.IntervalTimeBlowOn;
-                    nInterval2 = m.model.IntervalTimeBlowOff;
+                    intervalTimeBlowOn = m.model.IntervalTimeBlowOn;
+                    intervalTimeBlowOff = m.model.IntervalTimeBlowOff;
                 }
 
                 var para = new SeqTeachingRun_InitParam
@@ -342,8 +342,8 @@ namespace WeldingCommon.Views
                     ExternalObjects = CreateDotForLaserOn(),
                     UseStream = m.model.UseStream,
                     UseBlow = m.model.UseBlow,
-                    IntervalTimeBlowOn = nInterval1,
-                    IntervalTimeBlowOff = nInterval2,
+                    IntervalTimeBlowOn = intervalTimeBlowOn,
+                    IntervalTimeBlowOff = intervalTimeBlowOff,
                     NeedSetLaserTiming = true,
                 };
                 _SeqTeachingRun.Start(para, OnCompleteMarkGrid, isShowTaskDialog: true);
@@ -420,13 +420,13 @@ namespace WeldingCommon.Views
                     return;
                 }
 
-                int nInterval1 = 0;
-                int nInterval2 = 0;
+                int intervalTimeBlowOn = 0;
+                int intervalTimeBlowOff = 0;
 
                 if (m.model.UseBlow)
                 {
-                    nInterval1 = m.model.IntervalTimeBlowOn;
-                    nInterval2 = m.model.IntervalTimeBlowOff;
+                    intervalTimeBlowOn = m.model.IntervalTimeBlowOn;
+                    intervalTimeBlowOff = m.model.IntervalTimeBlowOff;
                 }
 
                 var para = new SeqTeachingRun_InitParam
@@ -435,8 +435,8 @@ namespace WeldingCommon.Views
                     ExternalObjects = CreateDotForLaserOn(),
                     UseStream = m.model.UseStream,
                     UseBlow = m.model.UseBlow,
-                    IntervalTimeBlowOn = nInterval1,
-                    IntervalTimeBlowOff = nInterval2,
+                    IntervalTimeBlowOn = intervalTimeBlowOn,
+                    IntervalTimeBlowOff = intervalTimeBlowOff,
                     NeedSetLaserTiming = true,
                 };
 
