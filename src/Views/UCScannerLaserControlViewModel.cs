@@ -206,7 +206,7 @@ namespace WeldingCommon.Views
             }
 
             // Velocity Calc
-            var f = DateTime.Now.Subtract(_LastEncRecordTime);
+            var elapsed = DateTime.Now.Subtract(_LastEncRecordTime);
             _LastEncRecordTime = DateTime.Now;
 
             EncoderValueAxisX = encoderX;
@@ -215,7 +215,7 @@ namespace WeldingCommon.Views
             // Only the X axis feeds the velocity. For example, X going from 1000 to 1500 over 0.1
             // s shows 5000 per second. The first tick after construction measures from the
             // construction time, not from a previous reading.
-            EncoderValueVelocity = (encoderX - _LastEncoderRecorded) / f.TotalSeconds;
+            EncoderValueVelocity = (encoderX - _LastEncoderRecorded) / elapsed.TotalSeconds;
 
             _LastEncoderRecorded = encoderX;
 
