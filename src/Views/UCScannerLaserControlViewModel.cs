@@ -241,11 +241,11 @@ namespace WeldingCommon.Views
                 IsFieldOutY = false;
             }
 
-            uint temp_status;
-            temp_status = _Scanner.ReadStatus();
+            uint scannerStatus;
+            scannerStatus = _Scanner.ReadStatus();
             string strRetStatus;
-            uint nST_BUSY1 = temp_status & 0x10;
-            uint nST_BUSY2 = temp_status & 0x20;
+            uint nST_BUSY1 = scannerStatus & 0x10;
+            uint nST_BUSY2 = scannerStatus & 0x20;
 
             // List1 busy takes priority when both busy bits are set. An idle reading leaves
             // _BeforeBusyList unchanged, so going List1 → idle → List1 does not count again.
