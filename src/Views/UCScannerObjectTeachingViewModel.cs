@@ -248,8 +248,8 @@ namespace WeldingCommon.Views
                     // Change history is keyed per set, for example recipe "A" with set index 0
                     // gives "A-ScanParam1".
                     _Aurora.RecipeManager.RchHandler().AppendChangedItem(RecipeHelper.SelectedRecipe.Item2 + $"-ScanParam{i + 1}", changedItem);
-                    foreach (var aa in changedItem)
-                        Log.V($"{aa}", nameof(OnSaved));
+                    foreach (var diff in changedItem)
+                        Log.V($"{diff}", nameof(OnSaved));
                 }
             }
             // Advances the baseline so the next save only logs edits made after this one.
