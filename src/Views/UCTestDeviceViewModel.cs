@@ -459,8 +459,8 @@ namespace WeldingCommon.Views
                     {
                         // DATA_PATH comes from app settings; if it is absent, Get returns null and
                         // Path.Combine throws ArgumentNullException.
-                        string DEVICE_ROOTPATH = ConfigurationManager.AppSettings.Get("DATA_PATH");
-                        string searchPath = Path.Combine(DEVICE_ROOTPATH, "_device", "_scanner", "Record");
+                        string dataPath = ConfigurationManager.AppSettings.Get("DATA_PATH");
+                        string searchPath = Path.Combine(dataPath, "_device", "_scanner", "Record");
                         // The search key is the Record folder plus a literal backslash and
                         // "Metadata", for example DATA\_device\_scanner\Record\Metadata.
                         string searchKey = searchPath + string.Format(@"\Metadata");
