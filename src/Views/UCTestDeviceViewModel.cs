@@ -463,7 +463,7 @@ namespace WeldingCommon.Views
                         string searchPath = Path.Combine(dataPath, "_device", "_scanner", "Record");
                         // The search key is the Record folder plus a literal backslash and
                         // "Metadata", for example DATA\_device\_scanner\Record\Metadata.
-                        string searchKey = searchPath + string.Format(@"\Metadata");
+                        string searchKey = searchPath + @"\Metadata";
                         _Scanner.GetLatestFile(searchKey);
                     }
                     break;
