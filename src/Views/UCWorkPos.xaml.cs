@@ -74,10 +74,10 @@ namespace WeldingCommon.Views
     private eWorkingPosition PrevPosition = eWorkingPosition.NONE;
     #endregion
     #region Constructor
-    public UCWorkPosViewModel(IAuroraEnvironment aurora, string seqeunceId)
+    public UCWorkPosViewModel(IAuroraEnvironment aurora, string sequenceId)
         {
             _Aurora = aurora;
-            ISequence sequence = _Aurora.SequenceEntry[seqeunceId];
+            ISequence sequence = _Aurora.SequenceEntry[sequenceId];
             if (sequence != null)
                 sequence.RunStateChanged += new EventHandler<(string Id, SequenceRunState RunState)>(OnMainSequenceChanged);
             
