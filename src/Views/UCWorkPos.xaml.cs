@@ -84,8 +84,8 @@ namespace WeldingCommon.Views
             // DONE+1 makes DONE part of the range. Every integer in between gets an entry, so the
             // steps must be contiguous and in cycle order. UpdateLanguage indexes eight names and
             // throws if any of them is outside this range.
-            for (eWorkingPosition str = eWorkingPosition.CHECKING_CONDITION; str< eWorkingPosition.DONE+1; str++) {
-                WorkingPositions.Add(str, new BlinkModel());
+            for (eWorkingPosition position = eWorkingPosition.CHECKING_CONDITION; position< eWorkingPosition.DONE+1; position++) {
+                WorkingPositions.Add(position, new BlinkModel());
             }
             // Seeds the highlight from the current status, so a screen opened mid-cycle shows the
             // right step.
