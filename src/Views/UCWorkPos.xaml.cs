@@ -100,7 +100,7 @@ namespace WeldingCommon.Views
             // The language code is trimmed, for example "en-US" to "en", but UpdateLanguage
             // reloads every label regardless. It runs on the dispatcher because it sets bound
             // properties.
-            _Aurora.EventObservable.AsObservable("AURORA_SYS_LANGUAGE_CHANGED").Select<EventMessage, string>((msg => ((object)msg.Param).ToString().Split('-').First<string>().ToLower())).ObserveOnDispatcher<string>().Subscribe((lan => this.UpdateLanguage()));
+            _Aurora.EventObservable.AsObservable("AURORA_SYS_LANGUAGE_CHANGED").Select<EventMessage, string>((msg => msg.Param.ToString().Split('-').First<string>().ToLower())).ObserveOnDispatcher<string>().Subscribe((lan => this.UpdateLanguage()));
         }
 
         /// <summary>
