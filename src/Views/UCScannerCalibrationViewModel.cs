@@ -366,8 +366,8 @@ namespace WeldingCommon.Views
                   // The old table name comes from the correction file that matches the selected
                   // calibration type: vision or laser.
                   string oldCorrectionFile = IsVisionCalibration ? _Scanner.Config.CorrectionFile : _Scanner.Config.LaserCorrectionFile;
-                  var oldCorrionFileInfo = new FileInfo(oldCorrectionFile);
-                  sw.WriteLine(string.Format("OLDCTFILE\t=  {0}", oldCorrionFileInfo.Name));
+                  var oldCorrectionFileInfo = new FileInfo(oldCorrectionFile);
+                  sw.WriteLine(string.Format("OLDCTFILE\t=  {0}", oldCorrectionFileInfo.Name));
                   sw.WriteLine(string.Format("NEWCTFILE\t=  NewCorrectionTable.ct5"));
 
                   sw.WriteLine(string.Format($"\r\nTOLERANCE\t=  1.0"));
