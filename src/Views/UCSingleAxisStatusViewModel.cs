@@ -292,7 +292,7 @@ namespace WeldingCommon.Views
                 if (motor != null)
                 {
                     // Toggles based on the state read now, not on the last polled
-                    // bServoOnOffStatus, so a stale display cannot send the wrong command.
+                    // bMotorServoOnOffStatus, so a stale display cannot send the wrong command.
                     if (motor.IsServoOn()) motor.ServoOn(false);
                     else motor.ServoOn(true);
                 }
