@@ -334,10 +334,10 @@ namespace WeldingCommon.Views
             return DeviceManager[SelectedMotorID] as BaseMotor;
         }
        
-        private bool IsMotorInPosition(string MotorID)
+        private bool IsMotorInPosition(string motorID)
         {
-            BaseMotor Motor = DeviceManager[MotorID] as BaseMotor;
-            return IsMotorInPosition(Motor);
+            BaseMotor motor = DeviceManager[motorID] as BaseMotor;
+            return IsMotorInPosition(motor);
         }
 
         private bool IsMotorInPosition(BaseMotor motor)
