@@ -206,7 +206,7 @@ namespace WeldingCommon.Views
             }
 
             // Velocity Calc
-            var f = DateTime.Now.Subtract(_LastEncRecordTime);
+            var elapsed = DateTime.Now.Subtract(_LastEncRecordTime);
             _LastEncRecordTime = DateTime.Now;
 
             EncoderValueAxisX = encoderX;
@@ -215,7 +215,7 @@ namespace WeldingCommon.Views
             // Only the X axis feeds the velocity. For example, X going from 1000 to 1500 over 0.1
             // s shows 5000 per second. The first tick after construction measures from the
             // construction time, not from a previous reading.
-            EncoderValueVelocity = (encoderX - _LastEncoderRecorded) / f.TotalSeconds;
+            EncoderValueVelocity = (encoderX - _LastEncoderRecorded) / elapsed.TotalSeconds;
 
             _LastEncoderRecorded = encoderX;
 
@@ -241,11 +241,11 @@ namespace WeldingCommon.Views
                 IsFieldOutY = false;
             }
 
-            uint temp_status;
-            temp_status = _Scanner.ReadStatus();
+            uint scannerStatus;
+            scannerStatus = _Scanner.ReadStatus();
             string strRetStatus;
-            uint nST_BUSY1 = temp_status & 0x10;
-            uint nST_BUSY2 = temp_status & 0x20;
+            uint nST_BUSY1 = scannerStatus & 0x10;
+            uint nST_BUSY2 = scannerStatus & 0x20;
 
             // List1 busy takes priority when both busy bits are set. An idle reading leaves
             // _BeforeBusyList unchanged, so going List1 → idle → List1 does not count again.
@@ -326,14 +326,14 @@ namespace WeldingCommon.Views
                     return;
                 }
 
-                int nInterval1 = 0;
-                int nInterval2 = 0;
+                int intervalTimeBlowOn = 0;
+                int intervalTimeBlowOff = 0;
 
                 // Blow intervals stay 0 unless the model uses blow.
                 if (m.model.UseBlow)
                 {
-                    nInterval1 = m.model.IntervalTimeBlowOn;
-                    nInterval2 = m.model.IntervalTimeBlowOff;
+                    intervalTimeBlowOn = m.model.IntervalTimeBlowOn;
+                    intervalTimeBlowOff = m.model.IntervalTimeBlowOff;
                 }
 
                 var para = new SeqTeachingRun_InitParam
@@ -342,8 +342,8 @@ namespace WeldingCommon.Views
                     ExternalObjects = CreateDotForLaserOn(),
                     UseStream = m.model.UseStream,
                     UseBlow = m.model.UseBlow,
-                    IntervalTimeBlowOn = nInterval1,
-                    IntervalTimeBlowOff = nInterval2,
+                    IntervalTimeBlowOn = intervalTimeBlowOn,
+                    IntervalTimeBlowOff = intervalTimeBlowOff,
                     NeedSetLaserTiming = true,
                 };
                 _SeqTeachingRun.Start(para, OnCompleteMarkGrid, isShowTaskDialog: true);
@@ -420,13 +420,13 @@ namespace WeldingCommon.Views
                     return;
                 }
 
-                int nInterval1 = 0;
-                int nInterval2 = 0;
+                int intervalTimeBlowOn = 0;
+                int intervalTimeBlowOff = 0;
 
                 if (m.model.UseBlow)
                 {
-                    nInterval1 = m.model.IntervalTimeBlowOn;
-                    nInterval2 = m.model.IntervalTimeBlowOff;
+                    intervalTimeBlowOn = m.model.IntervalTimeBlowOn;
+                    intervalTimeBlowOff = m.model.IntervalTimeBlowOff;
                 }
 
                 var para = new SeqTeachingRun_InitParam
@@ -435,8 +435,8 @@ namespace WeldingCommon.Views
                     ExternalObjects = CreateDotForLaserOn(),
                     UseStream = m.model.UseStream,
                     UseBlow = m.model.UseBlow,
-                    IntervalTimeBlowOn = nInterval1,
-                    IntervalTimeBlowOff = nInterval2,
+                    IntervalTimeBlowOn = intervalTimeBlowOn,
+                    IntervalTimeBlowOff = intervalTimeBlowOff,
                     NeedSetLaserTiming = true,
                 };
 

@@ -292,7 +292,7 @@ namespace WeldingCommon.Views
                 if (motor != null)
                 {
                     // Toggles based on the state read now, not on the last polled
-                    // bServoOnOffStatus, so a stale display cannot send the wrong command.
+                    // bMotorServoOnOffStatus, so a stale display cannot send the wrong command.
                     if (motor.IsServoOn()) motor.ServoOn(false);
                     else motor.ServoOn(true);
                 }
@@ -334,10 +334,10 @@ namespace WeldingCommon.Views
             return DeviceManager[SelectedMotorID] as BaseMotor;
         }
        
-        private bool IsMotorInPosition(string MotorID)
+        private bool IsMotorInPosition(string motorID)
         {
-            BaseMotor Motor = DeviceManager[MotorID] as BaseMotor;
-            return IsMotorInPosition(Motor);
+            BaseMotor motor = DeviceManager[motorID] as BaseMotor;
+            return IsMotorInPosition(motor);
         }
 
         private bool IsMotorInPosition(BaseMotor motor)

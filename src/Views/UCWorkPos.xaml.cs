@@ -74,18 +74,18 @@ namespace WeldingCommon.Views
     private eWorkingPosition PrevPosition = eWorkingPosition.NONE;
     #endregion
     #region Constructor
-    public UCWorkPosViewModel(IAuroraEnvironment aurora, string seqeunceId)
+    public UCWorkPosViewModel(IAuroraEnvironment aurora, string sequenceId)
         {
             _Aurora = aurora;
-            ISequence sequence = _Aurora.SequenceEntry[seqeunceId];
+            ISequence sequence = _Aurora.SequenceEntry[sequenceId];
             if (sequence != null)
                 sequence.RunStateChanged += new EventHandler<(string Id, SequenceRunState RunState)>(OnMainSequenceChanged);
             
             // DONE+1 makes DONE part of the range. Every integer in between gets an entry, so the
             // steps must be contiguous and in cycle order. UpdateLanguage indexes eight names and
             // throws if any of them is outside this range.
-            for (eWorkingPosition str = eWorkingPosition.CHECKING_CONDITION; str< eWorkingPosition.DONE+1; str++) {
-                WorkingPositions.Add(str, new BlinkModel());
+            for (eWorkingPosition position = eWorkingPosition.CHECKING_CONDITION; position< eWorkingPosition.DONE+1; position++) {
+                WorkingPositions.Add(position, new BlinkModel());
             }
             // Seeds the highlight from the current status, so a screen opened mid-cycle shows the
             // right step.
@@ -100,7 +100,7 @@ namespace WeldingCommon.Views
             // The language code is trimmed, for example "en-US" to "en", but UpdateLanguage
             // reloads every label regardless. It runs on the dispatcher because it sets bound
             // properties.
-            _Aurora.EventObservable.AsObservable("AURORA_SYS_LANGUAGE_CHANGED").Select<EventMessage, string>((msg => ((object)msg.Param).ToString().Split('-').First<string>().ToLower())).ObserveOnDispatcher<string>().Subscribe((lan => this.UpdateLanguage()));
+            _Aurora.EventObservable.AsObservable("AURORA_SYS_LANGUAGE_CHANGED").Select<EventMessage, string>((msg => msg.Param.ToString().Split('-').First<string>().ToLower())).ObserveOnDispatcher<string>().Subscribe((lan => this.UpdateLanguage()));
         }
 
         /// <summary>
