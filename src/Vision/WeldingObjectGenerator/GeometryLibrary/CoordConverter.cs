@@ -208,14 +208,14 @@ TPoint RB, TPoint LT, TPoint RT, ref double xOrg, ref double yOrg, ref double xN
         /// Equality has a 0.0001 tolerance on each axis. Equals and GetHashCode compare exactly, so
         /// == and Equals can disagree on near points.
         /// </summary>
-        public static bool operator ==(Vector2 v1, Vector2 v2) { return Math.Abs(v1.x - v2.x) < 0.0001 && Math.Abs(v1.y - v2.y) < 0.0001; }
-        public static bool operator !=(Vector2 v1, Vector2 v2) { return Math.Abs(v1.x - v2.x) > 0.0001 || Math.Abs(v1.y - v2.y) > 0.0001; }
+        public static bool operator ==(Vector2 v1, Vector2 v2) { return Math.Abs(v1.x - v2.x) < Const.EPSILON && Math.Abs(v1.y - v2.y) < Const.EPSILON; }
+        public static bool operator !=(Vector2 v1, Vector2 v2) { return Math.Abs(v1.x - v2.x) > Const.EPSILON || Math.Abs(v1.y - v2.y) > Const.EPSILON; }
         /// <summary>
         /// The order is lexicographic: x first, and y only when the x values are within tolerance.
         /// The segment routines use it to put endpoints in order.
         /// </summary>
-        public static bool operator <(Vector2 v1, Vector2 v2) { return Math.Abs(v1.x - v2.x) < 0.0001 ? v1.y < v2.y : v1.x < v2.x; }
-        public static bool operator >(Vector2 v1, Vector2 v2) { return Math.Abs(v1.x - v2.x) < 0.0001 ? v1.y > v2.y : v1.x > v2.x; }
+        public static bool operator <(Vector2 v1, Vector2 v2) { return Math.Abs(v1.x - v2.x) < Const.EPSILON ? v1.y < v2.y : v1.x < v2.x; }
+        public static bool operator >(Vector2 v1, Vector2 v2) { return Math.Abs(v1.x - v2.x) < Const.EPSILON ? v1.y > v2.y : v1.x > v2.x; }
         public double DistanceTo(ref Vector2 Pt)
         {
             return Math.Sqrt((Pt.x - this.x) * (Pt.x - this.x) + (Pt.y - this.y) * (Pt.y - this.y));
@@ -271,7 +271,7 @@ TPoint RB, TPoint LT, TPoint RT, ref double xOrg, ref double yOrg, ref double xN
             // The cross product of the two directions is zero when the lines are parallel or when
             // either pair of points coincides.
             double denom = (b - a).cross(d - c);
-            if (Math.Abs(denom) < 0.0001) return false;
+            if (Math.Abs(denom) < Const.EPSILON) return false;
             // This is the parameter t along a->b where the lines meet. x is only written when the
             // method returns true.
             x = a + (b - a) * ((c - a).cross(d - c) / denom);
@@ -352,7 +352,7 @@ TPoint RB, TPoint LT, TPoint RT, ref double xOrg, ref double yOrg, ref double xN
         {
             // A vertical line has no slope, so x is fixed and y = c.y ± sqrt(r² - dx²). A tangent
             // line gives two equal answers.
-            if (Math.Abs(p1.x - p2.x) < 0.0001)
+            if (Math.Abs(p1.x - p2.x) < Const.EPSILON)
             {
                 if (Math.Abs(c.x - p1.x) > r) return false;
                 else
@@ -375,7 +375,7 @@ TPoint RB, TPoint LT, TPoint RT, ref double xOrg, ref double yOrg, ref double xN
         {
             // slope is compared with pi/2 as if it were an angle, but everywhere else in this
             // method it is used as dy/dx.
-            if (Math.Abs(Math.PI / 2 - slope) < 0.0001)
+            if (Math.Abs(Math.PI / 2 - slope) < Const.EPSILON)
             {
                 if (Math.Abs(c.x - p1.x) > r) return false;
                 else
