@@ -38,7 +38,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
             // mergeDist 5 becomes 25.
             mergeDist *= mergeDist;
 
-            int iPrev = (int)0;
+            int iPrev = 0;
             for (int iCur = 1; iCur < vOrigPts.Count; ++iCur)
             {
                 TPoint pt0 = new TPoint();
@@ -78,7 +78,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
             rtVec.Add(master.First());
             rtVec.Add(master[1]);
 
-            int iPrev = (int)1;
+            int iPrev = 1;
             for (int iCur = 2; iCur < master.Count; ++iCur)
             {
                 // Compares against the last two kept points, not raw neighbours, so a run of
@@ -414,7 +414,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
             UInt32 iMaxArcRadius, UInt32 iSingleLineTolerance, UInt32 iSingleArcTolerance,
             UInt32 DetectedContourCenterX, UInt32 DetectedContourCenterY)
         {
-            GenerateAutoPath(master, 1, (int)master.Count, iMaxArcRadius, iSingleLineTolerance, iSingleArcTolerance, DetectedContourCenterX, DetectedContourCenterY);
+            GenerateAutoPath(master, 1, master.Count, iMaxArcRadius, iSingleLineTolerance, iSingleArcTolerance, DetectedContourCenterX, DetectedContourCenterY);
 
             return;
         }
