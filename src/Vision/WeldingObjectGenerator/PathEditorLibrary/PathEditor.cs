@@ -92,14 +92,14 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
 
                 // Dot product of the two legs at the current kept point; divided by both lengths
                 // this gives the cosine of the angle between them.
-                double angle = vec1.x * vec2.x + vec1.y * vec2.y;
+                double dotProduct = vec1.x * vec2.x + vec1.y * vec2.y;
 
                 double mag1 = Math.Sqrt((double)vec1.x * (double)vec1.x + (double)vec1.y * (double)vec1.y);
                 double mag2 = Math.Sqrt((double)vec2.x * (double)vec2.x + (double)vec2.y * (double)vec2.y);
 
                 // A zero-length leg (repeated point) makes this NaN; NaN fails the >= test, so
                 // such a point is kept.
-                double cos = angle / mag1 / mag2;
+                double cos = dotProduct / mag1 / mag2;
 
                 double thres = Math.Cos(30.0 * Math.PI / 180.0);
                 // Cosine at or above cos 30° (about 0.866) means the angle at cur is at most 30°,
