@@ -137,7 +137,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                 double mindistance = 10000000000;
                 // Starts at the range's middle index, which is used when the range has no inner
                 // point to try.
-                int end_point_index2 = (start_point_index + end_point_index) / 2;
+                int mid_point_index = (start_point_index + end_point_index) / 2;
                 // Tries each inner point as the arc's middle point and keeps the one whose circle
                 // puts the other inner points closest to the radius (summed absolute error).
                 for (int cx = start_point_index + 1; cx < end_point_index - 1; cx++)
@@ -154,10 +154,10 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                     if (error_accumulate < mindistance)
                     {
                         mindistance = error_accumulate;
-                        end_point_index2 = cx;
+                        mid_point_index = cx;
                     }
                 }
-                geometry.GetCenterOfCircle(pointS, master[end_point_index2], pointE, ref center);
+                geometry.GetCenterOfCircle(pointS, master[mid_point_index], pointE, ref center);
                 double arcLength = Math.Sqrt((center.x - pointS.x) / 1000.0 * (center.x - pointS.x) / 1000.0 + (center.y - pointS.y) / 1000.0 * (center.y - pointS.y) / 1000.0);
                 // Radius converted back to coordinate units; Convert.ToUInt32 rounds and throws if
                 // the value is out of range.
@@ -173,7 +173,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
             TPoint pointS2 = master[start_point_index3];
             TPoint pointE2 = master[master.Count - 1];
             double mindistance2 = 10000000000;
-            int end_point_index2_last = (start_point_index3 + master.Count - 1) / 2;
+            int mid_point_index_last = (start_point_index3 + master.Count - 1) / 2;
             for (int cx = start_point_index3 + 1; cx < master.Count - 1; cx++)
             {
                 geometry.GetCenterOfCircle(pointS2, master[cx], pointE2, ref center);
@@ -186,10 +186,10 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                 if (error_accumulate < mindistance2)
                 {
                     mindistance2 = error_accumulate;
-                    end_point_index2_last = cx;
+                    mid_point_index_last = cx;
                 }
             }
-            geometry.GetCenterOfCircle(pointS2, master[end_point_index2_last], pointE2, ref center);
+            geometry.GetCenterOfCircle(pointS2, master[mid_point_index_last], pointE2, ref center);
             double arcLength2 = Math.Sqrt((center.x - pointS2.x) / 1000.0 * (center.x - pointS2.x) / 1000.0 + (center.y - pointS2.y) / 1000.0 * (center.y - pointS2.y) / 1000.0);
             PathItem pathItemArc2 = new PathItem(PathItem._PathType.Arc, start_point_index3, master.Count - 1, Convert.ToUInt32(arcLength2 * 1000));
             pathItemArc2.SetStart(pointS2.x, pointS2.y);
