@@ -623,9 +623,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
             double theta = Math.Acos(cosTheta);
 
             // 호의 길이 계산
-            double arcLength = radius * theta;
-
-            return arcLength;
+            return radius * theta;
         }
     }
 }
