@@ -2091,7 +2091,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
 
             // This is the distance from the arc centre to its start point, i.e. the radius in
             // drawing units.
-            double CircumFerence = Math.Sqrt(((m_OriginArc.CenterPointF.X - m_OriginArc.PF1.X) * (m_OriginArc.CenterPointF.X - m_OriginArc.PF1.X)) +
+            double radius = Math.Sqrt(((m_OriginArc.CenterPointF.X - m_OriginArc.PF1.X) * (m_OriginArc.CenterPointF.X - m_OriginArc.PF1.X)) +
                                              ((m_OriginArc.CenterPointF.Y - m_OriginArc.PF1.Y) * (m_OriginArc.CenterPointF.Y - m_OriginArc.PF1.Y)));
 
 
@@ -2100,7 +2100,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
 
             // Hatching, SnowMan 등을 plan되 않기 때문에 스캔 파라미터에 대해서 비허용 처리를 해준다.
             if ((param.RampingStartDist > 0 || param.RampingEndDist > 0)
-                    && param.RampingStartDist + param.RampingEndDist < CircumFerence * Math.Abs(m_OriginArc.SweepAngle) * Math.PI / 180.0
+                    && param.RampingStartDist + param.RampingEndDist < radius * Math.Abs(m_OriginArc.SweepAngle) * Math.PI / 180.0
                     && param.WobbelEnable == false && param.SnowManEnable == false)
             {
                 bArcHasRamping = true;
