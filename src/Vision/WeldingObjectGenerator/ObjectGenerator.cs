@@ -2415,12 +2415,12 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
                     double point_x = center_point.X + i * Math.Cos(thetaToCompare[0]);
                     double point_y = center_point.Y + i * Math.Sin(thetaToCompare[0]);
                     double left_pixel = 0, right_pixel = 0;
-                    foreach (double taetaRange in thetaToCompare)
+                    foreach (double thetaRange in thetaToCompare)
                     {
-                        int right_y1 = Convert.ToInt32(center_point.Y + (i + 1) * Math.Sin(taetaRange));
-                        int right_y2 = Convert.ToInt32(center_point.Y + (i + 2) * Math.Sin(taetaRange));
-                        int right_x1 = Convert.ToInt32(center_point.X + (i + 1) * Math.Cos(taetaRange));
-                        int right_x2 = Convert.ToInt32(center_point.X + (i + 2) * Math.Cos(taetaRange));
+                        int right_y1 = Convert.ToInt32(center_point.Y + (i + 1) * Math.Sin(thetaRange));
+                        int right_y2 = Convert.ToInt32(center_point.Y + (i + 2) * Math.Sin(thetaRange));
+                        int right_x1 = Convert.ToInt32(center_point.X + (i + 1) * Math.Cos(thetaRange));
+                        int right_x2 = Convert.ToInt32(center_point.X + (i + 2) * Math.Cos(thetaRange));
                         right_pixel += Convert.ToDouble(img.At<byte>(right_y1, right_x1))
                                        + Convert.ToDouble(img.At<byte>(right_y2, right_x2));
                     }
