@@ -1602,7 +1602,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
             int width = (int)MIL.MbufInquire(MILImage, MIL.M_SIZE_X, (IntPtr)MIL.M_NULL);
             int height = (int)MIL.MbufInquire(MILImage, MIL.M_SIZE_Y, (IntPtr)MIL.M_NULL);
             // The stride assumes 3 bytes per pixel (Bgr24) with no row padding.
-            int stride = (int)(width * 3);
+            int stride = width * 3;
 
             byte[] imageBuffer = new byte[(width * height * 3)];
             MIL.MbufGetColor(MILImage, 135168L, MIL.M_ALL_BANDS, imageBuffer);
