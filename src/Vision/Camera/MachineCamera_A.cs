@@ -904,9 +904,9 @@ namespace WeldingCommon.Vision.Camera
         {
             try
             {
-                double lineRate = 0;
-                MIL.MdigInquire(_Digitizer, 6607, ref lineRate);
-                LOG.FuncI($"Frame Rate : {lineRate:0.0} [f/s]");
+                double frameRate = 0;
+                MIL.MdigInquire(_Digitizer, 6607, ref frameRate);
+                LOG.FuncI($"Frame Rate : {frameRate:0.0} [f/s]");
             }
             catch(Exception ex)
             {
