@@ -975,9 +975,7 @@ namespace WeldingCommon.Vision.Camera
 
         private void FlipAndRotateImage()
         {
-            MIL_ID image = _OriginalImage;
-
-            if (image == MIL.M_NULL)
+            if (_OriginalImage == MIL.M_NULL)
             {
                 LOG.FuncE("_OriginalImage is null.");
                 return;
