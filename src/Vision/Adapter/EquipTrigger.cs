@@ -23,10 +23,10 @@ namespace WeldingCommon.Vision.Adapter
 
         public int SetTrigger(object param = null)
         {
-            object o = VisionEnv.AuroraEnv.DeviceManager["Scanner"];
+            object device = VisionEnv.AuroraEnv.DeviceManager["Scanner"];
             // A missing "Scanner" device or one of another type leaves _Scanner null without an
             // error here.
-            _Scanner = o as Scanner;
+            _Scanner = device as Scanner;
 
             return 0;
         }
