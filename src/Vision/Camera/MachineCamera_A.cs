@@ -877,9 +877,9 @@ namespace WeldingCommon.Vision.Camera
         {
             try
             {
-                MIL_ID milGrabbedImage = MIL.M_NULL;
-                MIL.MdigGetHookInfo(HookId, MIL.M_MODIFIED_BUFFER + MIL.M_BUFFER_INDEX, ref milGrabbedImage);
-                LOG.D($"MilBufferIndex : {milGrabbedImage}");
+                MIL_ID bufferIndex = MIL.M_NULL;
+                MIL.MdigGetHookInfo(HookId, MIL.M_MODIFIED_BUFFER + MIL.M_BUFFER_INDEX, ref bufferIndex);
+                LOG.D($"MilBufferIndex : {bufferIndex}");
             }
             catch (Exception ex)
             {
@@ -894,9 +894,9 @@ namespace WeldingCommon.Vision.Camera
         {
             if(!IsLiveOn())
             {
-                MIL_ID milGrabbedImage = MIL.M_NULL;
-                MIL.MdigGetHookInfo(hookId, MIL.M_MODIFIED_BUFFER + MIL.M_BUFFER_INDEX, ref milGrabbedImage);
-                LOG.D($"Hook Buffer Index : {milGrabbedImage}");
+                MIL_ID bufferIndex = MIL.M_NULL;
+                MIL.MdigGetHookInfo(hookId, MIL.M_MODIFIED_BUFFER + MIL.M_BUFFER_INDEX, ref bufferIndex);
+                LOG.D($"Hook Buffer Index : {bufferIndex}");
             }
         }
 
