@@ -877,9 +877,9 @@ namespace WeldingCommon.Vision.Camera
         {
             try
             {
-                MIL_ID milGrabbedImage = MIL.M_NULL;
-                MIL.MdigGetHookInfo(HookId, MIL.M_MODIFIED_BUFFER + MIL.M_BUFFER_INDEX, ref milGrabbedImage);
-                LOG.D($"MilBufferIndex : {milGrabbedImage}");
+                MIL_ID bufferIndex = MIL.M_NULL;
+                MIL.MdigGetHookInfo(HookId, MIL.M_MODIFIED_BUFFER + MIL.M_BUFFER_INDEX, ref bufferIndex);
+                LOG.D($"MilBufferIndex : {bufferIndex}");
             }
             catch (Exception ex)
             {
@@ -894,9 +894,9 @@ namespace WeldingCommon.Vision.Camera
         {
             if(!IsLiveOn())
             {
-                MIL_ID milGrabbedImage = MIL.M_NULL;
-                MIL.MdigGetHookInfo(hookId, MIL.M_MODIFIED_BUFFER + MIL.M_BUFFER_INDEX, ref milGrabbedImage);
-                LOG.D($"Hook Buffer Index : {milGrabbedImage}");
+                MIL_ID bufferIndex = MIL.M_NULL;
+                MIL.MdigGetHookInfo(hookId, MIL.M_MODIFIED_BUFFER + MIL.M_BUFFER_INDEX, ref bufferIndex);
+                LOG.D($"Hook Buffer Index : {bufferIndex}");
             }
         }
 
@@ -904,9 +904,9 @@ namespace WeldingCommon.Vision.Camera
         {
             try
             {
-                double lineRate = 0;
-                MIL.MdigInquire(_Digitizer, 6607, ref lineRate);
-                LOG.FuncI($"Frame Rate : {lineRate:0.0} [f/s]");
+                double frameRate = 0;
+                MIL.MdigInquire(_Digitizer, 6607, ref frameRate);
+                LOG.FuncI($"Frame Rate : {frameRate:0.0} [f/s]");
             }
             catch(Exception ex)
             {
@@ -975,9 +975,7 @@ namespace WeldingCommon.Vision.Camera
 
         private void FlipAndRotateImage()
         {
-            MIL_ID image = _OriginalImage;
-
-            if (image == MIL.M_NULL)
+            if (_OriginalImage == MIL.M_NULL)
             {
                 LOG.FuncE("_OriginalImage is null.");
                 return;

@@ -1602,7 +1602,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
             int width = (int)MIL.MbufInquire(MILImage, MIL.M_SIZE_X, (IntPtr)MIL.M_NULL);
             int height = (int)MIL.MbufInquire(MILImage, MIL.M_SIZE_Y, (IntPtr)MIL.M_NULL);
             // The stride assumes 3 bytes per pixel (Bgr24) with no row padding.
-            int stride = (int)(width * 3);
+            int stride = width * 3;
 
             byte[] imageBuffer = new byte[(width * height * 3)];
             MIL.MbufGetColor(MILImage, 135168L, MIL.M_ALL_BANDS, imageBuffer);
@@ -2091,7 +2091,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
 
             // This is the distance from the arc centre to its start point, i.e. the radius in
             // drawing units.
-            double CircumFerence = Math.Sqrt(((m_OriginArc.CenterPointF.X - m_OriginArc.PF1.X) * (m_OriginArc.CenterPointF.X - m_OriginArc.PF1.X)) +
+            double radius = Math.Sqrt(((m_OriginArc.CenterPointF.X - m_OriginArc.PF1.X) * (m_OriginArc.CenterPointF.X - m_OriginArc.PF1.X)) +
                                              ((m_OriginArc.CenterPointF.Y - m_OriginArc.PF1.Y) * (m_OriginArc.CenterPointF.Y - m_OriginArc.PF1.Y)));
 
 
@@ -2100,7 +2100,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
 
             // Hatching, SnowMan 등을 plan되 않기 때문에 스캔 파라미터에 대해서 비허용 처리를 해준다.
             if ((param.RampingStartDist > 0 || param.RampingEndDist > 0)
-                    && param.RampingStartDist + param.RampingEndDist < CircumFerence * Math.Abs(m_OriginArc.SweepAngle) * Math.PI / 180.0
+                    && param.RampingStartDist + param.RampingEndDist < radius * Math.Abs(m_OriginArc.SweepAngle) * Math.PI / 180.0
                     && param.WobbelEnable == false && param.SnowManEnable == false)
             {
                 bArcHasRamping = true;
@@ -2415,12 +2415,12 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
                     double point_x = center_point.X + i * Math.Cos(thetaToCompare[0]);
                     double point_y = center_point.Y + i * Math.Sin(thetaToCompare[0]);
                     double left_pixel = 0, right_pixel = 0;
-                    foreach (double taetaRange in thetaToCompare)
+                    foreach (double thetaRange in thetaToCompare)
                     {
-                        int right_y1 = Convert.ToInt32(center_point.Y + (i + 1) * Math.Sin(taetaRange));
-                        int right_y2 = Convert.ToInt32(center_point.Y + (i + 2) * Math.Sin(taetaRange));
-                        int right_x1 = Convert.ToInt32(center_point.X + (i + 1) * Math.Cos(taetaRange));
-                        int right_x2 = Convert.ToInt32(center_point.X + (i + 2) * Math.Cos(taetaRange));
+                        int right_y1 = Convert.ToInt32(center_point.Y + (i + 1) * Math.Sin(thetaRange));
+                        int right_y2 = Convert.ToInt32(center_point.Y + (i + 2) * Math.Sin(thetaRange));
+                        int right_x1 = Convert.ToInt32(center_point.X + (i + 1) * Math.Cos(thetaRange));
+                        int right_x2 = Convert.ToInt32(center_point.X + (i + 2) * Math.Cos(thetaRange));
                         right_pixel += Convert.ToDouble(img.At<byte>(right_y1, right_x1))
                                        + Convert.ToDouble(img.At<byte>(right_y2, right_x2));
                     }

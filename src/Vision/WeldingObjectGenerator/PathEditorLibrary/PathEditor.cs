@@ -38,7 +38,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
             // mergeDist 5 becomes 25.
             mergeDist *= mergeDist;
 
-            int iPrev = (int)0;
+            int iPrev = 0;
             for (int iCur = 1; iCur < vOrigPts.Count; ++iCur)
             {
                 TPoint pt0 = new TPoint();
@@ -78,7 +78,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
             rtVec.Add(master.First());
             rtVec.Add(master[1]);
 
-            int iPrev = (int)1;
+            int iPrev = 1;
             for (int iCur = 2; iCur < master.Count; ++iCur)
             {
                 // Compares against the last two kept points, not raw neighbours, so a run of
@@ -92,14 +92,14 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
 
                 // Dot product of the two legs at the current kept point; divided by both lengths
                 // this gives the cosine of the angle between them.
-                double angle = vec1.x * vec2.x + vec1.y * vec2.y;
+                double dotProduct = vec1.x * vec2.x + vec1.y * vec2.y;
 
                 double mag1 = Math.Sqrt((double)vec1.x * (double)vec1.x + (double)vec1.y * (double)vec1.y);
                 double mag2 = Math.Sqrt((double)vec2.x * (double)vec2.x + (double)vec2.y * (double)vec2.y);
 
                 // A zero-length leg (repeated point) makes this NaN; NaN fails the >= test, so
                 // such a point is kept.
-                double cos = angle / mag1 / mag2;
+                double cos = dotProduct / mag1 / mag2;
 
                 double thres = Math.Cos(30.0 * Math.PI / 180.0);
                 // Cosine at or above cos 30° (about 0.866) means the angle at cur is at most 30°,
@@ -137,7 +137,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                 double mindistance = 10000000000;
                 // Starts at the range's middle index, which is used when the range has no inner
                 // point to try.
-                int end_point_index2 = (start_point_index + end_point_index) / 2;
+                int mid_point_index = (start_point_index + end_point_index) / 2;
                 // Tries each inner point as the arc's middle point and keeps the one whose circle
                 // puts the other inner points closest to the radius (summed absolute error).
                 for (int cx = start_point_index + 1; cx < end_point_index - 1; cx++)
@@ -154,10 +154,10 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                     if (error_accumulate < mindistance)
                     {
                         mindistance = error_accumulate;
-                        end_point_index2 = cx;
+                        mid_point_index = cx;
                     }
                 }
-                geometry.GetCenterOfCircle(pointS, master[end_point_index2], pointE, ref center);
+                geometry.GetCenterOfCircle(pointS, master[mid_point_index], pointE, ref center);
                 double arcLength = Math.Sqrt((center.x - pointS.x) / 1000.0 * (center.x - pointS.x) / 1000.0 + (center.y - pointS.y) / 1000.0 * (center.y - pointS.y) / 1000.0);
                 // Radius converted back to coordinate units; Convert.ToUInt32 rounds and throws if
                 // the value is out of range.
@@ -173,7 +173,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
             TPoint pointS2 = master[start_point_index3];
             TPoint pointE2 = master[master.Count - 1];
             double mindistance2 = 10000000000;
-            int end_point_index2_last = (start_point_index3 + master.Count - 1) / 2;
+            int mid_point_index_last = (start_point_index3 + master.Count - 1) / 2;
             for (int cx = start_point_index3 + 1; cx < master.Count - 1; cx++)
             {
                 geometry.GetCenterOfCircle(pointS2, master[cx], pointE2, ref center);
@@ -186,10 +186,10 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                 if (error_accumulate < mindistance2)
                 {
                     mindistance2 = error_accumulate;
-                    end_point_index2_last = cx;
+                    mid_point_index_last = cx;
                 }
             }
-            geometry.GetCenterOfCircle(pointS2, master[end_point_index2_last], pointE2, ref center);
+            geometry.GetCenterOfCircle(pointS2, master[mid_point_index_last], pointE2, ref center);
             double arcLength2 = Math.Sqrt((center.x - pointS2.x) / 1000.0 * (center.x - pointS2.x) / 1000.0 + (center.y - pointS2.y) / 1000.0 * (center.y - pointS2.y) / 1000.0);
             PathItem pathItemArc2 = new PathItem(PathItem._PathType.Arc, start_point_index3, master.Count - 1, Convert.ToUInt32(arcLength2 * 1000));
             pathItemArc2.SetStart(pointS2.x, pointS2.y);
@@ -414,7 +414,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
             UInt32 iMaxArcRadius, UInt32 iSingleLineTolerance, UInt32 iSingleArcTolerance,
             UInt32 DetectedContourCenterX, UInt32 DetectedContourCenterY)
         {
-            GenerateAutoPath(master, 1, (int)master.Count, iMaxArcRadius, iSingleLineTolerance, iSingleArcTolerance, DetectedContourCenterX, DetectedContourCenterY);
+            GenerateAutoPath(master, 1, master.Count, iMaxArcRadius, iSingleLineTolerance, iSingleArcTolerance, DetectedContourCenterX, DetectedContourCenterY);
 
             return;
         }
@@ -623,9 +623,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
             double theta = Math.Acos(cosTheta);
 
             // 호의 길이 계산
-            double arcLength = radius * theta;
-
-            return arcLength;
+            return radius * theta;
         }
     }
 }
