@@ -144,15 +144,13 @@ namespace WeldingCommon.Devices
         {
             LiveStatusUpdate();
 
-            // The local names are reversed from their sources: block holds the auto-run request
-            // bit and go holds the manual request bit.
-            var block = ReadBit(eCommonBitInput.PLC_AUTO_REQ).Item2;
-            var go = ReadBit(eCommonBitInput.PLC_MANUAL_REQ).Item2;
+            var autoRequest = ReadBit(eCommonBitInput.PLC_AUTO_REQ).Item2;
+            var manualRequest = ReadBit(eCommonBitInput.PLC_MANUAL_REQ).Item2;
 
             // If auto and manual requests are both high, the whole tick is skipped. The change
             // trackers are not updated in that case, so an edge that arrives during the conflict
             // is reported on the first tick after it clears.
-            if (block && go)
+            if (autoRequest && manualRequest)
             {
                 Log.I("PLC 에서 Auto Run Start 와 Manual 전환 신호가 동시에 들어왔습니다. 신호를 무시합니다.", nameof(MonitorPlcInterfaceMap));
                 return;
@@ -160,12 +158,12 @@ namespace WeldingCommon.Devices
 
             // IsChangedBoolMonitoring is keyed by name. It publishes on any change, rising or
             // falling, so releasing the request also raises a start event.
-            if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStart", block))
+            if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStart", autoRequest))
             {
                 EventPublisher.Publish(new EventMessage("PLC", "EventAutoRunStartRequest"));
             }
 
-            if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStop", go))
+            if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStop", manualRequest))
             {
                 EventPublisher.Publish(new EventMessage("PLC", "EventAutoRunStopRequest"));
             }
