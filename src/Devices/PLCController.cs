@@ -283,7 +283,7 @@ namespace WeldingCommon.Devices
             elapsedMS = timeOutMS;
 
             var sleepMs = 10;
-            int numsLoop = (int)timeOutMS / sleepMs;
+            int numsLoop = timeOutMS / sleepMs;
             int n = 0;
             while (n < numsLoop)
             {
@@ -321,9 +321,7 @@ namespace WeldingCommon.Devices
 
         public override int ReconnectNetwork()
         {
-            int result = base.ReconnectNetwork();
-
-            return result;
+            return base.ReconnectNetwork();
 
         }
 
