@@ -213,7 +213,7 @@ namespace WeldingCommon.Devices
                 // time to toggle. The alarm is raised each tick while the condition holds.
                 if (DateTime.Now.Subtract(Livetimer).TotalMilliseconds > 10 * 1000)
                 {
-                    AlarmManager.Alarm(210002, true, true);
+                    AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_PLC_DISCONNECT, true, true);
                 }
             }
         }
