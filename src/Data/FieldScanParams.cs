@@ -59,30 +59,28 @@ namespace WeldingCommon.Data
 			double lenzMag = settings.LensMagnification;
 
 			// 4. 현재 이미지 크기			
-			float ImageAreaHeight = (float)(_ImageSizeWidthChild * pixel / lenzMag / 1000);
-			// Note the swap: ImageAreaHeight is built from the width and ImageAreaWidth from the
-			// height, and the code below keeps that pairing throughout.
-			float ImageAreaWidth = (float)(_ImageSizeHeightChild * pixel / lenzMag / 1000);
+			float ImageAreaWidth = (float)(_ImageSizeWidthChild * pixel / lenzMag / 1000);
+			float ImageAreaHeight = (float)(_ImageSizeHeightChild * pixel / lenzMag / 1000);
 
 			// 5. 이미지 행 열 개수 -> 바로 람다 셋팅하면 짤림..
-			int imgrowcount = (int)Math.Ceiling(scanfield.Height / ImageAreaWidth);
-			int imgcolcount = (int)Math.Ceiling(scanfield.Width / ImageAreaHeight);
+			int imgrowcount = (int)Math.Ceiling(scanfield.Height / ImageAreaHeight);
+			int imgcolcount = (int)Math.Ceiling(scanfield.Width / ImageAreaWidth);
 
 			//셋팅
-			TELVINIXSizeF CalculatedScanField = new TELVINIXSizeF(imgcolcount * ImageAreaHeight, imgrowcount * ImageAreaWidth);
+			TELVINIXSizeF CalculatedScanField = new TELVINIXSizeF(imgcolcount * ImageAreaWidth, imgrowcount * ImageAreaHeight);
 
 			// Counts are recomputed from the rounded field; they match the counts above unless
 			// float division lands just past a whole number.
-			_RowCount = (int)Math.Ceiling(CalculatedScanField.Height / ImageAreaWidth);
-			_ColCount = (int)Math.Ceiling(CalculatedScanField.Width / ImageAreaHeight);
+			_RowCount = (int)Math.Ceiling(CalculatedScanField.Height / ImageAreaHeight);
+			_ColCount = (int)Math.Ceiling(CalculatedScanField.Width / ImageAreaWidth);
 			settings.ScoutFieldCal = CalculatedScanField;
 
 			// Save
 			aurora.SettingEntry.Save("SystemParameterTELVINIX", settings, nameof(FieldScanParams));
 
 			// 6.시작점
-			float startX = (float)(-1 * (CalculatedScanField.Width / 2) + (ImageAreaHeight / 2.0));
-			float startY = (float)((CalculatedScanField.Height / 2.0) - (ImageAreaWidth / 2.0));
+			float startX = (float)(-1 * (CalculatedScanField.Width / 2) + (ImageAreaWidth / 2.0));
+			float startY = (float)((CalculatedScanField.Height / 2.0) - (ImageAreaHeight / 2.0));
 			float currentXPos = startX;
 			float currentYPos = startY;
 
@@ -100,18 +98,18 @@ namespace WeldingCommon.Data
 			// scanner never jumps back across the field between rows.
 			for (int row = 0; row < _RowCount; row++)
 			{
-				currentYPos = startY - (ImageAreaWidth) * row;
+				currentYPos = startY - (ImageAreaHeight) * row;
 				for (int col = 0; col < _ColCount; col++)
 				{
 					// 짝수 -> 왼쪽 -> 오른쪽
 					if ((row % 2) == 0)
 					{
-						currentXPos = startX + ImageAreaHeight * col;
+						currentXPos = startX + ImageAreaWidth * col;
 					}
 					else
 					{
 						// 홀수 -> 오른쪽 -> 왼쪽
-						currentXPos = startX + ImageAreaHeight * (_ColCount - col - 1);
+						currentXPos = startX + ImageAreaWidth * (_ColCount - col - 1);
 					}
 					ChildBufRowCol child = new ChildBufRowCol();
 					child.MotorPos = new MotionPoint(currentXPos, currentYPos);
