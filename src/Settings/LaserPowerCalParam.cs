@@ -151,21 +151,21 @@ namespace WeldingCommon.Settings
         public void InitializeTable(double maxPower, double interval, out DataTable dataTable, uint beam = 0)
         {
             // 비어있는 DataTable
-            var temp = new DataTable();
+            var table = new DataTable();
 
             // Error 상태인 경우 빈 테이블 반환
             if (beam == (uint)beamMode.Error)
             {
                 // With beam 3, the caller gets a table that has no columns at all. The default
                 // beam of 0 falls through to the normal build.
-                dataTable = temp;
+                dataTable = table;
             }
             else
             {
                 // 기본 컬럼 정의
-                temp.Columns.Add(new DataColumn("Index", typeof(double)));            // 0
-                temp.Columns.Add(new DataColumn("DesiredPower", typeof(double)));      // 1
-                temp.Columns.Add(new DataColumn("CalibratedPower", typeof(double)));   // 2
+                table.Columns.Add(new DataColumn("Index", typeof(double)));            // 0
+                table.Columns.Add(new DataColumn("DesiredPower", typeof(double)));      // 1
+                table.Columns.Add(new DataColumn("CalibratedPower", typeof(double)));   // 2
 
                 // 0~100% 구간
                 double i = 0.0;
@@ -176,25 +176,25 @@ namespace WeldingCommon.Settings
                 // the loop.
                 while (i < 100.0)
                 {
-                    dataRow = temp.NewRow();
+                    dataRow = table.NewRow();
                     dataRow.ItemArray = new object[] {
                     i,                // Index(%)
                     (maxPower * i / 100.0), // DesiredPower
                     (maxPower * i / 100.0)  // CalibratedPower
                 };
-                    temp.Rows.Add(dataRow);
+                    table.Rows.Add(dataRow);
                     i += interval;
                 }
 
                 // 100% 구간 별도 추가 (Index=100)
-                dataRow = temp.NewRow();
+                dataRow = table.NewRow();
                 // The 100% row is always added after the loop, so the table always ends at
                 // maxPower. If interval does not divide 100 evenly, the last gap is shorter than
                 // the others.
                 dataRow.ItemArray = new object[] { 100, maxPower, maxPower };
-                temp.Rows.Add(dataRow);
+                table.Rows.Add(dataRow);
 
-                dataTable = temp;
+                dataTable = table;
             }
         }
         #endregion
@@ -311,10 +311,10 @@ namespace WeldingCommon.Settings
             else
                 return 0.0;
 
-            int indexRow = 0;      // 보정 테이블의 Index(%)
+            int indexColumn = 0;      // 보정 테이블의 Index(%)
             // Column 3 exists only in tables loaded from CSV. Tables built by InitializeTable have
             // just three columns, so reading column 3 from them throws.
-            int calibratedRow = 3; // MeasuredVoltage
+            int measuredVoltageColumn = 3; // MeasuredVoltage
             double x1 = 0.0, x2 = 0.0, y1 = 0.0, backVolt = 0.0;
 
             // Row 0 is only a lower bound. A value matches the first row i where previous < value
@@ -324,11 +324,11 @@ namespace WeldingCommon.Settings
             {
                 // Cells are read through strings, so text columns from the CSV import work as
                 // well. A cell that cannot be parsed counts as 0.
-                double.TryParse(Convert.ToString(dataTable.Rows[i][indexRow]), out backVolt);
+                double.TryParse(Convert.ToString(dataTable.Rows[i][indexColumn]), out backVolt);
                 if (y1 < volt && volt <= backVolt)
                 {
-                    double.TryParse(Convert.ToString(dataTable.Rows[i - 1][calibratedRow]), out x1);
-                    double.TryParse(Convert.ToString(dataTable.Rows[i][calibratedRow]), out x2);
+                    double.TryParse(Convert.ToString(dataTable.Rows[i - 1][measuredVoltageColumn]), out x1);
+                    double.TryParse(Convert.ToString(dataTable.Rows[i][measuredVoltageColumn]), out x2);
 
                     return LinearInterpolation(x1, x2, y1, backVolt, volt);
                 }
@@ -342,7 +342,7 @@ namespace WeldingCommon.Settings
         /// <summary>
         /// Calibrated Power(W) → Index(%)
         /// </summary>
-        public double CalibrateWattToPercent(double volt, uint beam = 1)
+        public double CalibrateWattToPercent(double power, uint beam = 1)
         {
             DataTable dataTable;
             if (beam == (uint)beamMode.Center)
@@ -352,8 +352,8 @@ namespace WeldingCommon.Settings
             else
                 return 0.0;
 
-            int indexRow = 0; // Index(%)
-            int measuredVoltageRow = 2; // CalibratedPower(W)
+            int indexColumn = 0; // Index(%)
+            int calibratedPowerColumn = 2; // CalibratedPower(W)
 
             double x1 = 0.0, x2 = 0.0, y1 = 0.0, backVolt = 0.0;
 
@@ -361,14 +361,14 @@ namespace WeldingCommon.Settings
             {
                 // This runs the reverse way: it looks up the bracket in CalibratedPower (column 2)
                 // and interpolates Index (column 0).
-                double.TryParse(Convert.ToString(dataTable.Rows[i][measuredVoltageRow]), out backVolt);
+                double.TryParse(Convert.ToString(dataTable.Rows[i][calibratedPowerColumn]), out backVolt);
 
-                if (y1 < volt && volt <= backVolt)
+                if (y1 < power && power <= backVolt)
                 {
-                    double.TryParse(Convert.ToString(dataTable.Rows[i - 1][indexRow]), out x1);
-                    double.TryParse(Convert.ToString(dataTable.Rows[i][indexRow]), out x2);
+                    double.TryParse(Convert.ToString(dataTable.Rows[i - 1][indexColumn]), out x1);
+                    double.TryParse(Convert.ToString(dataTable.Rows[i][indexColumn]), out x2);
 
-                    return LinearInterpolation(x1, x2, y1, backVolt, volt);
+                    return LinearInterpolation(x1, x2, y1, backVolt, power);
                 }
 
                 y1 = backVolt;
@@ -389,8 +389,8 @@ namespace WeldingCommon.Settings
             else
                 return 0.0;
 
-            int indexRow = 0; // Index(%)
-            int measuredVoltageRow = 2; // CalibratedPower(W)
+            int indexColumn = 0; // Index(%)
+            int calibratedPowerColumn = 2; // CalibratedPower(W)
 
             double x1 = 0.0, x2 = 0.0, y1 = 0.0, backVolt = 0.0;
 
@@ -398,12 +398,12 @@ namespace WeldingCommon.Settings
             {
                 // The bracket is found on Index (column 0), and the result comes from
                 // CalibratedPower (column 2).
-                double.TryParse(Convert.ToString(dataTable.Rows[i][indexRow]), out backVolt);
+                double.TryParse(Convert.ToString(dataTable.Rows[i][indexColumn]), out backVolt);
 
                 if (y1 < power && power <= backVolt)
                 {
-                    double.TryParse(Convert.ToString(dataTable.Rows[i - 1][measuredVoltageRow]), out x1);
-                    double.TryParse(Convert.ToString(dataTable.Rows[i][measuredVoltageRow]), out x2);
+                    double.TryParse(Convert.ToString(dataTable.Rows[i - 1][calibratedPowerColumn]), out x1);
+                    double.TryParse(Convert.ToString(dataTable.Rows[i][calibratedPowerColumn]), out x2);
 
                     return LinearInterpolation(x1, x2, y1, backVolt, power);
                 }
