@@ -55,13 +55,13 @@ namespace WeldingCommon.Devices.Laser
 
 			return (diValueCore && diValueRing);
 		}
-		public int GetLaserDevice(ref AuroraIO.IODevice _IOLaser)
+		public int GetLaserDevice(ref AuroraIO.IODevice ioLaser)
 		{
 			if (IsActivated == false || _ioBoard == null)
 			{
 				return -1000000;
 			}
-			_IOLaser = _ioBoard;
+			ioLaser = _ioBoard;
 			return 0;
 		}
 
@@ -71,13 +71,13 @@ namespace WeldingCommon.Devices.Laser
 		/// </summary>
 		private bool GetLaserDIStatus(PAIX_PrismaticScanner.ePrismaticDIAddress addr, out bool bValue)
 		{
-			bool[] outputByte = new bool[Convert.ToInt32(_IOLaser._iOUnit.GetDICount())];
+			bool[] diValues = new bool[Convert.ToInt32(_IOLaser._iOUnit.GetDICount())];
 
-			int iRet = _IOLaser._iOUnit.GetDiArray(ref outputByte);
+			int iRet = _IOLaser._iOUnit.GetDiArray(ref diValues);
 
-			if (iRet == 0 && outputByte.Length > 0)
+			if (iRet == 0 && diValues.Length > 0)
 			{
-				bValue = outputByte[Convert.ToInt32(addr)];
+				bValue = diValues[Convert.ToInt32(addr)];
 				return true;
 			}
 			else
