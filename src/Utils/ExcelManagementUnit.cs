@@ -284,16 +284,16 @@ namespace WeldingCommon.Utils
             // The returned array is 1-based in both dimensions, which is why the loops start at 1.
             object[,] valueArray = (object[,])range.get_Value(Microsoft.Office.Interop.Excel.XlRangeValueDataType.xlRangeValueDefault); // 데이터 타입
 
-            int colIdx = 1; // valueArray 데이터 참조를 위해 초기값 설정
+            int startRow = 1; // valueArray 데이터 참조를 위해 초기값 설정
             if (isFirstRowHeader)
             {
                 foreach (int col in Enumerable.Range(1, valueArray.GetLength(1)))
                 {
                     // A blank header cell is null here and throws.
-                    dt.Columns.Add(valueArray[colIdx, col].ToString());
+                    dt.Columns.Add(valueArray[startRow, col].ToString());
                 }
 
-                colIdx++; // 데이터 인덱스 첫행 해더행 제거위해 1증가
+                startRow++; // 데이터 인덱스 첫행 해더행 제거위해 1증가
             }
             else
             {
@@ -303,9 +303,9 @@ namespace WeldingCommon.Utils
                 }
             }
 
-            // colIdx is the first data row: 2 with a header, 1 without. With 5 rows and a header,
+            // startRow is the first data row: 2 with a header, 1 without. With 5 rows and a header,
             // rows 2 to 5 are read.
-            foreach (int row in Enumerable.Range(colIdx, valueArray.GetLength(0) - colIdx + 1))
+            foreach (int row in Enumerable.Range(startRow, valueArray.GetLength(0) - startRow + 1))
             {
                 dt.Rows.Add((from col in Enumerable.Range(1, valueArray.GetLength(1)) select valueArray[row, col]).ToArray());
             }
@@ -418,12 +418,12 @@ namespace WeldingCommon.Utils
 
             while (!objsreader.EndOfStream)
             {
-                string[] rows = Regex.Split(objsreader.ReadLine(), "\t");
+                string[] fields = Regex.Split(objsreader.ReadLine(), "\t");
                 DataRow dr = dt.NewRow();
                 for (int i = 0; i < header.Length; i++)
                 {
                     // A line with fewer fields than the header throws; extra fields are ignored.
-                    dr[i] = rows[i];
+                    dr[i] = fields[i];
                 }
                 dt.Rows.Add(dr);
             }
@@ -466,7 +466,7 @@ namespace WeldingCommon.Utils
                 string splitString = splitChar.ToString();
                 // The separator is used as a regular expression, so a character such as "|" or "."
                 // must be escaped to split as intended.
-                string[] rows = Regex.Split(objsreader.ReadLine(), splitString);
+                string[] fields = Regex.Split(objsreader.ReadLine(), splitString);
                 DataRow dr = dt.NewRow();
 
                 object[] arr = new object[header.Length];
@@ -475,7 +475,7 @@ namespace WeldingCommon.Utils
                     double value = 0.0;
                     // Fields that do not parse stay null, which the row stores as DBNull; in a
                     // header file a non-numeric cell is lost silently.
-                    if (Double.TryParse(rows[i], out value)) arr[i] = value;
+                    if (Double.TryParse(fields[i], out value)) arr[i] = value;
                 }
                 dr.ItemArray = arr;
 
@@ -552,14 +552,14 @@ namespace WeldingCommon.Utils
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                 }
 
-                bool result = File.Exists(path);
+                bool fileExists = File.Exists(path);
 
                 // Appends to an existing file without a header; always UTF-16, whatever encoding
                 // the existing file uses.
-                StreamWriter sw = new StreamWriter(path, result, System.Text.Encoding.Unicode);
+                StreamWriter sw = new StreamWriter(path, fileExists, System.Text.Encoding.Unicode);
 
                 //이름써줘보자.
-                if (!result)
+                if (!fileExists)
                 {
                     string headerString = "";
                     for (int i = 0; i < table.Columns.Count; i++)
