@@ -348,7 +348,7 @@ namespace WeldingCommon.Utils
                 Microsoft.Office.Interop.Excel.Application excelApp = new Microsoft.Office.Interop.Excel.Application();
                 excelApp.Workbooks.Add();
 
-                dynamic excelWorksheet = (dynamic)excelApp.ActiveSheet;
+                dynamic excelWorksheet = excelApp.ActiveSheet;
 
                 //write columns name
                 for (int i = 0; i < table.Columns.Count; i++)
