@@ -51,18 +51,18 @@ namespace WeldingCommon.Settings
 
         private static void UpdateVisionRecipeFromSystemParameter()
         {
-            List<VisionCommon.FovInfo> tmpFovInfos = VisionCommon.VisionRecipeManager.GetFovInfos();
+            List<VisionCommon.FovInfo> fovInfos = VisionCommon.VisionRecipeManager.GetFovInfos();
             // With no active vision recipe, the user is warned and no recipe is touched or saved.
-            if (tmpFovInfos == null || tmpFovInfos.Count == 0)
+            if (fovInfos == null || fovInfos.Count == 0)
             {
                 ShowWarning("현재 Active된 Recipe의 Vision Recipe를 확인 해 주세요");
                 return;
             }
 
-            List<VisionCommon.FovRecipe> tmpFovRecipeList = VisionCommon.VisionRecipeManager.GetFovRecipes(tmpFovInfos);
-            if (tmpFovRecipeList == null)
+            List<VisionCommon.FovRecipe> fovRecipes = VisionCommon.VisionRecipeManager.GetFovRecipes(fovInfos);
+            if (fovRecipes == null)
                 return;
-            foreach(var fov in tmpFovRecipeList)
+            foreach(var fov in fovRecipes)
             {
                 // The same camera pixel size goes to both axes, so square pixels are assumed.
                 fov.CalFovRecipe.PixelSize.X = SysParam.CameraPixelSize;
