@@ -281,13 +281,13 @@ namespace WeldingCommon.Alarm
             return false;
         }
 
-        public static bool IsOccuredAlarm(int AlarmCode)
+        public static bool IsOccuredAlarm(int code)
         {
             List<int> alarmList = _Instance._AlarmService.GetCurrentAlarmCodes();
 
             // FirstOrDefault returns 0 when the code is absent, so code 0 is never reported as
             // occurred.
-            if (alarmList.FirstOrDefault(x => x == AlarmCode) != 0)
+            if (alarmList.FirstOrDefault(x => x == code) != 0)
                 return true;
             else
                 return false;
