@@ -159,20 +159,20 @@ namespace WeldingCommon.Utils
             try
             {
                 OleDbCommand objCmd = null;
-                string ConnectionStrFrm = "";
+                string connectionString = "";
                 if (OldExcel)
                 {
                     // Writing goes to the name with an extension added, and the finally step moves
                     // it back to the given name, so FileName itself ends without ".xls"/".xlsx".
                     newFileName += ".xls";
-                    ConnectionStrFrm = string.Format(ConnectStrFrm_Excel97_2003, newFileName, "YES", "0");
+                    connectionString = string.Format(ConnectStrFrm_Excel97_2003, newFileName, "YES", "0");
                 }
                 else
                 {
                     newFileName += ".xlsx";
-                    ConnectionStrFrm = string.Format(ConnectStrFrm_Excel, newFileName, "YES", "0");
+                    connectionString = string.Format(ConnectStrFrm_Excel, newFileName, "YES", "0");
                 }
-                conn = new OleDbConnection(ConnectionStrFrm);
+                conn = new OleDbConnection(connectionString);
                 conn.Open();
 
                 foreach (DataTable dt in DS.Tables)
