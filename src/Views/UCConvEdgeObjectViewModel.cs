@@ -1089,7 +1089,7 @@ namespace WeldingCommon.Views
             {
                 if (item != null)
                 {
-                    if (item.GetType() == WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary.PathItem._PathType.Line)
+                    if (item.GetPathType() == WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary.PathItem._PathType.Line)
                     {
                         Point StartPoint;
                         long item_x, item_y;
@@ -1108,7 +1108,7 @@ namespace WeldingCommon.Views
                         Cv2.Line(_DetectImageMat, StartPoint, EndPoint, new OpenCvSharp.Scalar(0, 0, 255), 6);
 
                     }
-                    else if (item.GetType() == WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary.PathItem._PathType.Arc)
+                    else if (item.GetPathType() == WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary.PathItem._PathType.Arc)
                     {
                         Point ArcStartPoint;
                         long item_x, item_y;

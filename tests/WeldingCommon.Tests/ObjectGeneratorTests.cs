@@ -111,7 +111,7 @@ namespace WeldingCommon.Tests
 
             var paths = Paths(gen);
             Assert.True(paths.Count >= 4);
-            Assert.All(paths, p => Assert.Equal(PathItem._PathType.Arc, p.GetType()));
+            Assert.All(paths, p => Assert.Equal(PathItem._PathType.Arc, p.GetPathType()));
             for (int i = 0; i < paths.Count; i++)
             {
                 paths[i].GetStartEndIndex(out int start, out int end);
@@ -139,7 +139,7 @@ namespace WeldingCommon.Tests
                 int prevEnd = 0;
                 foreach (var p in paths)
                 {
-                    Assert.Equal(PathItem._PathType.Arc, p.GetType());
+                    Assert.Equal(PathItem._PathType.Arc, p.GetPathType());
                     p.GetStartEndIndex(out int start, out int end);
                     Assert.Equal(prevEnd, start);
                     Assert.True(end > start);

@@ -31,7 +31,7 @@ namespace WeldingCommon.Tests
 
             var items = editor.GetAutoPathItem();
             var arc = Assert.Single(items);
-            Assert.Equal(PathItem._PathType.Arc, arc.GetType());
+            Assert.Equal(PathItem._PathType.Arc, arc.GetPathType());
             Assert.InRange(arc.GetRadius(), 49900u, 50100u);
             arc.GetStartEndIndex(out int start, out int end);
             Assert.Equal(0, start);
@@ -48,7 +48,7 @@ namespace WeldingCommon.Tests
 
             var items = editor.GetAutoPathItem();
             var line = Assert.Single(items);
-            Assert.Equal(PathItem._PathType.Line, line.GetType());
+            Assert.Equal(PathItem._PathType.Line, line.GetPathType());
             line.GetStartEndIndex(out int start, out int end);
             Assert.Equal(0, start);
             Assert.Equal(6, end);

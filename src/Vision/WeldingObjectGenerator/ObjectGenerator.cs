@@ -507,7 +507,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
             int DrawingObjectIndex = 0;
             foreach (PathItem item in paths)
             {
-                if (item.GetType() == PathItem._PathType.Line)
+                if (item.GetPathType() == PathItem._PathType.Line)
                 {
                     UnitPoint ptStart, ptEnd;
 
@@ -524,7 +524,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
 
                     tempDrawObjects.Add(tempLine);
                 }
-                else if (item.GetType() == PathItem._PathType.Arc)
+                else if (item.GetPathType() == PathItem._PathType.Arc)
                 {
                     Arc arc;
                     ConvertPathArcToDrawingArc(item, out arc);

@@ -48,11 +48,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
             m_Radius = radi;
         }
 
-        /// <summary>
-        /// Hides object.GetType, so a call through an object reference returns the runtime type,
-        /// not the segment kind.
-        /// </summary>
-        public _PathType GetType()
+        public _PathType GetPathType()
         {
             return m_Type;
         }
