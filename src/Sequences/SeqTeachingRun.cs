@@ -422,8 +422,7 @@ namespace WeldingCommon.Sequences
             // after the weld ends. In SetBlowOn the order is reversed: bits on, then wait.
             Thread.Sleep(intervalTime);
 
-            _IO._iOUnit.WriteDoBit(Convert.ToInt32(AuroraIO.Vendor.PAIX.PAIXIO.ePDOAddress.GasPin36), false);
-            _IO._iOUnit.WriteDoBit(Convert.ToInt32(AuroraIO.Vendor.PAIX.PAIXIO.ePDOAddress.GasPin35), false);
+            ClearBlowBits();
             Log.D($"[TeachingRun] Blow OFF Complete");
 
             return SequenceAction.Ok();
