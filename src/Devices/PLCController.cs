@@ -156,20 +156,20 @@ namespace WeldingCommon.Devices
                 return;
             }
 
-            // IsChangedBoolMonitoring is keyed by name. It publishes on any change, rising or
-            // falling, so releasing the request also raises a start event.
-            if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStart", autoRequest))
+            // IsChangedBoolMonitoring is keyed by name and reports any change; only the rising
+            // edge of a request publishes its event.
+            if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStart", autoRequest) && autoRequest)
             {
                 EventPublisher.Publish(new EventMessage("PLC", "EventAutoRunStartRequest"));
             }
 
-            if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStop", manualRequest))
+            if (ChangeChecker.IsChangedBoolMonitoring("MainSeqStop", manualRequest) && manualRequest)
             {
                 EventPublisher.Publish(new EventMessage("PLC", "EventAutoRunStopRequest"));
             }
 
             var rms = ReadBit(eCommonBitInput.PLC_RMS_PARAMETER_READ_REQUEST).Item2;
-            if (ChangeChecker.IsChangedBoolMonitoring("RmsParameterReadReq", rms))
+            if (ChangeChecker.IsChangedBoolMonitoring("RmsParameterReadReq", rms) && rms)
             {
                 EventPublisher.Publish(new EventMessage("PLC", "EventRmsParameterReadRequest"));
             }

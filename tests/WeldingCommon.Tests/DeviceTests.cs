@@ -92,14 +92,13 @@ namespace WeldingCommon.Tests
                 Assert.False(plc.ReadOutBit(eCommonBitOutput.PC_LIVE_STATUS).Item2);
                 Assert.True(WaitFor(() => plc.ReadOutBit(eCommonBitOutput.PC_LIVE_STATUS).Item2, 5000));
 
-                // Auto request raised, then released: any change publishes the start request.
+                // Auto request raised, then released: only the rising edge publishes the start request.
                 plc.WriteBit((int)eCommonBitInput.PLC_AUTO_REQ, true, M, false);
                 Assert.True(WaitFor(() => { lock (subjects) return subjects.Count == 1; }, 5000));
                 plc.WriteBit((int)eCommonBitInput.PLC_AUTO_REQ, false, M, false);
-                Assert.True(WaitFor(() => { lock (subjects) return subjects.Count == 2; }, 5000));
-                Thread.Sleep(300);
+                Thread.Sleep(500);
                 lock (subjects)
-                    Assert.Equal(new[] { "EventAutoRunStartRequest", "EventAutoRunStartRequest" }, subjects);
+                    Assert.Equal(new[] { "EventAutoRunStartRequest" }, subjects);
 
                 // Then the PLC goes silent: the disconnect alarm comes once 10 s have passed since its last toggle.
                 Assert.False(AlarmManager.IsOccuredAlarm(AlarmCode.ALARM_DEVICE_PLC_DISCONNECT));
