@@ -202,8 +202,8 @@ namespace WeldingCommon.Sequences
         }
 
         /// <summary>
-        /// Raises no alarm in any branch. The live check only waits, for up to
-        /// TIMEOUT_PLC_LIVE_CHECK, and then moves on whatever the bit reads.
+        /// The live check waits for up to TIMEOUT_PLC_LIVE_CHECK for the PLC live bit, and raises
+        /// the PLC disconnect alarm when it stays off that long.
         /// </summary>
         private static SequenceActionResult CheckAlarmPLC(SequenceContext context, string id, SequenceActionResult param)
         {
@@ -236,6 +236,7 @@ namespace WeldingCommon.Sequences
 
                     if (sw.ElapsedMilliseconds > TIMEOUT_PLC_LIVE_CHECK)
                     {
+                        Alarm.AlarmManager.Alarm(AlarmCode.ALARM_DEVICE_PLC_DISCONNECT);
                         break;
                     }
                     // Polls every 10 ms, so reaching the timeout takes roughly 20000 reads.
