@@ -81,7 +81,7 @@ namespace WeldingCommon.Tests
             Assert.Equal("WeldingCommon.Vision.Camera.MachineCamera_A", env.DeviceManager["Cam0"].GetType().FullName);
             Assert.Equal("WeldingCommon.Vision.Light.MachineLight_B", env.DeviceManager["Light0"].GetType().FullName);
             Assert.IsType<CamConfig>(env.DeviceManager.GetDeviceConfig("Cam0"));
-            Assert.NotNull(EquipAdapter.Instance.MachineSeqManager.GetAdapter(VisionRecipeManager.GetSubSysInfo(eUnitId.BOTTOM, eSubSysId.BOTTOM_CAM1)));
+            Assert.IsType<WeldingCommon.Vision.Device.MainAlignSeqAdapter>(EquipAdapter.Instance.MachineSeqManager.GetAdapter(VisionRecipeManager.GetSubSysInfo(eUnitId.BOTTOM, eSubSysId.BOTTOM_CAM1)));
 
             VisionFactory.RegisterSequences(env, env.Sequences.Registrar);
             Assert.Equal(new[] { VisionKeys.AlignProcSeqKey, VisionKeys.ManualGrabFindSeqKey, VisionKeys.CalSeqKey, VisionKeys.CalSubSeqKey, VisionKeys.AutoFocusSeqKey, VisionKeys.BcrInspSeqKey },

@@ -17,12 +17,6 @@ namespace WeldingCommon.Vision.Device
 
         private void SetAdapters()
         {
-            // BOTTOM_CAM1 gets MainAlignSeqAdapter first.
-            SubSysInfo mainAlignInfo = VisionRecipeManager.GetSubSysInfo(eUnitId.BOTTOM, eSubSysId.BOTTOM_CAM1);
-            SetAdapter(mainAlignInfo, new MainAlignSeqAdapter());
-
-            // This loop also covers BOTTOM_CAM1, so unless SetAdapter keeps the first entry,
-            // PreAlignSeqAdapter replaces the main-align adapter set above.
             foreach (eUnitId unitId in VisionRecipeManager.GetUnitIds())
             {
                 foreach (SubSysInfo subSysInfo in VisionRecipeManager.GetSubSysInfos(unitId))
@@ -31,6 +25,10 @@ namespace WeldingCommon.Vision.Device
                     SetAdapter(subSysInfo, new PreAlignSeqAdapter());
                 }
             }
+
+            // BOTTOM_CAM1 then gets MainAlignSeqAdapter in place of its pre-align adapter.
+            SubSysInfo mainAlignInfo = VisionRecipeManager.GetSubSysInfo(eUnitId.BOTTOM, eSubSysId.BOTTOM_CAM1);
+            SetAdapter(mainAlignInfo, new MainAlignSeqAdapter());
         }
     }
 }
