@@ -55,15 +55,15 @@ namespace WeldingCommon.Views
             try
             {
                 // The label names the action a click will perform: an energised unlock output
-                // shows "MaintKey Release".
+                // shows "MaintKey Lock".
                 bool MaintKeyActuatorStatus = _IO._iOUnit.ReadDoBit(Convert.ToInt32(PAIXIO.ePDOAddress.Operator_Console_MaintKey_Unlock));
                 if (MaintKeyActuatorStatus == true)
                 {
-                    MaintKeyButton = "MaintKey Release";
+                    MaintKeyButton = "MaintKey Lock";
                 }
                 else
                 {
-                    MaintKeyButton = "MaintKey Lock";
+                    MaintKeyButton = "MaintKey Release";
                 }
 
 

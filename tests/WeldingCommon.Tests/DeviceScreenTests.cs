@@ -129,7 +129,7 @@ namespace WeldingCommon.Tests
             vm.CMD_DoorRelease.Execute(null);
             Assert.True(io._iOUnit.ReadDoBit(doorDo));
             Pump(700);
-            Assert.Equal(("MaintKey Release", "Door Lock"), (vm.MaintKeyButton, vm.DoorReleaseButton));
+            Assert.Equal(("MaintKey Lock", "Door Lock"), (vm.MaintKeyButton, vm.DoorReleaseButton));
 
             io._iOUnit.SetDiBit(emoDi, true);
             vm.CMD_DoorRelease.Execute(null);
