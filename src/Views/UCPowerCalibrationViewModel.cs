@@ -456,9 +456,9 @@ namespace WeldingCommon.Views
                 {
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
         }
 
