@@ -376,13 +376,13 @@ namespace WeldingCommon.Views
                         MessageBox.Show(string.Format("범위를 벗어났습니다. 0 ~ {0}V", dbWattRatio));
                     }
                     else
-                        nSliderValue = Convert.ToInt32((100 * dbControlValue) / dbWattRatio);
+                        nSliderValue = Convert.ToInt32((nSliderMax * dbControlValue) / dbWattRatio);
 
-                    // This recomputes dbControlValue from dbWatt, which is still the value from
-                    // the last slider change, so the control value shown is overwritten by it.
+                    // This recomputes dbControlValue from the new slider position, so the value
+                    // shown is the watts that the slider step gives.
                     dbWattRatio = (double)CalibrationDataTable.Rows[CalibrationDataTable.Rows.Count - 2][(int)eColumnIndex.CalibratedPower];
                     dbWattRatio = dbWattRatio / nSliderMax;
-                    dbControlValue = dbWatt * dbWattRatio;
+                    dbControlValue = nSliderValue * dbWattRatio;
                     break;
             }
         }
