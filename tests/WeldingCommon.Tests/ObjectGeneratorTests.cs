@@ -224,6 +224,41 @@ namespace WeldingCommon.Tests
         }
 
         [Fact]
+        public void ShrinkPixelContourCSV_TakesEachPointsOffsetFromTheTableRowAtItsAngle()
+        {
+            // Points at 0, 90, 180 and 270 degrees, 100 px round (500, 500); the table has a row a degree,
+            // offset a tenth of its angle in px: 0, 9, 18 and 27 px.
+            var contour = new[] { new Point(600, 500), new Point(500, 600), new Point(400, 500), new Point(500, 400) };
+            double[] theta = new double[36000], offset = new double[36000];
+            for (int i = 0; i < 360; i++) { theta[i] = i; offset[i] = i / 10.0; }
+
+            Point[] shrunk = NewGenerator().ShrinkPixelContourCSV(contour, theta, offset)[0];
+
+            Assert.InRange(shrunk[1].Y, 590, 591);
+            Assert.InRange(shrunk[2].X, 417, 418);
+            Assert.InRange(shrunk[3].Y, 426, 427);
+        }
+
+        [Fact]
+        public void ReplaceRCCObject_MovesAGroupByTheCentreGapButNotTheGeneratedPathInIt()
+        {
+            var gen = NewGenerator();
+            ScannerCanvasUserCtrl.ScannerParams[ParamNo] = new ScannerParam { ArcRampingInterval = 0.25 };
+            gen.SetBaseArc(new Arc { Center = new UnitPoint(0, 0), Radius = 2f, StartAngle = 0, SweepAngle = 360, ScannerParamNo = ParamNo });
+            gen.DetectedContourCenter = new UnitPoint(1, 0);
+            var rcc = new Arc { Center = new UnitPoint(0, 0), Radius = 2f, StartAngle = 0, SweepAngle = 360, ScannerParamNo = ParamNo, RCCArc = true };
+            var other = new Line(new UnitPoint(0, 3), new UnitPoint(1, 3), 0.05f, System.Drawing.Color.Blue);
+            var source = new List<IDrawObject> { new Group { SubObjects = new List<IDrawObject> { rcc, other } } };
+            var generated = new List<IDrawObject> { new Line(new UnitPoint(3, 0), new UnitPoint(3, 1), 0.05f, System.Drawing.Color.Blue) };
+
+            Assert.Equal(0, gen.ReplaceRCCObject(source, generated));
+
+            var group = (Group)source[0];
+            Assert.Equal(3, ((Line)((Group)group.SubObjects[0]).SubObjects[0]).P1.X, 6);
+            Assert.Equal(1, ((Line)group.SubObjects[1]).P1.X, 6);
+        }
+
+        [Fact]
         public void ReplaceObject_MovesThenRotatesDrawObjects()
         {
             var gen = NewGenerator();

@@ -1787,9 +1787,8 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
 
                 pt_theta *= (180f / (float)Math.PI);
                 // j only moves forward, so contour points must come in increasing angle and
-                // theta_list must be sorted. j is bounded by the contour length, not by the table
-                // size.
-                while (j < contour.Length - 1)
+                // theta_list must be sorted.
+                while (j < theta_list.Length - 1)
                 {
                     if (Math.Abs(theta_list[j] - pt_theta) < Math.Abs(theta_list[j + 1] - pt_theta))
                     {
@@ -1976,8 +1975,9 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
 
 				// Enabled RCC arcs are replaced by a clone of the generated group. All other
 				// objects are translated by the offset between the detected centre and the base
-				// arc centre.
-				if (CheckReplaceRCCObject(srcGroup, ob))
+				// arc centre; a group is moved first and its RCC arc replaced after, so the
+				// generated path is not moved.
+				if (!(ob is Group) && CheckReplaceRCCObject(srcGroup, ob))
                 {
                     ReplaceArcToRCCObjectGroup(srcGroup, sourcelist, i);
                 }
@@ -1986,6 +1986,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
 					UnitPoint gap = DetectedContourCenter - m_OriginArc.Center;
 					IDrawObject newObj = ob.Clone();
 				    newObj.Move(gap);
+                    CheckReplaceRCCObject(srcGroup, newObj);
                     sourcelist[i] = newObj;
 				}
        
@@ -2030,7 +2031,7 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator
                 else if (obj is Group)
                 {
                     // Groups are searched for an RCC arc and only the first one found is replaced.
-                    // The group itself is reported as not replaceable, so it is not moved.
+                    // The group itself is reported as not replaceable.
                     CheckRCCGroupObject(SrcGroup, (Group)obj);
                     return false;
                 }
