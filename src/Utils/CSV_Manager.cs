@@ -73,10 +73,9 @@ namespace WeldingCommon.Utils
         /// <returns>성공 여부</returns>
         public bool Save_ListToCsv<T>(string fullPath, List<T> dataList, bool useHeader = true)
         {
-            // The file name keeps whatever extension it has, and the overload below appends ".csv"
-            // again, so "a.csv" is written as "a.csv.csv".
+            // The overload below appends ".csv", so the file name is passed without its extension.
             string dirPath = Path.GetDirectoryName(fullPath);
-            string fileName = Path.GetFileName(fullPath);
+            string fileName = Path.GetFileNameWithoutExtension(fullPath);
             return Save_ListToCsv(dirPath, fileName, dataList, useHeader);
         }
 
@@ -119,9 +118,8 @@ namespace WeldingCommon.Utils
                 // match the columns it already has.
                 if (File.Exists(fullPath) == false)
                 {
-                    // Directory.Exists is false for a null or empty path, so CreateDirectory is
-                    // reached with that path and throws, which the catch turns into false.
-                    if (Directory.Exists(dirPath) == false)
+                    // A null or empty path is the working directory, which is not created.
+                    if (string.IsNullOrEmpty(dirPath) == false && Directory.Exists(dirPath) == false)
                     {
                         Directory.CreateDirectory(dirPath);
                     }
@@ -165,10 +163,9 @@ namespace WeldingCommon.Utils
                     _sbListToCsvRow.Clear();
                     foreach (var pi in properties)
                     {
-                        // A null property value throws here, and the catch returns false with the
-                        // rows before it already written. Values are not quoted, so a value
-                        // containing a comma shifts the columns that follow.
-                        _sbListToCsvRow.Append(pi.GetValue(data).ToString());
+                        // A null property value is written as an empty field. Values are not
+                        // quoted, so a value containing a comma shifts the columns that follow.
+                        _sbListToCsvRow.Append(pi.GetValue(data)?.ToString());
                         _sbListToCsvRow.Append(",");
                     }
                     sw.WriteLine(_sbListToCsvRow.ToString().TrimEnd(','));
@@ -211,7 +208,7 @@ namespace WeldingCommon.Utils
                 // row each under a single header.
                 if (File.Exists(filePath) == false)
                 {
-                    if (Directory.Exists(dirPath) == false)
+                    if (string.IsNullOrEmpty(dirPath) == false && Directory.Exists(dirPath) == false)
                     {
                         Directory.CreateDirectory(dirPath);
                     }
@@ -246,7 +243,7 @@ namespace WeldingCommon.Utils
                 _sbObjToCsvRow.Clear();
                 foreach (var pi in properties)
                 {
-                    _sbObjToCsvRow.Append(pi.GetValue(data).ToString());
+                    _sbObjToCsvRow.Append(pi.GetValue(data)?.ToString());
                     _sbObjToCsvRow.Append(",");
                 }
                 sw.WriteLine(_sbObjToCsvRow.ToString().TrimEnd(','));
@@ -354,7 +351,7 @@ namespace WeldingCommon.Utils
                 bool isCsvAlreadyExists;
                 if (File.Exists(fullPath) == false)
                 {
-                    if (Directory.Exists(dirPath) == false)
+                    if (string.IsNullOrEmpty(dirPath) == false && Directory.Exists(dirPath) == false)
                     {
                         Directory.CreateDirectory(dirPath);
                     }
@@ -441,7 +438,7 @@ namespace WeldingCommon.Utils
         public bool Save_DataTableToCsv(string fullPath, DataTable dataTable)
         {
             string dirPath = Path.GetDirectoryName(fullPath);
-            string fileName = Path.GetFileName(fullPath);
+            string fileName = Path.GetFileNameWithoutExtension(fullPath);
             return Save_DataTableToCsv(dirPath, fileName, dataTable);
         }
 
@@ -470,7 +467,7 @@ namespace WeldingCommon.Utils
                 bool isCsvAlreadyExists;
                 if (File.Exists(fullPath) == false)
                 {
-                    if (Directory.Exists(dirPath) == false)
+                    if (string.IsNullOrEmpty(dirPath) == false && Directory.Exists(dirPath) == false)
                     {
                         Directory.CreateDirectory(dirPath);
                     }

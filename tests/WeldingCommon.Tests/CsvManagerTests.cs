@@ -36,6 +36,22 @@ namespace WeldingCommon.Tests
             Assert.Equal("b", back[1].Name);
             Assert.Equal(2, back[1].Count);
             Assert.Equal(1.25, back[1].Ratio);
+
+            // By full path, with its extension, from an item without a name, and relative to the working folder.
+            list[0].Name = null;
+            Assert.True(CSV_Manager.GetInstance().Save_ListToCsv(Path.Combine(dir, "full.csv"), list));
+            Assert.Equal(2, CSV_Manager.GetInstance().Load_ListFromCsv<Sample>(Path.Combine(dir, "full.csv")).Count);
+            string before = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(dir);
+            try
+            {
+                Assert.True(CSV_Manager.GetInstance().Save_ListToCsv("relative.csv", list));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(before);
+            }
+            Assert.True(File.Exists(Path.Combine(dir, "relative.csv")));
         }
 
         [Fact]
