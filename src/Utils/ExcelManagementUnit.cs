@@ -39,7 +39,7 @@ namespace WeldingCommon.Utils
             FileInfo f = new FileInfo(XlsFile);
             // The file is opened before the try, so a missing file throws to the caller instead of
             // returning -2. A file shorter than five bytes leaves zeros in the remaining slots.
-            FileStream fs = f.Open(FileMode.Open);
+            FileStream fs = f.Open(FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             try
             {
                 byte[] Sig = new byte[5] { 0, 0, 0, 0, 0 };

@@ -54,6 +54,8 @@ namespace WeldingCommon.Tests
             Assert.Equal(0, ExcelManagementUnit.ExcelFileType(old));
             Assert.Equal(1, ExcelManagementUnit.ExcelFileType(zip));
             Assert.Equal(-1, ExcelManagementUnit.ExcelFileType(text));
+            using (new FileStream(old, FileMode.Open, FileAccess.ReadWrite, FileShare.Read)) // open in another program
+                Assert.Equal(0, ExcelManagementUnit.ExcelFileType(old));
         }
 
         // ImportFromExcel is not run here: it reads the sheet, then hands each object to Marshal.ReleaseComObject,
