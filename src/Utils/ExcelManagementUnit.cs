@@ -191,11 +191,11 @@ namespace WeldingCommon.Utils
                         // Every column is created as CHAR(255) text; the values are inserted as
                         // strings.
                         sbQuery.Append("[" + dc.ColumnName.Replace("'", "''") + "] CHAR(255)");
-                        sbQuery2.Append(dc.ColumnName.Replace("'", "''"));
+                        sbQuery2.Append("[" + dc.ColumnName.Replace("'", "''") + "]");
                     }
 
                     // Table생성
-                    objCmd = new OleDbCommand("CREATE TABLE " + strTableName + "(" + sbQuery.ToString() + ")", conn);
+                    objCmd = new OleDbCommand("CREATE TABLE [" + strTableName + "](" + sbQuery.ToString() + ")", conn);
                     objCmd.ExecuteNonQuery();
 
                     // 생성한 Table에 데이터 입력
