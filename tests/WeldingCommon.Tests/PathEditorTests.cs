@@ -58,6 +58,13 @@ namespace WeldingCommon.Tests
             line = Assert.Single(editor.GetAutoPathItem());
             line.GetStartEndIndex(out start, out end);
             Assert.Equal((0, 2), (start, end));
+
+            // A run that bends on its last point: the last step is a line of its own.
+            editor.GenerateAutoPath(Pts(0, 0, 1000, 0, 2000, 0, 3000, 0, 4000, 0, 4000, 1000), 100, 50, 200, 3000, 50000);
+            items = editor.GetAutoPathItem();
+            Assert.Equal(2, items.Count);
+            items[1].GetStartEndIndex(out start, out end);
+            Assert.Equal((4, 5), (start, end));
         }
 
         [Fact]

@@ -399,9 +399,18 @@ namespace WeldingCommon.Vision.WeldingObjectGenerator.PathEditorLibrary
                 pathItemArc.SetCenter(center.x, center.y);
                 m_vAutoPathItem.Add(pathItemArc);
 
-                // Continues from the arc's last point; a while exit leaves up to two trailing
-                // points without a segment.
+                // Continues from the arc's last point.
                 i = j - 1;
+            }
+
+            // A segment that ended on the point before the last leaves one step, which becomes a
+            // line.
+            if (i == end - 1)
+            {
+                PathItem pathItem = new PathItem(PathItem._PathType.Line, start: i, end: end);
+                pathItem.SetStart(master[i].x, master[i].y);
+                pathItem.SetEnd(master[end].x, master[end].y);
+                m_vAutoPathItem.Add(pathItem);
             }
 
             return;
