@@ -36,7 +36,7 @@ namespace WeldingCommon.Tests
             _Dir = Path.Combine(Path.GetTempPath(), "DeviceScreenTests_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(_Dir);
             _Env = new AuroraEnvironment(_Dir);
-            MessageUtil.Shown.Clear();
+            lock (MessageUtil.Shown) MessageUtil.Shown.Clear();
             MessageUtil.Answer = true;
         }
 
@@ -79,7 +79,7 @@ namespace WeldingCommon.Tests
             lbad.DisConnect();
             vm.CMD_Connect.Execute(null);
             Assert.True(lbad.GetConnected());
-            Assert.Contains(MessageUtil.Shown, m => m.Title == "Success");
+            Assert.Contains(Messages.Shown(), m => m.Title == "Success");
             vm.strCellID = "CELL_7";
             vm.CMD_SendData.Execute(null);
             Assert.Equal(("TEST_LOT_01", "CELL_7", 1, 4680), (lbad.LotID, lbad.CellID, lbad.RecipeNo, lbad.ModelNo));
@@ -181,11 +181,9 @@ namespace WeldingCommon.Tests
             var vm = new UCTestSequenceViewModel(_Env);
 
             vm.CMD_RunSeqMarkGrid.Execute("Run");
-            for (int i = 0; i < 200 && vm.IsSequenceRunning_SeqMarkGrid; i++)
-                Thread.Sleep(50);
-
+            // The flag is cleared just before the notice, so the wait is on the notice.
+            Assert.True(SpinWait.SpinUntil(() => Messages.Shown().Any(m => m.Kind == "Success" && m.Text == "Success SeqMarkGrid"), 10000));
             Assert.False(vm.IsSequenceRunning_SeqMarkGrid);
-            Assert.Contains(MessageUtil.Shown, m => m.Kind == "Success" && m.Text == "Success SeqMarkGrid");
             // 13 x 13 crosses, two strokes each.
             Assert.Equal(13 * 13 * 2, scanner.GetList(eListNo.List2).Count(c => c.Name == "MarkAbs"));
         }

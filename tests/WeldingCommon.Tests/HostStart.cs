@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Aurora;
 using Aurora.Api;
+using Aurora.View;
 using VisionCommon;
 using WeldingCommon.Alarm;
 using WeldingCommon.Settings;
@@ -71,6 +73,16 @@ namespace WeldingCommon.Tests
             for (int i = 0; i < Statics.Length; i++)
                 Statics[i].SetValue(null, _Before[i]);
             try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>What the message stand-in has shown so far, copied under its lock: the host's threads go on adding to it.</summary>
+    internal static class Messages
+    {
+        public static List<(string Kind, string Title, string Text)> Shown()
+        {
+            lock (MessageUtil.Shown)
+                return MessageUtil.Shown.ToList();
         }
     }
 }

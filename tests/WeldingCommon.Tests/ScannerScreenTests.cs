@@ -167,12 +167,12 @@ namespace WeldingCommon.Tests
             _Env.Models.Items[("M1", CommonModelIds.EquipmentSpecificModel)] = new WeldingCommon.Models.EquipmentSpecificModel();
             scanner.JumpAbs(4, -3);
             var vm = new UCScannerLaserControlViewModel(_Env, "Scanner") { LaserPower1Percent = 20, LaserOnTime = 50 };
-            int shown = MessageUtil.Shown.Count;
+            int shown = Messages.Shown().Count;
 
             vm.CMD_LaserShotOnPercent.Execute(null);
-            Assert.True(SpinWait.SpinUntil(() => MessageUtil.Shown.Skip(shown).Any(m => m.Kind == "Success" || m.Kind == "Warning"), 5000));
+            Assert.True(SpinWait.SpinUntil(() => Messages.Shown().Skip(shown).Any(m => m.Kind == "Success" || m.Kind == "Warning"), 5000));
 
-            Assert.Contains(MessageUtil.Shown.Skip(shown), m => m.Kind == "Success");
+            Assert.Contains(Messages.Shown().Skip(shown), m => m.Kind == "Success");
             List<ScannerCommand> list = scanner.GetList(eListNo._List2);
             ScannerCommand jump = list.Last(c => c.Name == "JumpAbs");
             Assert.Equal((4.0, -3.0), (Convert.ToDouble(jump.Args[0]), Convert.ToDouble(jump.Args[1])));
@@ -182,9 +182,9 @@ namespace WeldingCommon.Tests
 
             // The watt shot carries the watts entered.
             vm.LaserPower1Watt = 300;
-            shown = MessageUtil.Shown.Count;
+            shown = Messages.Shown().Count;
             vm.CMD_LaserShotOnWatt.Execute(null);
-            Assert.True(SpinWait.SpinUntil(() => MessageUtil.Shown.Skip(shown).Any(m => m.Kind == "Success" || m.Kind == "Warning"), 5000));
+            Assert.True(SpinWait.SpinUntil(() => Messages.Shown().Skip(shown).Any(m => m.Kind == "Success" || m.Kind == "Warning"), 5000));
             Assert.Equal(300.0, ScannerCanvasUserCtrl.ScannerParams[127].LaserPower1);
         }
 
@@ -232,8 +232,7 @@ namespace WeldingCommon.Tests
                 cal.PowerCalibrationCenterBeamCSVFile = cal.PowerCalibrationRingBeamCSVFile = csv;
                 var vm = new UCTestSequenceViewModel(start.Env);
                 vm.CMD_RunSeqUploadWeldingList.Execute("Run");
-                Assert.True(SpinWait.SpinUntil(() => !vm.IsSequenceRunning_SeqUploadWeldingList, 5000));
-                Assert.Contains(MessageUtil.Shown, m => m.Text == "Success SeqUploadWeldingList");
+                Assert.True(SpinWait.SpinUntil(() => Messages.Shown().Any(m => m.Text == "Success SeqUploadWeldingList"), 5000));
                 List<ScannerCommand> list = ((Scanner)start.Env.DeviceManager[CommonDeviceIds.Scanner]).GetList(eListNo.USER_LIST_1);
                 Assert.Equal(new[] { "JumpAbs", "MarkAbs", "JumpAbs", "ArcAbs" }, list.Where(c => c.Name.EndsWith("Abs")).Select(c => c.Name));
             }
